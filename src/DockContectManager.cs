@@ -146,7 +146,7 @@ namespace WelvaTro
         /// Overload for panes that share a module connection. Only IOForm and CommandLineForm are
         /// built; other types return null.
         /// </summary>
-        public static DockContent OpenChildForm(Type ftype, string fname, DockState state, TCPClientNoBlock tcpclient, cTreeNode ctn, cButton cbtn , ImageList imgl)
+        public static DockContent OpenChildForm(Type ftype, string fname, DockState state, TCPClientNoBlock tcpclient, cTreeNode ctn, cButton cbtn , ImageList imgl = null)
         {
             if (Instance._dockpanel == null || Instance._dockcontect_tsmi == null) return null;
 

@@ -1,9 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
-using JSON_Interpreter;
-using static WelvaTro.COMM;
+using static WelvaTro.JSON_Interpreter;
 
 namespace WelvaTro
 {
@@ -11,12 +11,20 @@ namespace WelvaTro
 
     {
                 /// <summary>
+                /// Replies to InitModule's commands handled so far, and InitModule's commands by
+                /// the built command string.
+                /// </summary>
+                private int idxcpb = 0;
+                private Dictionary<string, CMDs> validinit = new Dictionary<string, CMDs>();
+
+                /// <summary>
                 /// Handles one reply for the current init entry _cmd_. It advances the progress
                 /// bar, copies decoded values into the mapped controls, and records a failed Ret.
                 /// After the last entry's reply, it sets the loading flags and shows the warnings.
                 /// </summary>
-                void _True(string _response)
+                void _True(string _response, KeyValuePair<string, CMDs> _cmd_)
                 {
+                    IOForm _form = this;
                     System.Console.WriteLine("Start : " + DateTime.Now.ToString("HH:mm:ss.fff") + ": " + _response);
 
                     int _idxcpbcnt;
@@ -40,11 +48,10 @@ namespace WelvaTro
                     // the count still advances, but the bar is not updated here.
                     if (_form.load_cpb.InvokeRequired)
                     {
-                        _form.load_cpb.Invoke(_progressUpdate = _progressUpdate ?? new Action(() =>
+                        _form.load_cpb.Invoke(new Action(() =>
                         {
                             _form.load_cpb.CustomText = "Initializing controls...";
-                            // The delegate is cached in _progressUpdate and reused for every
-                            // reply, so it reads idxcpb when it runs rather than a per-reply copy.
+                            // The delegate reads idxcpb when it runs rather than a per-reply copy.
                             // Invoke waits, so the bar shows this reply's count.
                             _form.load_cpb.Value = idxcpb;
                             _form.load_cpb.Refresh();
@@ -71,7 +78,7 @@ namespace WelvaTro
                                 // With Is_Connect cleared, neither warning dialog is shown when
                                 // the last entry's reply arrives.
                                 _form.Is_Connect = false;
-                                _form.Invoke(_setJsonRes = _setJsonRes ?? new Action(_Set_Json_Res));
+                                _form.Invoke(new Action(_Set_Json_Res));
                             }
                             DebugForm.WriteLineTime(_sync_cmd_.Split(':')[1]);
                         }
@@ -861,15 +868,14 @@ namespace WelvaTro
                             // of 0 or below raises the version dialog.
                             if (Int32.Parse(_form.cConfig["Version"].ToString()) <= 0)
                             {
-                                // The dialog delegates are cached and reused. Invoke waits for
-                                // each handler, so the register dialog comes after the version
-                                // dialog, not alongside it.
-                                _form.Invoke(_versionInvalidDialog = _versionInvalidDialog ?? new Action(_Func_Dialog_Version_Invaild));
+                                // Invoke waits for each handler, so the register dialog comes
+                                // after the version dialog, not alongside it.
+                                _form.Invoke(new Action(_Func_Dialog_Version_Invaild));
                             }
 
                             if (_form.Is_Init_Failed == true)
                             {
-                                _form.Invoke(_invalidRegisterDialog = _invalidRegisterDialog ?? new Action(_Func_Dialog_Invalid_Register));
+                                _form.Invoke(new Action(_Func_Dialog_Invalid_Register));
                             }
                         }
                     }

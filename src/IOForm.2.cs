@@ -3,15 +3,13 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
-using Ini;
 using System.Net.NetworkInformation;
 using System.Linq.Expressions;
-using Keystone_Utility;
 using System.Reflection;
 using WelvaTro.Properties;
 using NCalc;
 using Newtonsoft.Json.Linq;
-using JSON_Interpreter;
+using static WelvaTro.JSON_Interpreter;
 
 namespace WelvaTro
 {

@@ -1,5 +1,3 @@
-using DIO;
-using MQTT_data;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -7,7 +5,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
-using MultiExec = MQTT_data.MQTTCmdLib.MultiExec;
 namespace WelvaTro
 {
     public partial class IOForm : DockContent

@@ -12,7 +12,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using WeifenLuo.WinFormsUI.Docking;
-using JSON_Interpreter;
+using static WelvaTro.JSON_Interpreter;
 using WelvaTro;
 
 namespace WelvaTro

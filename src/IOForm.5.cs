@@ -21,7 +21,7 @@ namespace WelvaTro
             // inputpara is shared by every command in the list. A value set for an earlier command
             // stays present for later commands unless it is overwritten.
             var inputpara = new Dictionary<string, string>();
-            cPaintTimer painttimer = null;
+            cResponsePaintTimer painttimer = null;
             // CTR is matched against each control type in turn to find its ResponsePaintTimer. If
             // that timer is already painting, it is reset, except for cTimer, whose running timer
             // is left as it is. If CTR is null or of another type, painttimer stays null and no
@@ -310,40 +310,13 @@ namespace WelvaTro
                                 (!IsValidRes ? "/NoResponse" : "") +
                                 " /Cmd:" + cmdtemplate + "\n";
                             // The callback runs only when ModuleClient delivers a response. Each
-                            // loop pass declares its own ret, output and cmdname, so each callback
-                            // sees its own command's values. painttimer is shared by every command
-                            // in the list, so the response handled last decides the final colour
-                            // of the control.
-                            ModuleClient.SendData(cmdname, nPriority, sendData,(string res) =>
+                            // loop pass declares its own output, ctrls, msgs, cmdname and
+                            // cmdtemplate, so each callback hands its own command's values on.
+                            // painttimer is shared by every command in the list, so the response
+                            // handled last decides the final colour of the control.
+                            ModuleClient.SendData(cmdname, nPriority, sendData, (string res) =>
                             {
-                                ret = Module_json.Info.Command.ValidateResponse(cConfig["Protocol"].ToString(), cmdname, res);
-                                DetailForm.Add(TabText + "_" + cmdname + "_" + (ret.errorcode == 0 ? "OK" : "ERROR") + "_" +
-                                    Module_json.Info.Command.ValidateResponse(cConfig["Protocol"].ToString(), cmdname, res).errromessage);
-                                if (ret.errorcode == 0)
-                                {
-                                    if (output != null)
-                                    {
-                                        // Refers are applied only on success. ProcessRefers
-                                        // receives cConfig by ref, so later commands in this list
-                                        // may see changed settings.
-                                        Module_json.Info.ProcessRefers(output, _Controls, ref cConfig);
-                                    }
-                                    if (painttimer != null)
-                                    {
-                                        // Navy marks a valid response and Red an error. PaintStart
-                                        // makes the timer paint with that colour.
-                                        painttimer.Color = Color.Navy;
-                                        painttimer.PaintStart = true;
-                                    }
-                                }
-                                else
-                                {
-                                    if (painttimer != null)
-                                    {
-                                        painttimer.Color = Color.Red;
-                                        painttimer.PaintStart = true;
-                                    }
-                                }
+                                DisplayResponse(res, cmdname, output, ctrls, msgs, cmdtemplate, painttimer, inputpara);
                             });
                         }
                         else if (cConfig["Interface"].ToString().Contains("Ethernet"))
@@ -362,29 +335,7 @@ namespace WelvaTro
                                     "/Cmd:" + cmdtemplate + " \n";
                                 ModuleClient.SendData(cmdname, nPriority, sendData, (string res) =>
                                 {
-                                    ret = Module_json.Info.Command.ValidateResponse(cConfig["Protocol"].ToString(), cmdname, res);
-                                    DetailForm.Add(TabText + "_" + cmdname + "_" + (ret.errorcode == 0 ? "OK" : "ERROR") + "_" +
-                                    Module_json.Info.Command.ValidateResponse(cConfig["Protocol"].ToString(), cmdname, res).errromessage);
-                                    if (ret.errorcode == 0)
-                                    {
-                                        if (output != null)
-                                        {
-                                            Module_json.Info.ProcessRefers(output, _Controls,ref cConfig);
-                                        }
-                                        if (painttimer != null)
-                                        {
-                                            painttimer.Color = Color.Navy;
-                                            painttimer.PaintStart = true;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        if (painttimer != null)
-                                        {
-                                            painttimer.Color = Color.Red;
-                                            painttimer.PaintStart = true;
-                                        }
-                                    }
+                                    DisplayResponse(res, cmdname, output, ctrls, msgs, cmdtemplate, painttimer, inputpara);
                                 });
                             }
                             else
@@ -439,7 +390,7 @@ namespace WelvaTro
         {
             var bPopFromCtrl = false;
             var inputpara = new Dictionary<string, string>();
-            cPaintTimer painttimer = null;
+            cResponsePaintTimer painttimer = null;
             if (CTR != null)
             {
                 var button = CTR as cButton;
@@ -671,33 +622,7 @@ namespace WelvaTro
                                 "/Cmd:" + cmdtemplate + "\n";
                             ModuleClient.SendData(cmdname, nPriority, sendData, (string res) =>
                             {
-                                ret = Module_json.Info.Command.ValidateResponse("UDPSearch", cmdname, res);
-                                // The response is parsed into a temporary config even when
-                                // validation fails, and its summary is appended to the log entry.
-                                Module_Config tConfig = new Module_Config();
-                                tConfig.GetTConfig(res);
-                                DetailForm.Add(TabText + "_" + cmdname + "_" + (ret.errorcode == 0 ? "OK" : "ERROR") + "_" +
-                                    Module_json.Info.Command.ValidateResponse("UDPSearch", cmdname, res).errromessage + " " + tConfig.GetTConfigString());
-                                if (ret.errorcode == 0)
-                                {
-                                    if (output != null)
-                                    {
-                                        Module_json.Info.ProcessRefers(output, _Controls, ref cConfig);
-                                    }
-                                    if (painttimer != null)
-                                    {
-                                        painttimer.Color = Color.Navy;
-                                        painttimer.PaintStart = true;
-                                    }
-                                }
-                                else
-                                {
-                                    if (painttimer != null)
-                                    {
-                                        painttimer.Color = Color.Red;
-                                        painttimer.PaintStart = true;
-                                    }
-                                }
+                                resp(res, cmdname, output, ctrls, msgs, cmdtemplate, painttimer, inputpara, ret);
                             });
                         } 
                     }

@@ -56,8 +56,8 @@ namespace WelvaTro
                 CloseButton = true;
                 return;
             }
-            int idxcpb = 0;
-            Dictionary<string, JSON_Interpreter.CMDs> validinit = new Dictionary<string, JSON_Interpreter.CMDs>();
+            idxcpb = 0;
+            validinit = new Dictionary<string, JSON_Interpreter.CMDs>();
             // A Forms timer ticks on the UI thread. Every 500 ms it asks ModuleClient.RecvResponse
             // whether a reply came and moves the bar one step on true. For example, with Maximum 3
             // and Value 2, one true result makes t 3, which stops the timer and removes the
@@ -249,85 +249,11 @@ namespace WelvaTro
                     foreach (var _cmd_ in validinit)
                     {
                         // Each command goes out as its own SendCOM line with the serial settings
-                        // from cConfig and /Retry:3. The lambda handles the reply to this command,
-                        // and _cmd_ ties it back to its CMDs entry.
+                        // from cConfig and /Retry:3. _True handles the reply to this command, and
+                        // _cmd_ ties it back to its CMDs entry.
                         ModuleClient.SendData("SendCOM " + string.Format("/COM:{0} ", cConfig["COM"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + string.Format("/Par:{0} ", cConfig["Parity"]) + string.Format("/Bau:{0} ", cConfig["BaudRate"]) + string.Format("/Add:{0} ", cConfig["Address"]) + "/Retry:3 " + "/Cmd:" + _cmd_.Key + "\n", (resMessage) =>
                         {
-                            JSON_Interpreter.Command.ValidationResult _return = Module_json.Info.Command.ValidationResponse(resMessage);
-                            string cmdname = _cmd_.Value.Name;
-                            // A reply flagged "CRC ERROR" or "Check Error" sends the same line
-                            // once more, this time with no reply handler, so the second reply is
-                            // not processed here.
-                            if (!_return.cmdResponseMessage.Contains("CRC ERROR") && !_return.cmdResponseMessage.Contains("Check Error"))
-                            {
-                                // An empty cmdName means the reply matched no command. Controls
-                                // are then left untouched, but the reply still counts toward
-                                // loading.
-                                if (_return.cmdName != string.Empty)
-                                {
-                                    List<Dictionary<string, object>> output = _return.outputParams;
-                                    JSON_Interpreter.Event eachresevent = _cmd_.Value.ResponseReceive;
-                                    List<JSON_Interpreter.Controls> ctrls = eachresevent.Controls;
-                                    List<Dictionary<string, object>> msgs = eachresevent.Messages;
-                                    // Controls and messages for this command are filled from the
-                                    // reply's output parameters, as the command's ResponseReceive
-                                    // event describes.
-                                    SetControls(ctrls, output);
-                                    SetMessage(msgs, output);
-                                }
-
-                                // The first accepted reply ends loading for the whole form: the
-                                // poll timer stops and the bar jumps to Maximum even if other
-                                // commands are still waiting.
-                                loadingpaint_tm.Stop();
-                                if (load_cpb.InvokeRequired)
-                                {
-                                    load_cpb.Invoke((Action)(() =>
-                                    {
-                                        load_cpb.Value = load_cpb.Maximum;
-                                    }));
-
-                                    if (loading_pl.InvokeRequired)
-                                    {
-                                        loading_pl.Invoke((Action)(() =>
-                                        {
-                                            loading_pl.Controls.Remove(load_cpb);
-                                        }));
-                                    }
-                                    else
-                                    {
-                                        loading_pl.Controls.Remove(load_cpb);
-                                    }
-
-                                    if (InvokeRequired)
-                                    {
-                                        Invoke((Action)(() =>
-                                        {
-                                            Controls.Remove(loading_pl);
-                                        }));
-                                    }
-                                    else
-                                    {
-                                        Controls.Remove(loading_pl);
-                                    }
-
-                                    Is_Loading_Finish = true;
-                                    Is_Event_Enable = true;
-                                }
-                            }
-                            else
-                            {
-                                ModuleClient.SendData("SendCOM " + string.Format("/COM:{0} ", cConfig["COM"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + string.Format("/Par:{0} ", cConfig["Parity"]) + string.Format("/Bau:{0} ", cConfig["BaudRate"]) + string.Format("/Add:{0} ", cConfig["Address"]) + "/Retry:3 " + "/Cmd:" + _cmd_.Key + "\n");
-                            }
-
-                            // Every callback moves the bar one step, whatever the outcome. idxcpb
-                            // counts callbacks and is changed only inside Invoke, so the count is
-                            // kept on the UI thread.
-                            load_cpb.Invoke((Action)(() =>
-                            {
-                                load_cpb.Value = idxcpb + 1;
-                                idxcpb++;
-                            }));
+                            _True(resMessage, _cmd_);
                         });
                     }
                 }
@@ -413,65 +339,7 @@ namespace WelvaTro
                             // passed, unlike the serial line.
                             ModuleClient.SendData("SendEthernet " + string.Format("/cIP:{0} ", cConfig["MyIP"]) + string.Format("/cPort:{0} ", cConfig["MyPort"]) + string.Format("/sIP:{0} ", cConfig["IP"]) + string.Format("/sPort:{0} ", cConfig["Port"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + "/Cmd:" + _cmd_.Key + " \n", (resMessage) =>
                             {
-                                JSON_Interpreter.Command.ValidationResult _return = Module_json.Info.Command.ValidationResponse(resMessage);
-                                string cmdname = _cmd_.Value.Name;
-                                if (!_return.cmdResponseMessage.Contains("CRC ERROR") && !_return.cmdResponseMessage.Contains("Check Error"))
-                                {
-                                    if (_return.cmdName != string.Empty)
-                                    {
-                                        List<Dictionary<string, object>> output = _return.outputParams;
-                                        JSON_Interpreter.Event eachresevent = _cmd_.Value.ResponseReceive;
-                                        List<JSON_Interpreter.Controls> ctrls = eachresevent.Controls;
-                                        List<Dictionary<string, object>> msgs = eachresevent.Messages;
-                                        SetControls(ctrls, output);
-                                        SetMessage(msgs, output);
-                                    }
-
-                                    if (load_cpb.InvokeRequired)
-                                    {
-                                        load_cpb.Invoke((Action)(() =>
-                                        {
-                                            load_cpb.Value = load_cpb.Maximum;
-                                        }));
-                                    }
-
-                                    if (loading_pl.InvokeRequired)
-                                    {
-                                        loading_pl.Invoke((Action)(() =>
-                                        {
-                                            loading_pl.Controls.Remove(load_cpb);
-                                        }));
-                                    }
-                                    else
-                                    {
-                                        loading_pl.Controls.Remove(load_cpb);
-                                    }
-
-                                    if (InvokeRequired)
-                                    {
-                                        Invoke((Action)(() =>
-                                        {
-                                            Controls.Remove(loading_pl);
-                                        }));
-                                    }
-                                    else
-                                    {
-                                        Controls.Remove(loading_pl);
-                                    }
-
-                                    Is_Loading_Finish = true;
-                                    Is_Event_Enable = true;
-                                }
-                                else
-                                {
-                                    ModuleClient.SendData("SendEthernet " + string.Format("/cIP:{0} ", cConfig["MyIP"]) + string.Format("/cPort:{0} ", cConfig["MyPort"]) + string.Format("/sIP:{0} ", cConfig["IP"]) + string.Format("/sPort:{0} ", cConfig["Port"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + "/Cmd:" + _cmd_.Key + " \n");
-                                }
-
-                                load_cpb.Invoke((Action)(() =>
-                                {
-                                    load_cpb.Value = idxcpb + 1;
-                                    idxcpb++;
-                                }));
+                                _True(resMessage, _cmd_);
                             });
                         }
                     }

@@ -18,8 +18,10 @@ namespace WelvaTro
         /// /Rec:response
         /// </summary>
         /// <param name="_response">レスポンス文字列</param>
-        public void DisplayResponse(string _response)
+        /// The other parameters are the sent command's own values from SendRecvCmds.
+        public void DisplayResponse(string _response, string cmdname, List<Dictionary<string, object>> output, List<JSON_Interpreter.Controls> ctrls, List<Dictionary<string, object>> msgs, string cmdtemplate, cResponsePaintTimer painttimer, Dictionary<string, string> inputpara)
         {
+            IOForm xs = this;
             // This splits the reply on single spaces into /Ret, /Msg and /Rec tokens, so no token
             // value may contain a space. After that it colours the indicator, applies each output
             // binding, shows the configured messages and writes one detail-log line.
@@ -68,7 +70,7 @@ namespace WelvaTro
                     recv = display.Split(':')[1].Replace('`',' ');
                     // The protocol name is read from the settings on every call, so changing
                     // "Protocol" in cConfig changes how later replies are checked.
-                    ReturnObject _return = xs.Module_json.Info.Command.CheckResponse(xs.cConfig["Protocol"].ToString(), cmdname, display.Split(':')[1].Replace('`',' '));
+                    JSON_Interpreter.Command.ValidationResult _return = xs.Module_json.Info.Command.CheckResponse(xs.cConfig["Protocol"].ToString(), cmdname, display.Split(':')[1].Replace('`',' '));
                     responsemsg = xs.Module_json.Info.Command.GetDescription(xs.cConfig["Protocol"].ToString(), cmdname);
                     if (_return.IsValid)
                     {

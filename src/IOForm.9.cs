@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using JSON_Interpreter;
+using static WelvaTro.JSON_Interpreter;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace WelvaTro
@@ -18,7 +18,7 @@ namespace WelvaTro
         /// the exchange. It can be called off the UI thread, which is why control writes check
         /// InvokeRequired.
         /// </summary>
-        public void resp(string _response)
+        public void resp(string _response, string cmdname, List<Dictionary<string, object>> output, List<JSON_Interpreter.Controls> ctrls, List<Dictionary<string, object>> msgs, string cmdtemplate, cResponsePaintTimer painttimer, Dictionary<string, string> inputpara, JSON_Interpreter.Command.ValidationResult _return)
         {
             // The reply is a space-separated list of tokens such as "/Ret:...", "/Msg:..." and
             // "/Rec:...". Tokens are handled in order, and each value is the text between the
@@ -54,8 +54,6 @@ namespace WelvaTro
                 {
                     cmdres = str.Split(':')[1];
                     // The /Rec: payload is checked against the "UDPSearch" definition of cmdname.
-                    // _return is a member, not a local, so the parsed result stays set after this
-                    // call returns.
                     _return = Module_json.Info.Command.CheckResponse("UDPSearch", cmdname, str.Split(':')[1]);
                     // Msg is replaced by the command description, so after a /Rec: token the
                     // logged message is the description, not any earlier /Msg: text.

@@ -1,4 +1,3 @@
-using WelvaTro.MyClass;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -8,8 +7,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using static WelvaTro.DetailForm;
-using static WelvaTro.JSON_Interpreter.CommandInfo.EvalInfo;
-using static WelvaTro.MyClass.EvalFunction;
 
 namespace WelvaTro
 {

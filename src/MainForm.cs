@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Runtime.InteropServices;
 using WeifenLuo.WinFormsUI.Docking;
-using DiarySpace;
 using System.Reflection;
 using System.IO;
 using System.Linq;

@@ -50,6 +50,12 @@ namespace WelvaTro
         public int UsingCount = 0;
 
         /// <summary>
+        /// Set by the loop when a reply matches a queued command; RecvResponse reads and clears
+        /// it.
+        /// </summary>
+        private volatile bool Response_Received = false;
+
+        /// <summary>
         /// Guards changes to CmdBuffer and the assignment of SearchCommand.
         /// </summary>
         private readonly object BufferLock = new object(); // 排他制御用ロックオブジェクト
@@ -683,6 +689,7 @@ namespace WelvaTro
                                             if (cmdname != null)
                                             {
                                                 Console.WriteLine($"command:[{cmdname.Index}],[{cmdname.Message.Replace("\r", "").Replace("\n", "")}],[{recvmsg}]");
+                                                Response_Received = true;
                                                 //応答を返してくれて、処理が完了したのでコマンドバッファから削除
                                                 if (cmdname.Callback != null)
                                                 {
@@ -904,6 +911,7 @@ namespace WelvaTro
                                                 if (cmdname != null)
                                                 {
                                                     Console.WriteLine($"command:[{cmdname.Index}],[{cmdname.Message.Replace("\r", "").Replace("\n", "")}],[{recvmsg}]");
+                                                    Response_Received = true;
                                                     //応答を返してくれて、処理が完了したのでコマンドバッファから削除
                                                     if (cmdname.Callback != null)
                                                     {
@@ -962,6 +970,16 @@ namespace WelvaTro
             }
             // Tells Close that the loop has returned and no longer touches the stream.
             Is_Loop_Exit = true;
+        }
+
+        /// <summary>
+        /// True when a reply to a queued command has come in since the last call.
+        /// </summary>
+        public System.Threading.Tasks.Task<bool> RecvResponse()
+        {
+            bool received = Response_Received;
+            Response_Received = false;
+            return System.Threading.Tasks.Task.FromResult(received);
         }
 
         /// <summary>
