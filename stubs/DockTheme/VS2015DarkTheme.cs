@@ -19,12 +19,17 @@ namespace WeifenLuo.WinFormsUI.Docking
             Extender.DockWindowFactory = new Factory();
             Extender.WindowSplitterControlFactory = new Factory();
             Extender.DockPaneSplitterControlFactory = new Factory();
+            Extender.DockIndicatorFactory = new Factory();
+            Extender.DockOutlineFactory = new Factory();
+            Extender.PaneIndicatorFactory = new Factory();
+            Extender.PanelIndicatorFactory = new Factory();
         }
 
         private class Factory : DockPanelExtender.IDockPaneStripFactory, DockPanelExtender.IDockPaneCaptionFactory,
             DockPanelExtender.IAutoHideStripFactory, DockPanelExtender.IAutoHideWindowFactory,
             DockPanelExtender.IDockWindowFactory, DockPanelExtender.IWindowSplitterControlFactory,
-            DockPanelExtender.IDockPaneSplitterControlFactory
+            DockPanelExtender.IDockPaneSplitterControlFactory, DockPanelExtender.IDockIndicatorFactory,
+            DockPanelExtender.IDockOutlineFactory, DockPanelExtender.IPaneIndicatorFactory, DockPanelExtender.IPanelIndicatorFactory
         {
             public DockPaneStripBase CreateDockPaneStrip(DockPane pane) { return new PlainStrip(pane); }
             public DockPaneCaptionBase CreateDockPaneCaption(DockPane pane) { return new NoCaption(pane); }
@@ -33,6 +38,24 @@ namespace WeifenLuo.WinFormsUI.Docking
             public DockWindow CreateDockWindow(DockPanel dockPanel, DockState dockState) { return new PlainDockWindow(dockPanel, dockState); }
             public SplitterBase CreateSplitterControl(ISplitterHost host) { return new SplitterBase(); }
             public DockPane.SplitterControlBase CreateSplitterControl(DockPane pane) { return new DockPane.SplitterControlBase(pane); }
+            public DockPanel.DockDragHandler.DockIndicator CreateDockIndicator(DockPanel.DockDragHandler dockDragHandler) { return new DockPanel.DockDragHandler.DockIndicator(dockDragHandler); }
+            public DockOutlineBase CreateDockOutline() { return new NoOutline(); }
+            public DockPanel.IPaneIndicator CreatePaneIndicator(ThemeBase theme) { return new NoIndicator(); }
+            public DockPanel.IPanelIndicator CreatePanelIndicator(DockStyle style, ThemeBase theme) { return new NoIndicator(); }
+        }
+
+        /// <summary>Drag indicators that show nothing and accept no drop.</summary>
+        private class NoIndicator : Control, DockPanel.IPaneIndicator, DockPanel.IPanelIndicator
+        {
+            public GraphicsPath DisplayingGraphicsPath { get; } = new GraphicsPath();
+            public DockStyle Status { get; set; } = DockStyle.None;
+            public DockStyle HitTest(Point pt) { return DockStyle.None; }
+        }
+
+        private class NoOutline : DockOutlineBase
+        {
+            protected override void OnShow() { }
+            protected override void OnClose() { }
         }
 
         /// <summary>One plain tab per content, showing its TabText; a click activates it.</summary>
