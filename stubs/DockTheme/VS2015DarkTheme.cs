@@ -1,6 +1,7 @@
 // Stand-in for DockPanelSuite's VS2015 dark theme (ThemeVS2015 package), which is not served
 // here. It paints nothing but a plain tab strip: enough for the DockPanel to show its left, right,
 // bottom and document panes under Mono. Dragging panes with docking indicators is not offered.
+using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -36,7 +37,7 @@ namespace WeifenLuo.WinFormsUI.Docking
             public AutoHideStripBase CreateAutoHideStrip(DockPanel panel) { return new NoAutoHideStrip(panel); }
             public DockPanel.AutoHideWindowControl CreateAutoHideWindow(DockPanel panel) { return new DockPanel.AutoHideWindowControl(panel); }
             public DockWindow CreateDockWindow(DockPanel dockPanel, DockState dockState) { return new PlainDockWindow(dockPanel, dockState); }
-            public SplitterBase CreateSplitterControl(ISplitterHost host) { return new SplitterBase(); }
+            public SplitterBase CreateSplitterControl(ISplitterHost host) { return new PlainSplitter(host); }
             public DockPane.SplitterControlBase CreateSplitterControl(DockPane pane) { return new DockPane.SplitterControlBase(pane); }
             public DockPanel.DockDragHandler.DockIndicator CreateDockIndicator(DockPanel.DockDragHandler dockDragHandler) { return new DockPanel.DockDragHandler.DockIndicator(dockDragHandler); }
             public DockOutlineBase CreateDockOutline() { return new NoOutline(); }
@@ -127,6 +128,52 @@ namespace WeifenLuo.WinFormsUI.Docking
             protected override void OnRefreshChanges()
             {
                 Invalidate();
+            }
+        }
+
+        /// <summary>
+        /// The edge of a docked window: dragging it sets the window's size on the DockPanel.
+        /// </summary>
+        private class PlainSplitter : SplitterBase
+        {
+            private readonly ISplitterHost host;
+            private Point start;
+            private Size startSize;
+
+            public PlainSplitter(ISplitterHost host)
+            {
+                this.host = host;
+                BackColor = SystemColors.ControlDark;
+            }
+
+            protected override int SplitterSize { get { return 4; } }
+
+            protected override void StartDrag()
+            {
+                start = Cursor.Position;
+                startSize = ((Control)host).Size;
+                Capture = true;
+            }
+
+            protected override void OnMouseMove(MouseEventArgs e)
+            {
+                base.OnMouseMove(e);
+                if (!Capture) return;
+                int dx = Cursor.Position.X - start.X, dy = Cursor.Position.Y - start.Y;
+                DockPanel panel = host.DockPanel;
+                switch (host.DockState)
+                {
+                    case DockState.DockLeft: panel.DockLeftPortion = Math.Max(20, startSize.Width + dx); break;
+                    case DockState.DockRight: panel.DockRightPortion = Math.Max(20, startSize.Width - dx); break;
+                    case DockState.DockTop: panel.DockTopPortion = Math.Max(20, startSize.Height + dy); break;
+                    case DockState.DockBottom: panel.DockBottomPortion = Math.Max(20, startSize.Height - dy); break;
+                }
+            }
+
+            protected override void OnMouseUp(MouseEventArgs e)
+            {
+                base.OnMouseUp(e);
+                Capture = false;
             }
         }
 
