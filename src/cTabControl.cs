@@ -122,9 +122,10 @@ namespace WelvaTro
 		}
 		protected override void OnDeselected(TabControlEventArgs e)
 		{
-			// The cast throws for a page that is not a cTabPage and fails when no tab is selected.
+			// The cast throws for a page that is not a cTabPage. Mono deselects when the first page
+			// is added, while no tab is selected yet.
 			base.OnDeselected(e);
-			((cTabPage)(object)SelectedTab).Is_Selected = false;
+			if (SelectedTab != null) ((cTabPage)(object)SelectedTab).Is_Selected = false;
 		}
 		protected override void OnSelectedIndexChanged(EventArgs e)
 		{
