@@ -93,6 +93,7 @@ namespace ScanKernel
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             Bus bus = JsonConvert.DeserializeObject<Bus>(File.ReadAllText(Path.Combine(dir, "ScanKernel.bus.json")));
             TcpListener listener = new TcpListener(IPAddress.Loopback, 35770);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             Kernel kernel = new Kernel(bus);
             Console.WriteLine("ScanKernel stand-in listening on 127.0.0.1:35770");
@@ -112,11 +113,11 @@ namespace ScanKernel
                 byte[] buf = Encoding.UTF8.GetBytes(line + "\r\n");
                 lock (writeLock) { stream.Write(buf, 0, buf.Length); }
             };
-            send("ScanKernel ready");
             StringBuilder pending = new StringBuilder();
             byte[] data = new byte[4096];
             try
             {
+                send("ScanKernel ready");
                 while (true)
                 {
                     int n = stream.Read(data, 0, data.Length);
@@ -133,7 +134,7 @@ namespace ScanKernel
                     pending.Clear().Append(text);
                 }
             }
-            catch (IOException) { }
+            catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException) { }
             client.Close();
         }
 
@@ -197,7 +198,7 @@ namespace ScanKernel
                 case "startsearchmodules":
                     {
                         lock (stopSearch) { stopSearch[arg] = false; }
-                        new Thread(() => Search(arg, send)) { IsBackground = true }.Start();
+                        new Thread(() => { try { Search(arg, send); } catch (Exception e) when (e is IOException || e is ObjectDisposedException) { } }) { IsBackground = true }.Start();
                         break;
                     }
                 case "stopsearchmodules":

@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WelvaTro.Tests
+{
+    /// <summary>
+    /// Runs test bodies on one UI thread with a message loop, as the program runs its forms, in the
+    /// output folder that is the program's working folder.
+    /// </summary>
+    static class Ui
+    {
+        static Control marshal;
+
+        static Ui()
+        {
+            // CodeBase, not Location: xunit runs a shadow copy of this assembly.
+            Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(Ui).Assembly.CodeBase).LocalPath);
+            WelvaTro.Properties.Settings.Default.Is_First_Run = false;
+            // The UI thread must not touch this class's statics while this constructor runs.
+            var ready = new ManualResetEvent(false);
+            Control created = null;
+            var thread = new Thread(() =>
+            {
+                created = new Control();
+                created.CreateControl();
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            marshal = created;
+        }
+
+        public static void Run(Action body)
+        {
+            Exception error = null;
+            marshal.Invoke(new Action(() => { try { body(); } catch (Exception e) { error = e; } }));
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>Pumps messages until the condition holds; false after the time-out.</summary>
+        public static bool Until(Func<bool> condition, int ms = 10000)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (sw.ElapsedMilliseconds > ms) return false;
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        public static void Wait(int ms) { Until(() => false, ms); }
+
+        public static T Field<T>(object owner, string name)
+        {
+            Type t = owner as Type ?? owner.GetType();
+            FieldInfo f = null;
+            for (; f == null && t != null; t = t.BaseType)
+                f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            return (T)f.GetValue(owner is Type ? null : owner);
+        }
+
+        public static object Call(object owner, string name, params object[] args)
+        {
+            MethodInfo m = null;
+            for (Type t = owner.GetType(); m == null && t != null; t = t.BaseType)
+                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args.Length);
+            return m.Invoke(owner, args);
+        }
+
+        public static T Find<T>(Control root, Func<T, bool> match = null) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T t && (match == null || match(t))) return t;
+                T inner = Find(c, match);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+    }
+
+    /// <summary>The kernel stand-in for the tests of one class that talk to it without MainForm.</summary>
+    public class KernelFixture : IDisposable
+    {
+        public KernelFixture() { Kernel.Start(); }
+        public void Dispose() { Kernel.Stop(); }
+    }
+
+    static class Kernel
+    {
+        public static void Start()
+        {
+            Ui.Run(() => { });
+            if (Listening()) return;
+            var p = Process.Start(new ProcessStartInfo("mono", "ScanKernel.exe") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            Assert.True(SpinWait.SpinUntil(Listening, 10000), "kernel stand-in did not start: " + (p.HasExited ? p.StandardError.ReadToEnd() : "running"));
+        }
+
+        public static void Stop()
+        {
+            if (!Listening()) return;
+            string reply = "";
+            new TCPClientNoBlock("127.0.0.1", 35770).SendData("exit\n", ref reply);
+            SpinWait.SpinUntil(() => !Listening(), 5000);
+        }
+
+        static bool Listening()
+        {
+            try { using (var c = new TcpClient("127.0.0.1", 35770)) return true; }
+            catch (SocketException) { return false; }
+        }
+    }
+}
