@@ -25,7 +25,6 @@ namespace WelvaTro.Tests
         {
             // CodeBase, not Location: xunit runs a shadow copy of this assembly.
             Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(Ui).Assembly.CodeBase).LocalPath);
-            WelvaTro.Properties.Settings.Default.Is_First_Run = false;
             // The UI thread must not touch this class's statics while this constructor runs.
             var ready = new ManualResetEvent(false);
             Control created = null;
