@@ -104,7 +104,7 @@ namespace WelvaTro.Tests
         public static void Start()
         {
             Ui.Run(() => { });
-            if (Listening()) return;
+            Stop();
             var p = Process.Start(new ProcessStartInfo("mono", "ScanKernel.exe") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             Assert.True(SpinWait.SpinUntil(Listening, 10000), "kernel stand-in did not start: " + (p.HasExited ? p.StandardError.ReadToEnd() : "running"));
         }
