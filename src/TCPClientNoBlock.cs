@@ -1006,6 +1006,8 @@ namespace WelvaTro
             Is_Search_Modules = false;
             while (Is_Loop_Exit == false)
             {
+                // A reply being handled may wait for the UI thread, which may be this one.
+                System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
             }
             if (_stream != null)

@@ -96,6 +96,10 @@ namespace ScanKernel
             listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             Kernel kernel = new Kernel(bus);
+            // The program allows about a second for each start-up request: answer them once
+            // before listening, so that the first real answers come without compiling delays.
+            foreach (string request in new[] { "gethostcominfo", "getinterface:" + bus.Ports[0].Name, "gethostipv4ipinfo", "GetDiaryMode", "/Idx:0 SendCOM /COM:-" })
+                kernel.Handle(request, reply => { });
             Console.WriteLine("ScanKernel stand-in listening on 127.0.0.1:35770");
             while (true)
             {

@@ -53,3 +53,10 @@ namespace WelvaTro.Tests
     [CollectionDefinition("App")]
     public class AppCollection : ICollectionFixture<App> { }
 }
+
+namespace WelvaTro.Tests
+{
+    /// <summary>A program of its own for the module-tab tests.</summary>
+    [CollectionDefinition("Modules")]
+    public class ModulesCollection : ICollectionFixture<App> { }
+}

@@ -14,6 +14,8 @@ namespace WelvaTro.Tests
             client.UsingCount++;
             client.SearchModules(message, line => { lock (lines) lines.Add(line); if (line.Contains("FINISH") || line.Contains("ERROR")) done.Set(); });
             Assert.True(done.WaitOne(20000));
+            // The search's end also ends this client's last use: it closes.
+            Assert.True(SpinWait.SpinUntil(() => !client.Is_Connect, 5000));
             return lines;
         }
 
