@@ -37,7 +37,7 @@ namespace WelvaTro.Tests
         public static void Search(App app, string port, string found)
         {
             // A port with an open module tab searches no more.
-            foreach (IOForm open in app.Dock.Contents.OfType<IOForm>().Where(f => f.TabText.Contains("::" + port)).ToList()) open.Close();
+            foreach (var open in app.Dock.Contents.OfType<WeifenLuo.WinFormsUI.Docking.DockContent>().Where(f => (f is IOForm || f is CommandLineForm) && f.TabText.Contains("::" + port)).ToList()) open.Close();
             cButton search = Panel(app, port).Controls.OfType<cButton>().First();
             Flow.Click(search);
             Assert.True(Ui.Until(() => search.DialogResult == DialogResult.OK && Node(app, found) != null), "search on " + port + " found no " + found);

@@ -95,7 +95,15 @@ namespace WelvaTro.Tests
     /// <summary>The kernel stand-in for the tests of one class that talk to it without MainForm.</summary>
     public class KernelFixture : IDisposable
     {
-        public KernelFixture() { Kernel.Start(); }
+        public KernelFixture()
+        {
+            Kernel.Start();
+            // The first answers of a new process may miss the client's one-second wait.
+            var client = new TCPClientNoBlock("127.0.0.1", 35770);
+            string reply = "";
+            for (int i = 0; i < 5 && !reply.StartsWith("!"); i++) client.SendData("gethostcominfo\n", ref reply);
+            client.Close();
+        }
         public void Dispose() { Kernel.Stop(); }
     }
 

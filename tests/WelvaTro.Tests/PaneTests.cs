@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using WeifenLuo.WinFormsUI.Docking;
+using Xunit;
+
+namespace WelvaTro.Tests
+{
+    /// <summary>The Command Line, Detail and Diary panes and the layout menus.</summary>
+    [Collection("Modules")]
+    public class PaneTests
+    {
+        readonly App app;
+        public PaneTests(App app) { this.app = app; }
+
+        CommandLineForm OpenCommandLine()
+        {
+            cTreeNode port = Flow.Node(app, "COM3");
+            port.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Command Line").PerformClick();
+            CommandLineForm pane = null;
+            Assert.True(Ui.Until(() => (pane = app.Dock.Contents.OfType<CommandLineForm>().FirstOrDefault()) != null && Ui.Find<cButton>(pane, b => b.Name == "Send_btn") != null));
+            return pane;
+        }
+
+        static string Row(ListViewItem item) { return string.Join("|", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)); }
+
+        [Fact]
+        public void CommandLineSendsRawCommandsAndAppliesReferenceCommands()
+        {
+            Ui.Run(() =>
+            {
+                CommandLineForm pane = OpenCommandLine();
+                try
+                {
+                cButton send = Ui.Find<cButton>(pane, b => b.Name == "Send_btn");
+                cTextBox command = send.Parent.Controls.OfType<cTextBox>().First();
+                cListView log = Ui.Find<cListView>(pane, l => l.Name == "Log_lv");
+                command.Text = "$01M";
+                Flow.Click(send);
+                Assert.True(Ui.Until(() => log.Items.Count > 0));
+                Assert.EndsWith("|$01M{CR}|!017060|OK", Row(log.Items[0]));
+
+                // Reference browser: module file, protocol and command; Apply sends it with the
+                // parameters' defaults and shows the decoded reply.
+                cComboBox module = Ui.Find<cComboBox>(pane, c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                module.SelectedItem = module.Items.Cast<cComboBoxItem>().First(i => i.Text == "CPSR-M7060PDG");
+                cListView commands = Ui.Find<cListView>(pane, l => l.Name == "Commands_lv");
+                Assert.Contains("${Address}F", commands.Items.Cast<ListViewItem>().Select(i => i.Text));
+                commands.Items.Cast<ListViewItem>().First(i => i.Text == "${Address}F").Selected = true;
+                Flow.Click(Ui.Find<cButton>(pane, b => b.Text == "Apply"));
+                Assert.True(Ui.Until(() => log.Items.Count > 1));
+                Assert.EndsWith("|$01F{CR}|!010105|OK", Row(log.Items[0]));
+                Assert.True(Ui.Until(() => Ui.Find<cTextBox>(pane, t => t.ReadOnly && t.Text == "5") != null), "the reply's VerL is shown");
+                }
+                finally
+                {
+                    pane.Close();
+                }
+            });
+        }
+
+        [Fact]
+        public void LayoutMenusRedockTheDocumentsAndWindowsMenuActivates()
+        {
+            Ui.Run(() =>
+            {
+                IOForm tab = Flow.Open(app, "CPSR-M7060PDG[1:DCON");
+                CommandLineForm line = OpenCommandLine();
+                var windows = Ui.Field<ToolStripMenuItem>(app.Main, "Windows_tsmi");
+                try
+                {
+                Assert.Same(tab.Pane, line.Pane);
+                Ui.Field<ToolStripMenuItem>(app.Main, "Vertical_tsmi").PerformClick();
+                Assert.NotSame(tab.Pane, line.Pane);
+                Assert.True(line.Pane.Top > tab.Pane.Top);
+                Ui.Field<ToolStripMenuItem>(app.Main, "Overlapping_tsmi").PerformClick();
+                Assert.Same(tab.Pane, line.Pane);
+                Ui.Field<ToolStripMenuItem>(app.Main, "Horizontal_tsmi").PerformClick();
+                Assert.True(line.Pane.Left > tab.Pane.Left);
+
+                Ui.Field<ToolStripMenuItem>(app.Main, "Overlapping_tsmi").PerformClick();
+                windows.DropDownItems.Cast<ToolStripItem>().First(i => i.Tag == line).PerformClick();
+                Assert.Same(line, line.Pane.ActiveContent);
+                windows.DropDownItems.Cast<ToolStripItem>().First(i => i.Tag == tab).PerformClick();
+                Assert.Same(tab, tab.Pane.ActiveContent);
+                }
+                finally
+                {
+                    line.Close();
+                    tab.Close();
+                }
+                Assert.DoesNotContain(windows.DropDownItems.Cast<ToolStripItem>(), i => i.Tag == tab);
+            });
+        }
+
+        [Fact]
+        public void DetailPageFiltersRepeatsAndClears()
+        {
+            Ui.Run(() =>
+            {
+                DetailForm detail = app.Pane<DetailForm>();
+                var list = Ui.Field<cListView>(detail, "Detail_lv");
+                var filter = Ui.Field<ToolStripComboBox>(detail, "Filter_stcb");
+                var error = Ui.Field<ToolStripButton>(detail, "Error_tsb");
+                var repeat = Ui.Field<ToolStripButton>(detail, "Repeat_tsb");
+                Ui.Field<ToolStripMenuItem>(detail, "Clear_tsmi").PerformClick();
+                Assert.Equal(0, list.Items.Count);
+                DetailForm.Add("A_GET_1_OK_first");
+                DetailForm.Add("A_GET_2_OK_second");
+                DetailForm.Add("B_SET_3_ERROR_failed");
+                // Repeats hidden: A's OK GET is shown once, with its latest reply.
+                Assert.Equal(2, list.Items.Count);
+                Assert.Contains(list.Items.Cast<ListViewItem>(), i => Row(i).EndsWith("|A|GET|2|OK|second"));
+                Assert.Equal("Error(1/1)", error.Text);
+                filter.SelectedItem = "B";
+                Assert.Equal(new[] { "B" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+                filter.SelectedItem = "All";
+                error.Checked = false;
+                Assert.DoesNotContain(list.Items.Cast<ListViewItem>(), i => i.SubItems[4].Text == "ERROR");
+                error.Checked = true;
+                repeat.Checked = true;
+                DetailForm.Add("A_GET_4_OK_third");
+                DetailForm.Add("A_GET_5_OK_fourth");
+                Assert.Equal(2, list.Items.Count);
+                repeat.Checked = false;
+                Ui.Field<ToolStripMenuItem>(detail, "Clear_tsmi").PerformClick();
+                Assert.Equal(0, list.Items.Count);
+            });
+        }
+
+        [Fact]
+        public void DiaryListsFilesShowsLinesAndReadsAndWritesTheKernelsMode()
+        {
+            Ui.Run(() =>
+            {
+                Ui.Field<ToolStripMenuItem>(app.Main, "Diary_tsmi").PerformClick();
+                DiaryManager diary = DiaryManager.Instance;
+                Assert.True(diary.Visible);
+                string today = DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                var files = Ui.Field<cListView>(diary, "Directory_lv");
+                var lines = Ui.Field<cListView>(diary, "Content_lv");
+                Assert.True(Ui.Until(() => files.Items.Cast<ListViewItem>().Any(i => i.SubItems[1].Text == today)));
+                files.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == today).Selected = true;
+                Assert.True(Ui.Until(() => lines.Items.Cast<ListViewItem>().Any(i => Row(i).Contains("|[User Interface]|[Info]|IXRORA Robust IO Utility Start"))));
+                DiaryManager.WriteLine("[Info]::written by the test");
+                Assert.True(Ui.Until(() => lines.Items.Cast<ListViewItem>().Any(i => Row(i).EndsWith("|[Info]|written by the test"))));
+
+                var limit = typeof(DiaryManager).GetField("MAX_File_Limit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+                limit.SetValue(diary, 25u);
+                DiaryManager.SetDiaryMode();
+                limit.SetValue(diary, 0u);
+                DiaryManager.GetDiaryMode();
+                Assert.Equal(25u, (uint)limit.GetValue(diary));
+                Flow.Click(Ui.Field<cButton>(diary, "Exit_btn"));
+                Assert.False(diary.Visible);
+            });
+        }
+    }
+}
