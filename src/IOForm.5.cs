@@ -131,7 +131,6 @@ namespace WelvaTro
                 var output = cmd.Refers;
                 var ctrls = cmd.Controls;
                 var msgs = cmd.Messages;
-                var ret = new JSON_Interpreter.Command.ValidationResult();
                 if (paras != null)
                 {
                     foreach (var para in paras)
