@@ -880,8 +880,9 @@ namespace WelvaTro
                     {
                         // While paused outside a search, no new commands are sent. Replies to
                         // commands already in flight are still matched, so they are not lost
-                        // during a blocking request.
-                        if (_stream != null)
+                        // during a blocking request. With none in flight the stream is left to
+                        // the blocking request, whose reply carries no index.
+                        if (_stream != null && CmdBuffer.Count > 0)
                         {
                             //返事が返ってきてないか確認
                             if (_stream.DataAvailable)

@@ -22,16 +22,11 @@ namespace WelvaTro.Tests
             Ui.Run(() =>
             {
                 WelvaTro.Properties.Settings.Default.Is_First_Run = true;
-                var answer = new Timer { Interval = 100 };
-                answer.Tick += (s, e) =>
+                Dialogs.Answer(f => true, welcome =>
                 {
-                    Form welcome = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                    if (welcome == null) return;
-                    answer.Stop();
                     WelcomeShown = true;
                     Ui.Find<cButton>(welcome, b => b.Parent.Controls.OfType<cLabel>().Any(l => l.Text == LanguageManager.DefaultMessages["_Welcome_"].ja)).PerformClick();
-                };
-                answer.Start();
+                });
                 Main = new MainForm("");
                 LanguageAfterWelcome = LanguageManager.GetLanguage();
                 FirstRunAfterWelcome = WelvaTro.Properties.Settings.Default.Is_First_Run;

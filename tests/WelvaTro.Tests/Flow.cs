@@ -77,7 +77,10 @@ namespace WelvaTro.Tests
 {
     static class Dialogs
     {
-        /// <summary>Acts on the next modal form that matches, once it shows.</summary>
+        /// <summary>
+        /// Acts on the next modal form that matches, once it shows. An action that fails closes
+        /// the form, so that the test goes on to its checks instead of waiting on the form.
+        /// </summary>
         public static void Answer(Func<Form, bool> match, Action<Form> act)
         {
             var answer = new Timer { Interval = 100 };
@@ -86,7 +89,8 @@ namespace WelvaTro.Tests
                 Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal && x.Visible && match(x));
                 if (f == null) return;
                 answer.Stop();
-                act(f);
+                try { act(f); }
+                catch (Exception) { f.Close(); }
             };
             answer.Start();
         }
@@ -100,7 +104,7 @@ namespace WelvaTro.Tests
             {
                 Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal && x.Visible);
                 if (f == null) return;
-                texts.Add(Ui.Find<Label>(f, l => l.Text.Length > 0).Text);
+                texts.Add(Ui.Find<Label>(f, l => l.Text.Length > 0)?.Text);
                 f.Close();
                 if (texts.Count == count) answer.Stop();
             };

@@ -26,20 +26,15 @@ namespace WelvaTro.Tests
         /// <summary>Answers the port's settings dialog with the given search range and protocols.</summary>
         static void Configure(App app, string port, string from, string to, bool dcon, bool modbus)
         {
-            var answer = new Timer { Interval = 100 };
-            answer.Tick += (s, e) =>
+            Dialogs.Answer(f => f is Interface_Settings, dialog =>
             {
-                var dialog = Application.OpenForms.OfType<Interface_Settings>().FirstOrDefault(f => f.Modal);
-                if (dialog == null) return;
-                answer.Stop();
                 Ui.Field<cTextBox>(dialog, "sAddress_txt").Text = from;
                 Ui.Field<cTextBox>(dialog, "eAddress_txt").Text = to;
                 var protocols = Ui.Field<System.Collections.Generic.List<cCheckBox>>(dialog, "protocol_list");
                 protocols[0].Checked = dcon;
                 protocols[1].Checked = modbus;
                 Ui.Find<cButton>(dialog, b => b.Text == "OK").PerformClick();
-            };
-            answer.Start();
+            });
             Flow.Click(Flow.Panel(app, port).Controls.OfType<cButton>().ElementAt(1));
         }
 
@@ -62,7 +57,7 @@ namespace WelvaTro.Tests
                     Assert.True(Ui.Until(() => Flow.Node(app, "CPSR-M7060PDG[1:DCON") != null));
                     Assert.Equal(cProgressBarMode.TextAndCurrProgress, bar.VisualMode);
                     Flow.Click(search);
-                    Assert.True(Ui.Until(() => bar.Text == "Finished!!"));
+                    Assert.True(Ui.Until(() => bar.CustomText == "Finished!!"));
                     Assert.True(bar.Value < 200);
                     Assert.Null(Flow.Node(app, "CPSR-M7060PDG[2:"));
                 }
@@ -71,7 +66,7 @@ namespace WelvaTro.Tests
                     Configure(app, "COM3", "1", "8", true, true);
                 }
                 Flow.Search(app, "COM3", "CPSR-M7060PDG[2:MBRTU");
-                Assert.Equal("Finished!!", bar.Text);
+                Assert.Equal("Finished!!", bar.CustomText);
                 Assert.Equal(16, bar.Value);
             });
         }

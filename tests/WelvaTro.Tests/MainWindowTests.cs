@@ -49,14 +49,22 @@ namespace WelvaTro.Tests
                 Color old = StyleManager.Instance.BackColor;
                 try
                 {
-                    Ui.Call(style, "ApplyToPanes", new Action<Control>(c => StyleManager.ApplyBackColor(c, Color.LightYellow)));
-                    Assert.Equal(Color.LightYellow.ToArgb(), app.Pane<DetailForm>().BackColor.ToArgb());
-                    Assert.Equal(Color.LightYellow.ToArgb(), app.Interface.BackColor.ToArgb());
-                    Assert.Contains("\"BackColor\": " + Color.LightYellow.ToArgb(), File.ReadAllText("System/StyleSettings.json"));
+                    // Back Color: a colour picked in the colour dialog, confirmed with OK.
+                    Dialogs.Answer(f => f.Text == "Color", f =>
+                    {
+                        Flow.Click(Descendants(f).First(c => c.GetType().Name == "SmallColorControl" && c.Location == new Point(25, 61)));
+                        f.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    });
+                    Flow.Click(Ui.Find<cButton>(style, b => b.Text == "Back Color"));
+                    Color picked = app.Pane<DetailForm>().BackColor;
+                    Assert.NotEqual(old.ToArgb(), picked.ToArgb());
+                    Assert.Equal(picked.ToArgb(), app.Interface.BackColor.ToArgb());
+                    Assert.Contains("\"BackColor\": " + picked.ToArgb(), File.ReadAllText("System/StyleSettings.json"));
                 }
                 finally
                 {
-                    Ui.Call(style, "ApplyToPanes", new Action<Control>(c => StyleManager.ApplyBackColor(c, old)));
+                    foreach (Control pane in app.Dock.Contents.OfType<Control>()) StyleManager.ApplyBackColor(pane, old);
+                    StyleManager.SaveStyle();
                     style.Close();
                 }
             });
@@ -68,16 +76,11 @@ namespace WelvaTro.Tests
             Ui.Run(() =>
             {
                 string[] texts = null;
-                var answer = new Timer { Interval = 100 };
-                answer.Tick += (s, e) =>
+                Dialogs.Answer(f => true, about =>
                 {
-                    Form about = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                    if (about == null) return;
-                    answer.Stop();
                     texts = Descendants(about).OfType<cLabel>().Select(l => l.Text).ToArray();
                     about.Close();
-                };
-                answer.Start();
+                });
                 Menu("About_tsmi").PerformClick();
                 Assert.Contains("Launcher Version:", texts);
                 Assert.Equal("1.0.0.0", texts[Array.IndexOf(texts, "Main part Version:") + 1]);

@@ -170,15 +170,22 @@ namespace WelvaTro.Tests
                 Assert.True(countdown.Value > 0);
                 Assert.True(Ui.Until(() => Flow.Ctl(tab, "WdtState_lbl").Text == "Watchdog timed out", 8000));
 
-                var list = Ui.Field<cListView>(app.Pane<DetailForm>(), "Detail_lv");
+                // Auto read: each tick reads the module again, so the tab follows outputs set
+                // behind its back.
                 var timer = (cTimer)Flow.Ctl(tab, "Auto_tmr");
                 timer.Checked = true;
                 Assert.Equal("Stop auto read", timer.Text);
-                int before = Ui.Field<List<ListViewItem>>(app.Pane<DetailForm>(), "ListViewItem_list").Count;
-                Ui.Wait(2500);
-                timer.Checked = false;
-                Assert.True(Ui.Field<List<ListViewItem>>(app.Pane<DetailForm>(), "ListViewItem_list").Count >= before);
-                Assert.NotNull(Flow.Detail(app, "::COM3|@01|>"));
+                try
+                {
+                    Kernel("SendCOM /COM:COM3 /Pro:DCON /Par:N81 /Bau:115200 /Cmd:@0109");
+                    Assert.True(Ui.Until(() => ((cCheckBox)Flow.Ctl(tab, "DO3_chk")).Checked && ((cCheckBox)Flow.Ctl(tab, "DO0_chk")).Checked));
+                    Kernel("SendCOM /COM:COM3 /Pro:DCON /Par:N81 /Bau:115200 /Cmd:@0100");
+                    Assert.True(Ui.Until(() => !((cCheckBox)Flow.Ctl(tab, "DO3_chk")).Checked));
+                }
+                finally
+                {
+                    timer.Checked = false;
+                }
             });
         }
 

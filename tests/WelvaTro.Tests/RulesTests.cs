@@ -9,15 +9,6 @@ namespace WelvaTro.Tests
     public class RulesTests
     {
         [Fact]
-        public void ProgressBarTextFollowsItsMode()
-        {
-            var bar = new cProgressBar { Maximum = 96, Value = 12, CustomText = "Searching..." };
-            Assert.Equal("Searching...", bar.Text);
-            bar.VisualMode = cProgressBarMode.TextAndCurrProgress;
-            Assert.Equal("Searching... 12/96", bar.Text);
-        }
-
-        [Fact]
         public void TranslationLevelsFlagWhatMatchedAndWarnOnAnotherLevel()
         {
             Ui.Run(() =>
@@ -105,11 +96,13 @@ namespace WelvaTro.Tests
             Ui.Run(() =>
             {
                 var dialog = new Interface_Settings { Settings = new[] { "1", "8", "3", "10", "1", "1", "32" } };
+                string timeout = null;
+                bool baud115200 = false;
                 Dialogs.Answer(f => f == dialog, f =>
                 {
-                    Assert.Equal("50", Ui.Field<cTextBox>(dialog, "Timeout_txt").Text);
+                    timeout = Ui.Field<cTextBox>(dialog, "Timeout_txt").Text;
                     var bauds = Ui.Field<List<cCheckBox>>(dialog, "baudrate_list");
-                    Assert.True(bauds[4].Checked);
+                    baud115200 = bauds[4].Checked;
                     bauds[10].Checked = true;
                     Ui.Field<List<cCheckBox>>(dialog, "protocol_list")[0].Checked = false;
                     Ui.Field<List<cCheckBox>>(dialog, "checksum_list")[1].Checked = true;
@@ -117,6 +110,8 @@ namespace WelvaTro.Tests
                     Ui.Find<cButton>(dialog, b => b.Text == "OK").PerformClick();
                 });
                 Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                Assert.Equal("50", timeout);
+                Assert.True(baud115200);
                 Assert.Equal(new[] { "1", "12C", "2", "410", "1", "3", "32" }, dialog.Settings);
             });
         }

@@ -41,16 +41,11 @@ namespace WelvaTro.Tests
             string shown = null;
             Ui.Run(() =>
             {
-                var answer = new System.Windows.Forms.Timer { Interval = 100 };
-                answer.Tick += (s, e) =>
+                Dialogs.Answer(f => f is cMessageBox, box =>
                 {
-                    var box = Application.OpenForms.OfType<cMessageBox>().FirstOrDefault();
-                    if (box == null) return;
-                    answer.Stop();
                     shown = Ui.Find<Label>(box, l => l.Text.Length > 5).Text;
                     box.Close();
-                };
-                answer.Start();
+                });
                 typeof(MainForm).Assembly.GetType("WelvaTro.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { args });
             });
             return shown;

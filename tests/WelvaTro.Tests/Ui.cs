@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -89,46 +88,6 @@ namespace WelvaTro.Tests
                 if (inner != null) return inner;
             }
             return null;
-        }
-    }
-
-    /// <summary>The kernel stand-in for the tests of one class that talk to it without MainForm.</summary>
-    public class KernelFixture : IDisposable
-    {
-        public KernelFixture()
-        {
-            Kernel.Start();
-            // The first answers of a new process may miss the client's one-second wait.
-            var client = new TCPClientNoBlock("127.0.0.1", 35770);
-            string reply = "";
-            for (int i = 0; i < 5 && !reply.StartsWith("!"); i++) client.SendData("gethostcominfo\n", ref reply);
-            client.Close();
-        }
-        public void Dispose() { Kernel.Stop(); }
-    }
-
-    static class Kernel
-    {
-        public static void Start()
-        {
-            Ui.Run(() => { });
-            Stop();
-            var p = Process.Start(new ProcessStartInfo("mono", "ScanKernel.exe") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            Assert.True(SpinWait.SpinUntil(Listening, 10000), "kernel stand-in did not start: " + (p.HasExited ? p.StandardError.ReadToEnd() : "running"));
-        }
-
-        public static void Stop()
-        {
-            if (!Listening()) return;
-            string reply = "";
-            new TCPClientNoBlock("127.0.0.1", 35770).SendData("exit\n", ref reply);
-            SpinWait.SpinUntil(() => !Listening(), 5000);
-        }
-
-        static bool Listening()
-        {
-            try { using (var c = new TcpClient("127.0.0.1", 35770)) return true; }
-            catch (SocketException) { return false; }
         }
     }
 }
