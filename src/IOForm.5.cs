@@ -311,8 +311,8 @@ namespace WelvaTro
                             // The callback runs only when ModuleClient delivers a response. Each
                             // loop pass declares its own output, ctrls, msgs, cmdname and
                             // cmdtemplate, so each callback hands its own command's values on.
-                            // painttimer is shared by every command in the list, so the response
-                            // handled last decides the final colour of the control.
+                            // painttimer is shared by every command in the list, and red from any
+                            // reply stays whatever the other replies bring.
                             ModuleClient.SendData(cmdname, nPriority, sendData, (string res) =>
                             {
                                 DisplayResponse(res, cmdname, output, ctrls, msgs, cmdtemplate, painttimer, inputpara);
@@ -383,7 +383,7 @@ namespace WelvaTro
         /// <summary>
         /// Follows SendRecvCmds, with these differences. The protocol is always "UDPSearch" and
         /// only Ethernet is used. "ControlX" and "ControlStr" sources are ignored. Text box values
-        /// are passed as typed. The parsed search response is added to the log.
+        /// are passed as typed. The search response is added to the log as it came.
         /// </summary>
         public void UDPSearch(List<JSON_Interpreter.CMDs> CMDs, Control CTR)
         {

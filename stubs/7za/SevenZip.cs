@@ -1,5 +1,5 @@
 // Stand-in for 7za.exe, the 7-Zip command-line archiver that the program runs to unpack a firmware
-// bundle. It hands its arguments on to Debian's 7za (package p7zip-full), with the program's
+// bundle. It hands its arguments on to the 7za on the PATH (Debian's p7zip-full), with the program's
 // Windows-style paths turned into this system's, and passes its output and exit code back.
 using System;
 using System.Diagnostics;
@@ -12,7 +12,7 @@ namespace SevenZip
         public static int Main(string[] args)
         {
             string arguments = string.Join(" ", args.Select(a => "\"" + a.Replace('\\', '/') + "\""));
-            ProcessStartInfo psi = new ProcessStartInfo("/usr/bin/7za", arguments) { UseShellExecute = false };
+            ProcessStartInfo psi = new ProcessStartInfo("7za", arguments) { UseShellExecute = false };
             using (Process p = Process.Start(psi))
             {
                 p.WaitForExit();

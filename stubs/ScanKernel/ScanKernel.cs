@@ -1,8 +1,8 @@
 // Stand-in for the kernel (ScanKernel.exe), the outside program that drives the real serial
 // ports, network cards and I/O modules. It is not part of the product: it simulates a small bus
 // read from ScanKernel.bus.json beside it and answers the program on 127.0.0.1:35770 in the forms
-// that src/TCPClientNoBlock.cs and its callers parse (shared/KERNEL.md). Every reply is computed
-// from the request and the simulated state.
+// that src/TCPClientNoBlock.cs and its callers parse. Every reply is computed from the request
+// and the simulated state.
 //
 // Simulated module:
 // - DCON: $AAM name, $AAF version (4 hex digits), @AA outputs and inputs (2 hex digits each),

@@ -231,6 +231,7 @@ namespace WelvaTro.Tests
             {
                 IOForm tab = Flow.Open(app, Dcon);
                 var list = (cListView)Flow.Ctl(tab, "Backup_lv");
+                Assert.False(list.Bounds.IntersectsWith(Flow.Ctl(tab, "Backup_flp").Bounds), "the list lies under its buttons");
                 Dialogs.ChooseFile(backup);
                 Flow.Click(Flow.Ctl(tab, "Load_btn"));
                 Assert.Equal("@{Address}09", list.Items[0].Text);
