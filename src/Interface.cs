@@ -195,6 +195,9 @@ namespace WelvaTro
                 {
                     node.Expand();
                 }
+                // DrawNode measures the rows' texts for the panels' column; Mono paints the tree
+                // only later unless asked to now.
+                InterfaceTreeView.Update();
                 {
                     UpdateControls_invoke(null, null);
                 }

@@ -82,6 +82,32 @@ namespace WelvaTro
 				}
 			};
 		}
+		/// <summary>
+		/// Mono measures a row or column that exactly fills the proposed size as overflowing and
+		/// wraps it, where its layout places it on one line: one pixel more keeps the two alike.
+		/// </summary>
+		public override Size GetPreferredSize(Size proposedSize)
+		{
+			return base.GetPreferredSize(new Size(proposedSize.Width > 0 ? proposedSize.Width + 1 : 0, proposedSize.Height > 0 ? proposedSize.Height + 1 : 0));
+		}
+		/// <summary>
+		/// A child docked to fill its column (or row) is stretched by Mono only to the other
+		/// children's size, even when it needs more; on Windows its own preferred size counts too.
+		/// </summary>
+		protected override void OnLayout(LayoutEventArgs levent)
+		{
+			base.OnLayout(levent);
+			bool column = FlowDirection == FlowDirection.TopDown || FlowDirection == FlowDirection.BottomUp;
+			foreach (Control child in Controls)
+			{
+				if (child.Dock == DockStyle.Fill && child.AutoSize)
+				{
+					Size preferred = child.GetPreferredSize(Size.Empty);
+					if (column && child.Width < preferred.Width) child.Width = preferred.Width;
+					if (!column && child.Height < preferred.Height) child.Height = preferred.Height;
+				}
+			}
+		}
 		protected override void OnFontChanged(EventArgs e)
 		{
 			base.OnFontChanged(e);

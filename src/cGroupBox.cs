@@ -80,6 +80,24 @@ namespace WelvaTro
 				}
 			};
 		}
+		/// <summary>
+		/// Sized around the preferred size of a child docked to fill it, as on Windows. Mono takes
+		/// that child's current bounds instead, which the docking has just taken from this box, and
+		/// counts the caption once more, so box and child grew at every layout. The child is
+		/// measured unconstrained: Mono's tables fill any width they are offered.
+		/// </summary>
+		public override Size GetPreferredSize(Size proposedSize)
+		{
+			Size frame = new Size(Padding.Horizontal, Font.Height + Padding.Vertical);
+			foreach (Control child in Controls)
+			{
+				if (child.Dock == DockStyle.Fill && child.AutoSize)
+				{
+					return child.GetPreferredSize(Size.Empty) + frame;
+				}
+			}
+			return base.GetPreferredSize(proposedSize);
+		}
 		protected override void OnFontChanged(EventArgs e)
 		{
 			base.OnFontChanged(e);

@@ -81,5 +81,18 @@ namespace WelvaTro
 				}
 			};
 		}
+		/// <summary>
+		/// An AutoSize table that is not docked takes its preferred size after each layout. On
+		/// Windows its parent does that; Mono's AutoSize form skips its children's layout while
+		/// the form is already larger than its contents.
+		/// </summary>
+		protected override void OnLayout(LayoutEventArgs levent)
+		{
+			base.OnLayout(levent);
+			if (AutoSize && Dock == DockStyle.None)
+			{
+				Size = GetPreferredSize(Size.Empty);
+			}
+		}
 	}
 }

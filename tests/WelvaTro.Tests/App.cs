@@ -14,6 +14,7 @@ namespace WelvaTro.Tests
     {
         public MainForm Main;
         public bool WelcomeShown;
+        public bool WelcomeButtonsInside;
         public string LanguageAfterWelcome;
         public bool FirstRunAfterWelcome;
 
@@ -25,6 +26,7 @@ namespace WelvaTro.Tests
                 Dialogs.Answer(f => true, welcome =>
                 {
                     WelcomeShown = true;
+                    WelcomeButtonsInside = welcome.Controls[0].Controls.Cast<Control>().All(p => p.Controls.OfType<cButton>().All(b => Ui.Inside(b, welcome)));
                     Ui.Find<cButton>(welcome, b => b.Parent.Controls.OfType<cLabel>().Any(l => l.Text == LanguageManager.DefaultMessages["_Welcome_"].ja)).PerformClick();
                 });
                 Main = new MainForm("");

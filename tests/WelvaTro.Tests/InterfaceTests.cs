@@ -46,6 +46,7 @@ namespace WelvaTro.Tests
                 Flow.Node(app, "COM3");
                 foreach (IOForm open in app.Dock.Contents.OfType<IOForm>().ToList()) open.Close();
                 var bar = Flow.Panel(app, "COM3").Controls.OfType<cProgressBar>().First();
+                Assert.True(app.Interface.ClientRectangle.Contains(Flow.Panel(app, "COM3").Bounds), "the search and settings buttons lie outside the Interface page");
                 try
                 {
                     // DCON only, addresses 1..200: the search finds the module at 1 first and

@@ -37,6 +37,7 @@ namespace WelvaTro.Tests
                 cButton send = Ui.Find<cButton>(pane, b => b.Name == "Send_btn");
                 cTextBox command = send.Parent.Controls.OfType<cTextBox>().First();
                 cListView log = Ui.Find<cListView>(pane, l => l.Name == "Log_lv");
+                Assert.All(new Control[] { send, log, Ui.Find<cButton>(pane, b => b.Text == "Apply") }, c => Assert.True(Ui.Inside(c, pane), c.Text + " lies outside the pane"));
                 command.Text = "$01M";
                 Flow.Click(send);
                 Assert.True(Ui.Until(() => log.Items.Count > 0));

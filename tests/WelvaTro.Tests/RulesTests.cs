@@ -97,12 +97,13 @@ namespace WelvaTro.Tests
             {
                 var dialog = new Interface_Settings { Settings = new[] { "1", "8", "3", "10", "1", "1", "32" } };
                 string timeout = null;
-                bool baud115200 = false;
+                bool baud115200 = false, fits = false;
                 Dialogs.Answer(f => f == dialog, f =>
                 {
                     timeout = Ui.Field<cTextBox>(dialog, "Timeout_txt").Text;
                     var bauds = Ui.Field<List<cCheckBox>>(dialog, "baudrate_list");
                     baud115200 = bauds[4].Checked;
+                    fits = Screen.PrimaryScreen.WorkingArea.Contains(dialog.Bounds) && Ui.Inside(Ui.Find<cButton>(dialog, b => b.Text == "OK"), dialog) && Ui.Inside(Ui.Find<cButton>(dialog, b => b.Text == "Cancel"), dialog);
                     bauds[10].Checked = true;
                     Ui.Field<List<cCheckBox>>(dialog, "protocol_list")[0].Checked = false;
                     Ui.Field<List<cCheckBox>>(dialog, "checksum_list")[1].Checked = true;
@@ -112,6 +113,7 @@ namespace WelvaTro.Tests
                 Assert.Equal(DialogResult.OK, dialog.ShowDialog());
                 Assert.Equal("50", timeout);
                 Assert.True(baud115200);
+                Assert.True(fits, "the dialog or its OK and Cancel lie off the screen");
                 Assert.Equal(new[] { "1", "12C", "2", "410", "1", "3", "32" }, dialog.Settings);
             });
         }

@@ -31,6 +31,7 @@ namespace WelvaTro.Tests
         public void FirstRunShowsTheWelcomeDialogOnce()
         {
             Assert.True(app.WelcomeShown);
+            Assert.True(app.WelcomeButtonsInside, "a language button lies outside the welcome dialog");
             Assert.Equal("日本語:ja", app.LanguageAfterWelcome);
             Assert.False(app.FirstRunAfterWelcome);
         }

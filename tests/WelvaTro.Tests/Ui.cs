@@ -79,6 +79,17 @@ namespace WelvaTro.Tests
             return m.Invoke(owner, args);
         }
 
+        /// <summary>
+        /// True when the control lies wholly within each of its parents up to top, whose scrolled
+        /// area counts: a user can see it and click it.
+        /// </summary>
+        public static bool Inside(Control control, Control top)
+        {
+            for (Control c = control; c != top; c = c.Parent)
+                if (!(c.Parent == top ? top.DisplayRectangle : c.Parent.ClientRectangle).Contains(c.Bounds)) return false;
+            return true;
+        }
+
         public static T Find<T>(Control root, Func<T, bool> match = null) where T : Control
         {
             foreach (Control c in root.Controls)
