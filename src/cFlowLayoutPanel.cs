@@ -91,20 +91,17 @@ namespace WelvaTro
 			return base.GetPreferredSize(new Size(proposedSize.Width > 0 ? proposedSize.Width + 1 : 0, proposedSize.Height > 0 ? proposedSize.Height + 1 : 0));
 		}
 		/// <summary>
-		/// A child docked to fill its column (or row) is stretched by Mono only to the other
-		/// children's size, even when it needs more; on Windows its own preferred size counts too.
+		/// A child docked to fill a top-down column is stretched by Mono only to the other
+		/// children's width, even when it needs more; on Windows its own preferred width counts too.
 		/// </summary>
 		protected override void OnLayout(LayoutEventArgs levent)
 		{
 			base.OnLayout(levent);
-			bool column = FlowDirection == FlowDirection.TopDown || FlowDirection == FlowDirection.BottomUp;
 			foreach (Control child in Controls)
 			{
-				if (child.Dock == DockStyle.Fill && child.AutoSize)
+				if (FlowDirection == FlowDirection.TopDown && child.Dock == DockStyle.Fill && child.AutoSize)
 				{
-					Size preferred = child.GetPreferredSize(Size.Empty);
-					if (column && child.Width < preferred.Width) child.Width = preferred.Width;
-					if (!column && child.Height < preferred.Height) child.Height = preferred.Height;
+					child.Width = Math.Max(child.Width, child.GetPreferredSize(Size.Empty).Width);
 				}
 			}
 		}

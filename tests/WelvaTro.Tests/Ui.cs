@@ -25,18 +25,22 @@ namespace WelvaTro.Tests
             // CodeBase, not Location: xunit runs a shadow copy of this assembly.
             Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(Ui).Assembly.CodeBase).LocalPath);
             // The UI thread must not touch this class's statics while this constructor runs.
+            // A display that cannot be opened fails every test at once instead of leaving them
+            // waiting for a UI thread that has ended.
             var ready = new ManualResetEvent(false);
             Control created = null;
+            Exception failed = null;
             var thread = new Thread(() =>
             {
-                created = new Control();
-                created.CreateControl();
+                try { created = new Control(); created.CreateControl(); }
+                catch (Exception e) { failed = e; }
                 ready.Set();
-                Application.Run();
+                if (failed == null) Application.Run();
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.WaitOne();
+            if (failed != null) ExceptionDispatchInfo.Capture(failed).Throw();
             marshal = created;
         }
 
