@@ -118,6 +118,17 @@ namespace WelvaTro
             }
         }
         /// <summary>
+        /// As on Windows, an AutoSize box is as wide as its widest value with the spin buttons and
+        /// as high as its text. Mono measures it by its inner text box and spin buttons instead,
+        /// which have no size yet, and shrinks it to a short line.
+        /// </summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            string format = (ThousandsSeparator ? "N" : "F") + DecimalPlaces;
+            int text = Math.Max(TextRenderer.MeasureText(Maximum.ToString(format), Font).Width, TextRenderer.MeasureText(Minimum.ToString(format), Font).Width);
+            return SizeFromClientSize(new Size(text + SystemInformation.VerticalScrollBarWidth, PreferredHeight));
+        }
+        /// <summary>
         /// Unlike the other controls, AutoSize is not re-applied here.
         /// </summary>
         protected override void OnFontChanged(EventArgs e)

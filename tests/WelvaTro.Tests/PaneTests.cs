@@ -148,12 +148,31 @@ namespace WelvaTro.Tests
                 DiaryManager.WriteLine("[Info]::written by the test");
                 Assert.True(Ui.Until(() => lines.Items.Cast<ListViewItem>().Any(i => Row(i).EndsWith("|[Info]|written by the test"))));
 
-                var limit = typeof(DiaryManager).GetField("MAX_File_Limit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
-                limit.SetValue(diary, 25u);
-                DiaryManager.SetDiaryMode();
-                limit.SetValue(diary, 0u);
+                // Settings as a user sets them: the file limit, the last number box, changed and
+                // confirmed, is read back from the kernel (the field cleared first, as if the
+                // program had started anew) and shown when the form opens again.
+                decimal[] shown = null;
+                bool fit = false;
+                Action<string, decimal> settings = (button, fileLimit) =>
+                {
+                    Dialogs.Answer(f => Ui.Find<cNumericUpDown>(f) != null, f =>
+                    {
+                        Func<Control, IEnumerable<Control>> all = null;
+                        all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+                        var boxes = all(f).OfType<cNumericUpDown>().ToList();
+                        shown = boxes.Select(b => b.Value).ToArray();
+                        fit = boxes.All(b => Ui.Inside(b, f) && b.Width >= TextRenderer.MeasureText(b.Text, b.Font).Width + SystemInformation.VerticalScrollBarWidth);
+                        boxes.Last().Value = fileLimit;
+                        Flow.Click(Ui.Find<cButton>(f, b => b.Text == button));
+                    });
+                    Flow.Click(Ui.Field<cButton>(diary, "Settings_btn"));
+                };
+                settings("Confirm", 25);
+                Assert.True(fit, "a number box lies outside the settings form or is too narrow for its value");
+                diary.MAX_File_Limit = 0;
                 DiaryManager.GetDiaryMode();
-                Assert.Equal(25u, (uint)limit.GetValue(diary));
+                settings("Cancel", 0);
+                Assert.Equal(new decimal[] { 1000, 1048576, 60, 25 }, shown);
                 Flow.Click(Ui.Field<cButton>(diary, "Exit_btn"));
                 Assert.False(diary.Visible);
             });
