@@ -147,8 +147,7 @@ namespace WelvaTro
                     ulong res;
 
                     // The result is ulong and negatives are reinterpreted as two's complement: -1
-                    // becomes 18446744073709551615. A first operand that is not an integer gives
-                    // 0.
+                    // becomes 18446744073709551615. An operand that is not an integer gives 0.
                     if (ulong.TryParse(val.ToString(), out res))
                     {
                         ulong tmp;
@@ -162,6 +161,10 @@ namespace WelvaTro
                             if (long.TryParse(obj.ToString(), out tmp2))
                             {
                                 args.Result = res | (ulong)tmp2;
+                            }
+                            else
+                            {
+                                args.Result = 0;
                             }
                         }
                     }
@@ -181,6 +184,10 @@ namespace WelvaTro
                                 if (long.TryParse(obj.ToString(), out tmp2))
                                 {
                                     args.Result = (ulong)(res2 | tmp2);
+                                }
+                                else
+                                {
+                                    args.Result = 0;
                                 }
                             }
                         }
@@ -465,16 +472,22 @@ namespace WelvaTro
         {
             int require_parameters = 0;
             {
-                // A throwaway copy in which each function returns the running total of arguments
-                // seen and never evaluates them, so only outermost calls count. f(a,b) yields 2.
+                // A throwaway copy in which each function adds its arguments to the count and
+                // never evaluates them, so only outermost calls count, and each parameter outside
+                // a call counts once. f(a,b) + c needs 3. Calls and parameters stand for 1 there.
                 Expression Checker = new Expression(EFormat);
                 Checker.EvaluateFunction += delegate(string name, FunctionArgs args)
                 {
                     require_parameters += args.Parameters.Length;
-                    args.Result = (int)require_parameters;
+                    args.Result = 1;
+                };
+                Checker.EvaluateParameter += delegate(string name, ParameterArgs args)
+                {
+                    require_parameters++;
+                    args.Result = 1;
                 };
                 require_parameters = 0;
-                require_parameters = int.Parse(Checker.Evaluate().ToString());
+                Checker.Evaluate();
             }
             
 			if(EXP.Parameters.Count < require_parameters) {

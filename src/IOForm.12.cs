@@ -108,14 +108,15 @@ namespace WelvaTro
                                         // ElementAt from throwing on short entries.
                                         if ((refer.Count > 0) && (refer.Keys.ElementAt(0) == "Refe"))
                                         {
+                                            decimal accumulated = 0;
                                             foreach (var param in _return.Result)
                                             {
-                                                // Matching is by substring. Every result key that
-                                                // occurs anywhere in the Refe text updates this
-                                                // control, including a key that is only part of a
+                                                // Matching is by whole word. Every result key that
+                                                // occurs as a name in the Refe text updates this
+                                                // control, but not a key that is only part of a
                                                 // longer name there. For a NumericUpDown, that feeds
                                                 // several bytes into one value.
-                                                if (refer["Refe"].ToString().Contains(param.Key))
+                                                if (System.Text.RegularExpressions.Regex.IsMatch(refer["Refe"].ToString(), @"\b" + System.Text.RegularExpressions.Regex.Escape(param.Key) + @"\b"))
                                                 {
                                                     if ((refer.Count > 1) && (refer.Keys.ElementAt(1) == "Current"))
                                                     {
@@ -199,17 +200,16 @@ namespace WelvaTro
                                                                             else
                                                                                 if ((_cnumericupdown = control as cNumericUpDown) != null)
                                                                             {
-                                                                                // Each matching result key shifts the value already
-                                                                                // in the control up one byte and adds the new value.
-                                                                                // Several keys therefore build one multi-byte
+                                                                                // Each matching result key shifts the value built so
+                                                                                // far from this reply up one byte and adds the new
+                                                                                // value. Several keys therefore build one multi-byte
                                                                                 // number, in the order the result yields them.
                                                                                 // Example: starting from 0, values 1 then 44 give 1,
-                                                                                // then 1 * 256 + 44 = 300. The control must hold 0
-                                                                                // before the first byte, or its old value becomes
-                                                                                // the high part.
-                                                                                Decimal _target = _cnumericupdown.Value;
+                                                                                // then 1 * 256 + 44 = 300.
+                                                                                Decimal _target = accumulated;
                                                                                 _target *= 256;
                                                                                 _target += Convert.ToInt16(param.Value.ToString(), 10);
+                                                                                accumulated = _target;
 
                                                                                 // A value outside Minimum..Maximum makes the Value
                                                                                 // setter throw ArgumentOutOfRangeException. The
@@ -352,9 +352,10 @@ namespace WelvaTro
                                                                         // Same byte accumulation as the Invoke path: old
                                                                         // value * 256 + new value, so 1 then 44 gives 300.
                                                                         // Keep both paths in step.
-                                                                        Decimal _target = _cnumericupdown.Value;
+                                                                        Decimal _target = accumulated;
                                                                         _target *= 256;
                                                                         _target += Convert.ToInt16(param.Value.ToString(), 10);
+                                                                        accumulated = _target;
 
                                                                         _cnumericupdown.Value = _target;
                                                                     }
@@ -518,6 +519,10 @@ namespace WelvaTro
                                                             {
 
                                                             }
+                                                            else if (control as cLabel != null)
+                                                            {
+                                                                ((cLabel)control).Text = txt;
+                                                            }
                                                             else if (control as cTextBox != null)
                                                             {
                                                                 ((cTextBox)control).Text = txt;
@@ -628,10 +633,10 @@ namespace WelvaTro
                                                                         {
                                                                             // With no decimal places, the result type decides
                                                                             // the narrowing: UInt64 to UInt32, Int64 to Int32,
-                                                                            // UInt32 to UInt16, Int32 to Int16. A value too
+                                                                            // UInt32 to UInt16; Int32 stays Int32. A value too
                                                                             // large for the narrower type throws
-                                                                            // OverflowException before the range check, e.g. an
-                                                                            // Int32 of 40000 for Int16. That exception is logged
+                                                                            // OverflowException before the range check, e.g. a
+                                                                            // UInt32 of 70000 for UInt16. That exception is logged
                                                                             // and the control keeps its value. Any other type,
                                                                             // such as a double, leaves the control unchanged. A
                                                                             // value that fits but lies outside Minimum..Maximum
@@ -666,7 +671,7 @@ namespace WelvaTro
                                                                             else
                                                                             if (_Obj is Int32)
                                                                             {
-                                                                                Int16 _Array = Convert.ToInt16(_Obj);
+                                                                                Int32 _Array = Convert.ToInt32(_Obj);
                                                                                 if (((Decimal)_Array <= _cnumericupdown.Maximum) && ((Decimal)_Array >= _cnumericupdown.Minimum))
                                                                                     _cnumericupdown.Value = _Array;
                                                                                 else
@@ -798,7 +803,7 @@ namespace WelvaTro
                                                                     else
                                                                     if (_Obj is Int32)
                                                                     {
-                                                                        Int16 _Array = Convert.ToInt16(_Obj);
+                                                                        Int32 _Array = Convert.ToInt32(_Obj);
                                                                         if (((Decimal)_Array <= _cnumericupdown.Maximum) && ((Decimal)_Array >= _cnumericupdown.Minimum))
                                                                             _cnumericupdown.Value = _Array;
                                                                         else

@@ -237,7 +237,10 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            ((cTypeCodeComboBoxItem)(combo.Items[i])).Text = item[pe].ToString();
+                                            if (item[pe] != null)
+                                            {
+                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Text = item[pe].ToString();
+                                            }
                                         }
                                         else
                                         {
@@ -339,7 +342,10 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            ((cTypeCodeComboBoxItem)(combo.Items[i])).Code = int.Parse(item[pe].ToString());
+                                            if (item[pe] != null)
+                                            {
+                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Code = int.Parse(item[pe].ToString());
+                                            }
                                         }
                                         else
                                         {
@@ -443,16 +449,19 @@ namespace WelvaTro
                                             // Only Min, Max and Unit are recognised as the last
                                             // segment. Unit is copied as text, and Min and Max are
                                             // parsed as float.
-                                            if(pe == "Min")
+                                            if (item[pe] != null)
                                             {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Physical.Min = float.Parse(item[pe].ToString());
-                                            } else if (pe == "Max")
-                                            {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Physical.Max = float.Parse(item[pe].ToString());
-                                            }
-                                            else if (pe == "Unit")
-                                            {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Physical.Unit = item[pe].ToString();
+                                                if(pe == "Min")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Physical.Min = float.Parse(item[pe].ToString());
+                                                } else if (pe == "Max")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Physical.Max = float.Parse(item[pe].ToString());
+                                                }
+                                                else if (pe == "Unit")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Physical.Unit = item[pe].ToString();
+                                                }
                                             }
                                         }
                                         else
@@ -613,13 +622,16 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            if (pe == "Min")
+                                            if (item[pe] != null)
                                             {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Engineering.Min = float.Parse(item[pe].ToString());
-                                            }
-                                            else if (pe == "Max")
-                                            {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Engineering.Max = float.Parse(item[pe].ToString());
+                                                if (pe == "Min")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Engineering.Min = float.Parse(item[pe].ToString());
+                                                }
+                                                else if (pe == "Max")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Engineering.Max = float.Parse(item[pe].ToString());
+                                                }
                                             }
                                         }
                                         else
@@ -747,13 +759,16 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            if (pe == "Min")
+                                            if (item[pe] != null)
                                             {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Percent.Min = float.Parse(item[pe].ToString());
-                                            }
-                                            else if (pe == "Max")
-                                            {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Percent.Max = float.Parse(item[pe].ToString());
+                                                if (pe == "Min")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Percent.Min = float.Parse(item[pe].ToString());
+                                                }
+                                                else if (pe == "Max")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Percent.Max = float.Parse(item[pe].ToString());
+                                                }
                                             }
                                         }
                                         else
@@ -882,13 +897,16 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            if (pe == "Min")
+                                            if (item[pe] != null)
                                             {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Hexadecimal.Min = float.Parse(item[pe].ToString());
-                                            }
-                                            else if (pe == "Max")
-                                            {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Hexadecimal.Max = float.Parse(item[pe].ToString());
+                                                if (pe == "Min")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Hexadecimal.Min = float.Parse(item[pe].ToString());
+                                                }
+                                                else if (pe == "Max")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Hexadecimal.Max = float.Parse(item[pe].ToString());
+                                                }
                                             }
                                         }
                                         else
@@ -1016,13 +1034,16 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            if (pe == "Min")
+                                            if (item[pe] != null)
                                             {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Ohm.Min = float.Parse(item[pe].ToString());
-                                            }
-                                            else if (pe == "Max")
-                                            {
-                                                ((cTypeCodeComboBoxItem)(combo.Items[i])).Ohm.Max = float.Parse(item[pe].ToString());
+                                                if (pe == "Min")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Ohm.Min = float.Parse(item[pe].ToString());
+                                                }
+                                                else if (pe == "Max")
+                                                {
+                                                    ((cTypeCodeComboBoxItem)(combo.Items[i])).Ohm.Max = float.Parse(item[pe].ToString());
+                                                }
                                             }
                                         }
                                         else
@@ -1151,7 +1172,10 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            ((cComboBoxItem)(combo.Items[i])).Text = item[pe].ToString();
+                                            if (item[pe] != null)
+                                            {
+                                                ((cComboBoxItem)(combo.Items[i])).Text = item[pe].ToString();
+                                            }
                                         }
                                         else
                                         {
@@ -1246,7 +1270,10 @@ namespace WelvaTro
                                     {
                                         if (combo.Items.Count > i)
                                         {
-                                            ((cComboBoxItem)(combo.Items[i])).Code = int.Parse(item[pe].ToString());
+                                            if (item[pe] != null)
+                                            {
+                                                ((cComboBoxItem)(combo.Items[i])).Code = int.Parse(item[pe].ToString());
+                                            }
                                         }
                                         else
                                         {

@@ -160,15 +160,18 @@ namespace WelvaTro
                                                     {
                                                         // Both streams are read to the end and the process
                                                         // is awaited, so extraction has finished before the
-                                                        // update command is sent. Errors only go to the
-                                                        // console; the update is still sent with whatever
-                                                        // was extracted.
+                                                        // update command is sent. On an error the folder is
+                                                        // removed, the file error is shown and nothing is
+                                                        // sent.
                                                         string result = proc.StandardOutput.ReadToEnd();
                                                         string stdErr = proc.StandardError.ReadToEnd();
                                                         proc.WaitForExit();
                                                         if (!string.IsNullOrEmpty(stdErr))
                                                         {
                                                             Console.WriteLine("Error: " + stdErr);
+                                                            Directory.Delete(targetpath, true);
+                                                            MessageForm.Write(LanguageManager.DefaultMessages["_Firmware_File_Error_"].GetString(), new Point(ParentForm.Location.X, ParentForm.Location.Y + ParentForm.Height));
+                                                            return;
                                                         }
                                                     }
                                                     // Both bars are created before sending, so every
@@ -319,16 +322,16 @@ namespace WelvaTro
                                                                     {
                                                                         // A zero count becomes maximum 100, so the bar never
                                                                         // has a zero range.
-                                                                        files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                        files_cpb.Value = int.Parse(fileidx);
+                                                                        files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                        files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                         files_cpb.CustomText = Rec;
                                                                         files_cpb.Refresh();
                                                                     })));
                                                                 }
                                                                 else
                                                                 {
-                                                                    files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                    files_cpb.Value = int.Parse(fileidx);
+                                                                    files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                    files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                     files_cpb.CustomText = Rec;
                                                                     files_cpb.Refresh();
                                                                 }
@@ -350,12 +353,20 @@ namespace WelvaTro
                                                                     {
                                                                         loading_pl.Controls.Remove(files_cpb);
                                                                         loading_pl.Controls.Remove(block_cpb);
+                                                                        files_cpb.TextFont.Dispose();
+                                                                        files_cpb.Dispose();
+                                                                        block_cpb.TextFont.Dispose();
+                                                                        block_cpb.Dispose();
                                                                     })));
                                                                 }
                                                                 else
                                                                 {
                                                                     loading_pl.Controls.Remove(files_cpb);
                                                                     loading_pl.Controls.Remove(block_cpb);
+                                                                    files_cpb.TextFont.Dispose();
+                                                                    files_cpb.Dispose();
+                                                                    block_cpb.TextFont.Dispose();
+                                                                    block_cpb.Dispose();
                                                                 }
                                                                 if (this.InvokeRequired)
                                                                 {
@@ -446,16 +457,16 @@ namespace WelvaTro
                                                                     {
                                                                         block_cpb.Invoke((System.Delegate)(new System.Action(() =>
                                                                         {
-                                                                            block_cpb.Maximum = int.Parse(blockcnt) == 0 ? 100 : int.Parse(blockcnt);
-                                                                            block_cpb.Value = int.Parse(blockidx);
+                                                                            block_cpb.Maximum = Convert.ToInt32(blockcnt, 16) == 0 ? 100 : Convert.ToInt32(blockcnt, 16);
+                                                                            block_cpb.Value = Convert.ToInt32(blockidx, 16);
                                                                             block_cpb.CustomText = Rec;
                                                                             block_cpb.Refresh();
                                                                         })));
                                                                     }
                                                                     else
                                                                     {
-                                                                        block_cpb.Maximum = int.Parse(blockcnt) == 0 ? 100 : int.Parse(blockcnt);
-                                                                        block_cpb.Value = int.Parse(blockidx);
+                                                                        block_cpb.Maximum = Convert.ToInt32(blockcnt, 16) == 0 ? 100 : Convert.ToInt32(blockcnt, 16);
+                                                                        block_cpb.Value = Convert.ToInt32(blockidx, 16);
                                                                         block_cpb.CustomText = Rec;
                                                                         block_cpb.Refresh();
                                                                     }
@@ -478,16 +489,16 @@ namespace WelvaTro
                                                                 {
                                                                     files_cpb.Invoke((System.Delegate)(new System.Action(() =>
                                                                     {
-                                                                        files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                        files_cpb.Value = int.Parse(fileidx);
+                                                                        files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                        files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                         files_cpb.CustomText = Rec;
                                                                         files_cpb.Refresh();
                                                                     })));
                                                                 }
                                                                 else
                                                                 {
-                                                                    files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                    files_cpb.Value = int.Parse(fileidx);
+                                                                    files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                    files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                     files_cpb.CustomText = Rec;
                                                                     files_cpb.Refresh();
                                                                 }
@@ -655,16 +666,16 @@ namespace WelvaTro
                                                                     {
                                                                         files_cpb.Invoke((System.Delegate)(new System.Action(() =>
                                                                         {
-                                                                            files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                            files_cpb.Value = int.Parse(fileidx);
+                                                                            files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                            files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                             files_cpb.CustomText = Rec;
                                                                             files_cpb.Refresh();
                                                                         })));
                                                                     }
                                                                     else
                                                                     {
-                                                                        files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                        files_cpb.Value = int.Parse(fileidx);
+                                                                        files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                        files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                         files_cpb.CustomText = Rec;
                                                                         files_cpb.Refresh();
                                                                     }
@@ -681,12 +692,20 @@ namespace WelvaTro
                                                                         {
                                                                             loading_pl.Controls.Remove(files_cpb);
                                                                             loading_pl.Controls.Remove(block_cpb);
+                                                                            files_cpb.TextFont.Dispose();
+                                                                            files_cpb.Dispose();
+                                                                            block_cpb.TextFont.Dispose();
+                                                                            block_cpb.Dispose();
                                                                         })));
                                                                     }
                                                                     else
                                                                     {
                                                                         loading_pl.Controls.Remove(files_cpb);
                                                                         loading_pl.Controls.Remove(block_cpb);
+                                                                        files_cpb.TextFont.Dispose();
+                                                                        files_cpb.Dispose();
+                                                                        block_cpb.TextFont.Dispose();
+                                                                        block_cpb.Dispose();
                                                                     }
                                                                     if (this.InvokeRequired)
                                                                     {
@@ -755,16 +774,16 @@ namespace WelvaTro
                                                                         {
                                                                             block_cpb.Invoke((System.Delegate)(new System.Action(() =>
                                                                             {
-                                                                                block_cpb.Maximum = int.Parse(blockcnt) == 0 ? 100 : int.Parse(blockcnt);
-                                                                                block_cpb.Value = int.Parse(blockidx);
+                                                                                block_cpb.Maximum = Convert.ToInt32(blockcnt, 16) == 0 ? 100 : Convert.ToInt32(blockcnt, 16);
+                                                                                block_cpb.Value = Convert.ToInt32(blockidx, 16);
                                                                                 block_cpb.CustomText = Rec;
                                                                                 block_cpb.Refresh();
                                                                             })));
                                                                         }
                                                                         else
                                                                         {
-                                                                            block_cpb.Maximum = int.Parse(blockcnt) == 0 ? 100 : int.Parse(blockcnt);
-                                                                            block_cpb.Value = int.Parse(blockidx);
+                                                                            block_cpb.Maximum = Convert.ToInt32(blockcnt, 16) == 0 ? 100 : Convert.ToInt32(blockcnt, 16);
+                                                                            block_cpb.Value = Convert.ToInt32(blockidx, 16);
                                                                             block_cpb.CustomText = Rec;
                                                                             block_cpb.Refresh();
                                                                         }
@@ -785,16 +804,16 @@ namespace WelvaTro
                                                                     {
                                                                         files_cpb.Invoke((System.Delegate)(new System.Action(() =>
                                                                         {
-                                                                            files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                            files_cpb.Value = int.Parse(fileidx);
+                                                                            files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                            files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                             files_cpb.CustomText = Rec;
                                                                             files_cpb.Refresh();
                                                                         })));
                                                                     }
                                                                     else
                                                                     {
-                                                                        files_cpb.Maximum = int.Parse(filecnt) == 0 ? 100 : int.Parse(filecnt);
-                                                                        files_cpb.Value = int.Parse(fileidx);
+                                                                        files_cpb.Maximum = Convert.ToInt32(filecnt, 16) == 0 ? 100 : Convert.ToInt32(filecnt, 16);
+                                                                        files_cpb.Value = Convert.ToInt32(fileidx, 16);
                                                                         files_cpb.CustomText = Rec;
                                                                         files_cpb.Refresh();
                                                                     }

@@ -124,6 +124,10 @@ namespace WelvaTro
                                 load_cpb.Value = t;
                             }));
                         }
+                        else
+                        {
+                            load_cpb.Value = t;
+                        }
                     }
                 }
                 else
@@ -206,13 +210,18 @@ namespace WelvaTro
                                                 if (_Controls[_control] is cTextBox)
                                                 {
                                                     // The text box is read as a decimal number before
-                                                    // the hex conversion, so "12" is sent as "0C".
-                                                    inputpara[p["Para"].ToString()] = int.Parse((_Controls[_control] as cTextBox).Text).ToString("X2");
+                                                    // the hex conversion, so "12" is sent as "0C". Text
+                                                    // that is no number sets no parameter, and the
+                                                    // command is not built.
+                                                    if (int.TryParse((_Controls[_control] as cTextBox).Text, out int number))
+                                                    {
+                                                        inputpara[p["Para"].ToString()] = number.ToString("X2");
+                                                    }
                                                 }
 
                                                 if (_Controls[_control] is cNumericUpDown)
                                                 {
-                                                    inputpara[p["Para"].ToString()] = (_Controls[_control] as cNumericUpDown).Value.ToString("X2");
+                                                    inputpara[p["Para"].ToString()] = ((int)(_Controls[_control] as cNumericUpDown).Value).ToString("X2");
                                                 }
                                             }
                                             else if (p.ElementAt(1).Key == "Input")
@@ -259,6 +268,8 @@ namespace WelvaTro
                 }
                 else
                 {
+                    // No command to wait for: the next tick takes the loading panel down.
+                    load_cpb.Maximum = 0;
                     Is_Loading_Finish = true;
                     Is_Event_Enable = true;
                 }
@@ -298,12 +309,15 @@ namespace WelvaTro
 
                                                 if (_Controls[_control] is cTextBox)
                                                 {
-                                                    inputpara[p["Para"].ToString()] = int.Parse((_Controls[_control] as cTextBox).Text).ToString("X2");
+                                                    if (int.TryParse((_Controls[_control] as cTextBox).Text, out int number))
+                                                    {
+                                                        inputpara[p["Para"].ToString()] = number.ToString("X2");
+                                                    }
                                                 }
 
                                                 if (_Controls[_control] is cNumericUpDown)
                                                 {
-                                                    inputpara[p["Para"].ToString()] = (_Controls[_control] as cNumericUpDown).Value.ToString("X2");
+                                                    inputpara[p["Para"].ToString()] = ((int)(_Controls[_control] as cNumericUpDown).Value).ToString("X2");
                                                 }
                                             }
                                             else if (p.ElementAt(1).Key == "Input")
@@ -315,7 +329,7 @@ namespace WelvaTro
                                 }
                             }
                             string returnMessage = Module_json.Info.Command.BuildCommand(cConfig["Protocol"].ToString(), c.Name, inputpara);
-                            if (!string.IsNullOrEmpty(returnMessage))
+                            if (!string.IsNullOrEmpty(returnMessage) && !validinit.Keys.Contains(returnMessage))
                                 validinit.Add(returnMessage, c);
                         }
                     }
@@ -328,7 +342,7 @@ namespace WelvaTro
                 if (validinit.Count != 0)
                 {
                     // Commands are sent only when Is_SameSubnet is true. Otherwise loading is
-                    // marked finished and nothing is sent.
+                    // marked finished, nothing is sent and the next tick takes the panel down.
                     if (Is_SameSubnet)
                     {
                         load_cpb.Maximum = validinit.Count;
@@ -345,12 +359,14 @@ namespace WelvaTro
                     }
                     else
                     {
+                        load_cpb.Maximum = 0;
                         Is_Loading_Finish = true;
                         Is_Event_Enable = true;
                     }
                 }
                 else
                 {
+                    load_cpb.Maximum = 0;
                     Is_Loading_Finish = true;
                     Is_Event_Enable = true;
                 }

@@ -136,12 +136,13 @@ namespace WelvaTro
                                 // key is Event_Disable matches none of the branches below.
                                 if (refer.Count > 0 && refer.Keys.ElementAt(0) == "Refe")
                                 {
+                                    decimal accumulated = 0;
                                     foreach (KeyValuePair<string, object> param in _return.Result)
                                     {
-                                        // This is a substring test, so one Refe text can match
+                                        // Keys match as whole words, so one Refe text can name
                                         // several result keys. For example "DI10:bit[2]" matches
-                                        // both "DI1" and "DI10". Each match is applied in turn.
-                                        if (refer["Refe"].ToString().Contains(param.Key))
+                                        // "DI10" but not "DI1". Each match is applied in turn.
+                                        if (System.Text.RegularExpressions.Regex.IsMatch(refer["Refe"].ToString(), @"\b" + System.Text.RegularExpressions.Regex.Escape(param.Key) + @"\b"))
                                         {
                                             if (refer.Count > 1 && refer.Keys.ElementAt(1) == "Current")
                                             {
@@ -190,15 +191,16 @@ namespace WelvaTro
                                                                     else if (control as cNumericUpDown is { } updown)
                                                                     {
                                                                         DebugForm.WriteLine("SENDRECV Refe Control 0");
-                                                                        // Each match shifts the current value up one byte
+                                                                        // Each match shifts the value built so far up one byte
                                                                         // and adds the decimal response value. For example
-                                                                        // current 18 and value "52" gives 18*256+52 = 4660.
-                                                                        // The starting point is whatever the control already
-                                                                        // holds. A result outside Minimum..Maximum makes the
-                                                                        // setter throw, which the catch below logs.
-                                                                        decimal value = updown.Value;
+                                                                        // values "18" then "52" give 18*256+52 = 4660.
+                                                                        // Each reply starts from 0. A result outside
+                                                                        // Minimum..Maximum makes the setter throw, which the
+                                                                        // catch below logs.
+                                                                        decimal value = accumulated;
                                                                         value = value * 256;
                                                                         value = value + (decimal)Convert.ToInt16(param.Value.ToString(), 10);
+                                                                        accumulated = value;
                                                                         updown.Value = value;
                                                                     }
                                                                     else if (control as cCheckBox is { } checkbox)
@@ -309,11 +311,12 @@ namespace WelvaTro
                                                             {
                                                                 DebugForm.WriteLine("SENDRECV Refe Control 1");
                                                                 // Same byte-wise build-up as the UI-thread path.
-                                                                // Current 18 and value "52" gives 4660. An
+                                                                // Values "18" then "52" give 4660. An
                                                                 // out-of-range result throws and is logged below.
-                                                                decimal value = updown.Value;
+                                                                decimal value = accumulated;
                                                                 value = value * 256;
                                                                 value = value + (decimal)Convert.ToInt16(param.Value.ToString(), 10);
+                                                                accumulated = value;
                                                                 updown.Value = value;
                                                             }
                                                             else if (control as cCheckBox is { } checkbox)
@@ -381,7 +384,15 @@ namespace WelvaTro
                                                 }
                                             }
 
-                                            control.Text = join_string;
+                                            // A reply handled off the UI thread writes the control through Invoke.
+                                            if (control.InvokeRequired)
+                                            {
+                                                control.Invoke((Action)(() => control.Text = join_string));
+                                            }
+                                            else
+                                            {
+                                                control.Text = join_string;
+                                            }
                                         }
                                     }
                                 }
@@ -576,7 +587,10 @@ namespace WelvaTro
                                                         Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                         expression_Function.SetParametersfromData(_return.Result);
                                                         expression_Function.SetParametersfromControls(xs._Controls);
-                                                        textbox.Text = expression_Function.ReturnString();
+                                                        if (expression_Function.Is_Valid())
+                                                        {
+                                                            textbox.Text = expression_Function.ReturnString();
+                                                        }
                                                     }
                                                     else if (control as cNumericUpDown is { } updown)
                                                     {
@@ -856,7 +870,7 @@ namespace WelvaTro
                                                 {
                                                     if (control as cComboBox is { } combobox)
                                                     {
-                                                        int targetCode = Convert.ToInt32(inputpara[refer["Para"].ToString()].ToString(), 10);
+                                                        int targetCode = Convert.ToInt32(inputpara[refer["Para"].ToString()].ToString(), 16);
                                                         var findItem = combobox.Items.OfType<cComboBoxItem>().FirstOrDefault(citem => citem.Code == targetCode);
                                                         if (findItem != null)
                                                         {

@@ -125,13 +125,14 @@ namespace WelvaTro
                                 if (refer.Count > 0 && refer.Keys.ElementAt(0) == "Refe")
                                 {
                                     // refer: Tree node name that holds a command response value
+                                    decimal accumulated = 0;
                                     foreach (KeyValuePair<string, object> param in result.Result)
                                     {
-                                        // This is a substring test, not an exact key match. A Refe
-                                        // of "Data:bit[3]" matches the parameter "Data". Every
-                                        // parameter whose key occurs in the text is applied in
-                                        // turn, so the last one applied wins.
-                                        if (refer["Refe"].ToString().Contains(param.Key))
+                                        // Keys match as whole words of the text. A Refe of
+                                        // "Data:bit[3]" matches the parameter "Data" but not "Dat".
+                                        // Every parameter whose key occurs in the text is applied
+                                        // in turn, so the last one applied wins.
+                                        if (System.Text.RegularExpressions.Regex.IsMatch(refer["Refe"].ToString(), @"\b" + System.Text.RegularExpressions.Regex.Escape(param.Key) + @"\b"))
                                         {
                                             // The first key of an entry picks the kind of
                                             // reference and the second key picks the target, so
@@ -183,16 +184,17 @@ namespace WelvaTro
                                                                     else if (control as cNumericUpDown != null)
                                                                     {
                                                                         DebugForm.WriteLine("SENDRECV Refe Control 0");
-                                                                        decimal resultValue = (control as cNumericUpDown).Value;
+                                                                        decimal resultValue = accumulated;
                                                                         resultValue *= 256;
-                                                                        // The current value is shifted up one byte before
-                                                                        // the new value is added, so matching parameters
-                                                                        // combine high byte first. A value of 1 followed by
-                                                                        // "2" gives 1 * 256 + 2 = 258. The result builds on
-                                                                        // what the control already held. A sum outside
-                                                                        // Minimum..Maximum makes the Value setter throw, and
-                                                                        // the catch below only logs it.
+                                                                        // The value built so far is shifted up one byte
+                                                                        // before the new value is added, so matching
+                                                                        // parameters combine high byte first. A value of 1
+                                                                        // followed by "2" gives 1 * 256 + 2 = 258. Each reply
+                                                                        // starts from 0. A sum outside Minimum..Maximum makes
+                                                                        // the Value setter throw, and the catch below only
+                                                                        // logs it.
                                                                         resultValue += (decimal)Convert.ToInt16(param.Value.ToString(), 10);
+                                                                        accumulated = resultValue;
 
                                                                         (control as cNumericUpDown).Value = resultValue;
                                                                     }
@@ -300,12 +302,13 @@ namespace WelvaTro
                                                             else if (control as cNumericUpDown != null)
                                                             {
                                                                 DebugForm.WriteLine("SENDRECV Refe Control 3");
-                                                                decimal resultValue = (control as cNumericUpDown).Value;
+                                                                decimal resultValue = accumulated;
                                                                 resultValue *= 256;
                                                                 // Same byte-append rule as on the invoked path:
-                                                                // current value * 256 plus the decimal reply value,
+                                                                // value so far * 256 plus the decimal reply value,
                                                                 // so 3 followed by "4" gives 772.
                                                                 resultValue += (decimal)Convert.ToInt16(param.Value.ToString(), 10);
+                                                                accumulated = resultValue;
 
                                                                 (control as cNumericUpDown).Value = resultValue;
                                                             }
@@ -331,6 +334,21 @@ namespace WelvaTro
                                                                         {
                                                                             (control as cCheckBox).Checked = false;
                                                                         }
+                                                                    }
+                                                                }
+                                                            }
+                                                            else if (control as cPictureBox != null)
+                                                            {
+                                                                // The same bit test as on the invoked path, for
+                                                                // values of up to 8 characters.
+                                                                if (refer["Refe"].ToString().Contains(":"))
+                                                                {
+                                                                    string mode = refer["Refe"].ToString().Split(':')[1];
+                                                                    if (mode.Contains("bit") && param.Value.ToString().Length <= 8)
+                                                                    {
+                                                                        string[] wkstr = mode.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                        Int16 bitpos = Convert.ToInt16(wkstr[1]);
+                                                                        (control as cPictureBox).Status = ((Convert.ToInt32(param.Value.ToString()) >> bitpos) & 1) > 0;
                                                                     }
                                                                 }
                                                             }
@@ -367,7 +385,15 @@ namespace WelvaTro
                                                     mergedata += data.ToString();
                                                 }
                                             }
-                                            control.Text = mergedata;
+                                            // A reply handled off the UI thread writes the control through Invoke.
+                                            if (control.InvokeRequired)
+                                            {
+                                                control.Invoke((Action)(() => control.Text = mergedata));
+                                            }
+                                            else
+                                            {
+                                                control.Text = mergedata;
+                                            }
                                         }
                                     }
                                 }
@@ -441,7 +467,7 @@ namespace WelvaTro
                                                                     object num = function.ReturnObject();
                                                                     // Integer results are narrowed by their runtime
                                                                     // type: ulong to uint, long to int, uint to ushort,
-                                                                    // and int to Int16. A result too large for the
+                                                                    // and int stays int. A result too large for the
                                                                     // narrower type throws OverflowException, which the
                                                                     // catch logs, and the value stays unchanged. A
                                                                     // result of any other type also leaves the control
@@ -484,7 +510,7 @@ namespace WelvaTro
                                                                     }
                                                                     else if (num is int)
                                                                     {
-                                                                        Int16 snum = Convert.ToInt16(num);
+                                                                        int snum = Convert.ToInt32(num);
                                                                         if (snum <= (control as cNumericUpDown).Maximum && snum >= (control as cNumericUpDown).Minimum)
                                                                         {
                                                                             (control as cNumericUpDown).Value = snum;
@@ -538,7 +564,10 @@ namespace WelvaTro
                                                         Expression_Function function = new Expression_Function(refer["Refef"].ToString());
                                                         function.SetParametersfromData(result.Result);
                                                         function.SetParametersfromControls(this._Controls);
-                                                        (control as cTextBox).Text = function.ReturnString();
+                                                        if (function.Is_Valid() == true)
+                                                        {
+                                                            (control as cTextBox).Text = function.ReturnString();
+                                                        }
                                                     }
                                                     else if (control as cNumericUpDown != null)
                                                     {
@@ -566,7 +595,7 @@ namespace WelvaTro
                                                         {
                                                             object num = function.ReturnObject();
                                                             // ulong goes to uint, long to int, uint to ushort
-                                                            // and int to Int16. Overflow is only logged, and
+                                                            // and int stays int. Overflow is only logged, and
                                                             // other types are ignored.
                                                             if (num is ulong)
                                                             {
@@ -606,7 +635,7 @@ namespace WelvaTro
                                                             }
                                                             else if (num is int)
                                                             {
-                                                                Int16 snum = Convert.ToInt16(num);
+                                                                int snum = Convert.ToInt32(num);
                                                                 if (snum <= (control as cNumericUpDown).Maximum && snum >= (control as cNumericUpDown).Minimum)
                                                                 {
                                                                     (control as cNumericUpDown).Value = snum;

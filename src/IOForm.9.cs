@@ -108,14 +108,16 @@ namespace WelvaTro
                                 // have been added in that order.
                                 if (refer.Count > 0 && refer.Keys.ElementAt(0) == "Refe")
                                 {
+                                    // A numeric box builds its number from this reply's values
+                                    // alone.
+                                    decimal accumulated = 0;
                                     foreach (var param in _return.Result)
                                     {
-                                        // Keys match by substring, not equality. Every result key
-                                        // found anywhere in the Refe text applies, which lets
-                                        // "Key:bit[n]" match the key "Key". A key that is part of
-                                        // a longer name, such as "Reg1" inside "Reg10", also
-                                        // matches.
-                                        if (refer["Refe"].ToString().Contains(param.Key))
+                                        // Keys match as whole words of the Refe text, which lets
+                                        // "Key:bit[n]" match the key "Key". A key that is only part
+                                        // of a longer name, such as "Reg1" inside "Reg10", does not
+                                        // match.
+                                        if (System.Text.RegularExpressions.Regex.IsMatch(refer["Refe"].ToString(), @"\b" + System.Text.RegularExpressions.Regex.Escape(param.Key) + @"\b"))
                                         {
                                             if (refer.Count > 1 && refer.Keys.ElementAt(1) == "Current")
                                             {
@@ -167,19 +169,20 @@ namespace WelvaTro
                                                                         }
                                                                         else if (control as cNumericUpDown != null)
                                                                         {
-                                                                            decimal temp = (control as cNumericUpDown).Value;
-                                                                            // The box's current value is multiplied by 256
+                                                                            decimal temp = accumulated;
+                                                                            // The value built so far is multiplied by 256
                                                                             // before the new value is added, so several result
                                                                             // keys matched by one Refe build up a single number
                                                                             // in the order _return.Result yields them. Example:
-                                                                            // box at 18, value "52" gives 18*256+52 = 4660. The
-                                                                            // start is whatever the box held before this reply,
-                                                                            // and the value is read as a decimal Int16. A total
+                                                                            // values "18" then "52" give 18*256+52 = 4660. The
+                                                                            // start is 0 for each reply, and the value is read
+                                                                            // as a decimal Int16. A total
                                                                             // outside Minimum..Maximum makes the Value setter
                                                                             // throw ArgumentOutOfRangeException; the catch below
                                                                             // logs it and the box keeps its old value.
                                                                             temp *= 256;
                                                                             temp += Convert.ToInt16(param.Value.ToString(), 10);
+                                                                            accumulated = temp;
                                                                             (control as cNumericUpDown).Value = temp;
                                                                         }
                                                                         else if (control as cCheckBox != null)
@@ -273,9 +276,10 @@ namespace WelvaTro
                                                                 }
                                                                 else if (control as cNumericUpDown != null)
                                                                 {
-                                                                    decimal temp = (control as cNumericUpDown).Value;
+                                                                    decimal temp = accumulated;
                                                                     temp *= 256;
                                                                     temp += Convert.ToInt16(param.Value.ToString(), 10);
+                                                                    accumulated = temp;
                                                                     (control as cNumericUpDown).Value = temp;
                                                                 }
                                                                 else if (control as cCheckBox != null)
@@ -297,6 +301,20 @@ namespace WelvaTro
                                                                             {
                                                                                 (control as cCheckBox).Checked = false;
                                                                             }
+                                                                        }
+                                                                    }
+                                                                }
+                                                                else if (control as cPictureBox != null)
+                                                                {
+                                                                    if (refer["Refe"].ToString().Contains(":"))
+                                                                    {
+                                                                        string forname = refer["Refe"].ToString().Split(':')[1];
+                                                                        if (forname.Contains("bit"))
+                                                                        {
+                                                                            string[] parsearr = forname.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                            Int16 forbit = Convert.ToInt16(parsearr[1]);
+                                                                            Int16 temp = Convert.ToInt16(param.Value.ToString());
+                                                                            (control as cPictureBox).Status = ((temp >> forbit) & 1) > 0;
                                                                         }
                                                                     }
                                                                 }
@@ -335,7 +353,15 @@ namespace WelvaTro
                                                     value += _obj.ToString();
                                                 }
                                             }
-                                            control.Text = value;
+                                            // A reply handled off the UI thread writes the control through Invoke.
+                                            if (control.InvokeRequired)
+                                            {
+                                                control.Invoke((Action)(() => control.Text = value));
+                                            }
+                                            else
+                                            {
+                                                control.Text = value;
+                                            }
                                         }
                                     }
                                 }
@@ -403,8 +429,8 @@ namespace WelvaTro
                                                                     {
                                                                         Object obj = expression.ReturnObject();
                                                                         // Integer results are narrowed by their type: UInt64
-                                                                        // to uint, Int64 to int, UInt32 to ushort, Int32 to
-                                                                        // short. A value too big for the narrower type
+                                                                        // to uint, Int64 to int, UInt32 to ushort; Int32
+                                                                        // stays int. A value too big for the narrower type
                                                                         // throws OverflowException, which the catch logs. A
                                                                         // result of any other type leaves the box unchanged.
                                                                         // Out-of-range values write Minimum instead of
@@ -447,7 +473,7 @@ namespace WelvaTro
                                                                         }
                                                                         else if (obj is Int32)
                                                                         {
-                                                                            short ld = Convert.ToInt16(obj);
+                                                                            int ld = Convert.ToInt32(obj);
                                                                             if ((decimal)ld <= (control as cNumericUpDown).Maximum && (decimal)ld >= (control as cNumericUpDown).Minimum)
                                                                             {
                                                                                 (control as cNumericUpDown).Value = ld;
@@ -501,7 +527,10 @@ namespace WelvaTro
                                                             Expression_Function expression = new Expression_Function(refer["Refef"].ToString());
                                                             expression.SetParametersfromData(_return.Result);
                                                             expression.SetParametersfromControls(_Controls);
-                                                            (control as cTextBox).Text = expression.ReturnFloat();
+                                                            if (expression.Is_Valid() == true)
+                                                            {
+                                                                (control as cTextBox).Text = expression.ReturnFloat();
+                                                            }
                                                         }
                                                         else if (control as cNumericUpDown != null)
                                                         {
@@ -562,7 +591,7 @@ namespace WelvaTro
                                                                 }
                                                                 else if (obj is Int32)
                                                                 {
-                                                                    short ld = Convert.ToInt16(obj);
+                                                                    int ld = Convert.ToInt32(obj);
                                                                     if ((decimal)ld <= (control as cNumericUpDown).Maximum && (decimal)ld >= (control as cNumericUpDown).Minimum)
                                                                     {
                                                                         (control as cNumericUpDown).Value = ld;

@@ -255,7 +255,7 @@ namespace WelvaTro
                 foreach (JSON_Interpreter.ControlInfo _ctrl in Module_json.Info.UI.Controls)
                 {
                     Control ctrl;
-                    if (_Controls.TryGetValue(_ctrl.Name, out ctrl))
+                    if (!String.IsNullOrEmpty(_ctrl.Name) && _Controls.TryGetValue(_ctrl.Name, out ctrl))
                     {
                         if (ctrl != null)
                         {
@@ -266,9 +266,9 @@ namespace WelvaTro
                             else
                             {
                                 Control p;
-                                // If the parent name is not registered, the control keeps whatever
-                                // parent it got when it was created.
-                                if (_Controls.TryGetValue(_ctrl.Parent, out p))
+                                // If the parent name is missing or not registered, the control keeps
+                                // whatever parent it got when it was created.
+                                if (_ctrl.Parent != null && _Controls.TryGetValue(_ctrl.Parent, out p))
                                 {
                                     ctrl.Parent = p;
                                 }

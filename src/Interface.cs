@@ -286,12 +286,13 @@ namespace WelvaTro
                             // cannot be opened until it finishes.
                             if (((cTreeNode)((cTreeView)sender).SelectedNode.Parent).Enabled == true)
                             {
-                                // The position of the first name contained in the parent's text is
-                                // used as the index into InterfaceClients.
+                                // The position of the name that the parent's text holds whole (an
+                                // Ethernet card) or before its first ':' (a COM port) is used as the
+                                // index into InterfaceClients.
                                 int count = 0;
                                 foreach (string name in Interface_Name_List)
                                 {
-                                    if (((cTreeNode)((cTreeView)sender).SelectedNode.Parent).Text.Contains(name) == true)
+                                    if (((cTreeNode)((cTreeView)sender).SelectedNode.Parent).Text == name || ((cTreeNode)((cTreeView)sender).SelectedNode.Parent).Text.Split(':')[0] == name)
                                     {
                                         break;
                                     }
@@ -344,6 +345,9 @@ namespace WelvaTro
             this.InterfaceTreeView.DrawNode += (sender, e) =>
             {
                 cTreeNode Node = (cTreeNode)e.Node;
+                // One small font and one text brush for this paint, released when it ends.
+                using Font SmallFont = new Font("微軟正黑體", InterfaceTreeView.Font.Size - 2.0f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(136)));
+                using SolidBrush ForeBrush = new SolidBrush(InterfaceTreeView.ForeColor);
                 if (!Node.Enabled)
                 {
                     // Disabled nodes are shaded, inset 1 px on the left and 5 px narrower than the
@@ -360,13 +364,13 @@ namespace WelvaTro
                         string SendSourceText = Node.Text.Substring(0, Node.Text.IndexOf('['));
                         string Source_Header2Text = Node.Text.Substring(Node.Text.IndexOf('['));
                         SizeF SendSourceSize = e.Graphics.MeasureString(SendSourceText, InterfaceTreeView.Font);
-                        SizeF SourceSize = e.Graphics.MeasureString(Source_Header2Text, new Font("微軟正黑體", InterfaceTreeView.Font.Size - 2.0f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(136))));
+                        SizeF SourceSize = e.Graphics.MeasureString(Source_Header2Text, SmallFont);
                         PointF CommunicationType_Location = new PointF(e.Bounds.Left + SendSourceSize.Width, e.Bounds.Bottom - SourceSize.Height);
 
                         if (Node.IsVisible)
                         {
-                            e.Graphics.DrawString(SendSourceText, InterfaceTreeView.Font, new SolidBrush(InterfaceTreeView.ForeColor), e.Bounds.Location);
-                            e.Graphics.DrawString(Source_Header2Text, new Font("微軟正黑體", InterfaceTreeView.Font.Size - 2.0f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(136))), Brushes.Gray, CommunicationType_Location);
+                            e.Graphics.DrawString(SendSourceText, InterfaceTreeView.Font, ForeBrush, e.Bounds.Location);
+                            e.Graphics.DrawString(Source_Header2Text, SmallFont, Brushes.Gray, CommunicationType_Location);
                         }
                     }
                     else if (Node.Level == 1)
@@ -374,12 +378,12 @@ namespace WelvaTro
                         string SendSourceText = Node.Text.Substring(0, Node.Text.IndexOf('['));
                         string CommunicationText = Node.Text.Substring(Node.Text.IndexOf('['));
                         SizeF SendSourceSize = e.Graphics.MeasureString(SendSourceText, InterfaceTreeView.Font);
-                        SizeF CommunicationSize = e.Graphics.MeasureString(CommunicationText, new Font("微軟正黑體", InterfaceTreeView.Font.Size - 2.0f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(136))));
+                        SizeF CommunicationSize = e.Graphics.MeasureString(CommunicationText, SmallFont);
                         PointF CommunicationType_Location = new PointF(e.Bounds.Left + SendSourceSize.Width, e.Bounds.Bottom - CommunicationSize.Height);
                         if (Node.IsVisible)
                         {
-                            e.Graphics.DrawString(SendSourceText, InterfaceTreeView.Font, new SolidBrush(InterfaceTreeView.ForeColor), e.Bounds.Location);
-                            e.Graphics.DrawString(CommunicationText, new Font("微軟正黑體", InterfaceTreeView.Font.Size - 2.0f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(136))), Brushes.Gray, CommunicationType_Location);
+                            e.Graphics.DrawString(SendSourceText, InterfaceTreeView.Font, ForeBrush, e.Bounds.Location);
+                            e.Graphics.DrawString(CommunicationText, SmallFont, Brushes.Gray, CommunicationType_Location);
                         }
                         // Tracks the right edge of the widest measured text. UpdateLocation moves
                         // every panel to this x, so the column always clears the longest label.
@@ -394,12 +398,12 @@ namespace WelvaTro
                     string SendSourceText = Node.Text.Substring(0, Node.Text.IndexOf(':'));
                     string CommunicationText = Node.Text.Substring(Node.Text.IndexOf(':'));
                     SizeF SendSourceSize = e.Graphics.MeasureString(SendSourceText, InterfaceTreeView.Font);
-                    SizeF CommunicationSize = e.Graphics.MeasureString(CommunicationText, new Font("微軟正黑體", InterfaceTreeView.Font.Size - 2.0f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(136))));
+                    SizeF CommunicationSize = e.Graphics.MeasureString(CommunicationText, SmallFont);
                     PointF CommunicationType_Location = new PointF(e.Bounds.Left + SendSourceSize.Width, e.Bounds.Bottom - CommunicationSize.Height);
                     if (Node.IsVisible)
                     {
-                        e.Graphics.DrawString(SendSourceText, InterfaceTreeView.Font, new SolidBrush(InterfaceTreeView.ForeColor), e.Bounds.Location);
-                        e.Graphics.DrawString(CommunicationText, new Font("微軟正黑體", InterfaceTreeView.Font.Size - 2.0f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(136))), Brushes.Gray, CommunicationType_Location);
+                        e.Graphics.DrawString(SendSourceText, InterfaceTreeView.Font, ForeBrush, e.Bounds.Location);
+                        e.Graphics.DrawString(CommunicationText, SmallFont, Brushes.Gray, CommunicationType_Location);
                     }
                     if (TreeViewMaxWidth < (int)(CommunicationType_Location.X + CommunicationSize.Width))
                     {
@@ -410,7 +414,7 @@ namespace WelvaTro
                 {
                     if (Node.IsVisible)
                     {
-                        e.Graphics.DrawString(Node.Text, InterfaceTreeView.Font, new SolidBrush(InterfaceTreeView.ForeColor), e.Bounds.Location);
+                        e.Graphics.DrawString(Node.Text, InterfaceTreeView.Font, ForeBrush, e.Bounds.Location);
                     }
                 }
                 // Runs on every node paint, so the side panels follow their rows when the tree
@@ -520,7 +524,7 @@ namespace WelvaTro
                         int count = 0;
                         foreach (string interface_name in Interface_Name_List)
                         {
-                            if (((cTreeNode)((ToolStripMenuItem)s).Tag).Parent.Text.Contains(interface_name) == true)
+                            if (((cTreeNode)((ToolStripMenuItem)s).Tag).Parent.Text == interface_name || ((cTreeNode)((ToolStripMenuItem)s).Tag).Parent.Text.Split(':')[0] == interface_name)
                             {
                                 break;
                             }
@@ -1040,6 +1044,15 @@ namespace WelvaTro
                                                             }
                                                         });
                                                 }
+                                                else
+                                                {
+                                                    // With no connection no search runs: the button
+                                                    // returns to its idle state.
+                                                    com_buttonsearch.DialogResult = DialogResult.OK;
+                                                    com_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                    com_buttonsearch.Enabled = true;
+                                                    interfacenode1.Enabled = true;
+                                                }
                                                 break;
                                             }
                                             count++;
@@ -1177,13 +1190,13 @@ namespace WelvaTro
                                 settings_index++;
                             }
                             // Fixed 150 px wide. Its Maximum is the total computed from this
-                            // port's settings.
+                            // port's settings, or 100 when they could not be read.
                             cProgressBar com_progressbar = new cProgressBar
                             {
                                 Name = NodeText[0],
                                 Value = 0,
                                 Width = 150,
-                                Maximum = (int)Interface_Settings_Count[settings_index],
+                                Maximum = settings_index < Interface_Settings_Count.Count ? (int)Interface_Settings_Count[settings_index] : 100,
                                 Height = NodeRectangle.Height,
                                 Tag = interfacenode1,
                                 Left = 0,
@@ -1238,8 +1251,8 @@ namespace WelvaTro
                                 foreach (string name in Interface_Name_List)
                                 {
                                     // Resolves the client index the same way as the module
-                                    // lookups: the first name contained in the node text.
-                                    if (((cTreeNode)((ToolStripMenuItem)s).Tag).Text.Contains(name) == true)
+                                    // lookups: the name the node text holds whole or before ':'.
+                                    if (((cTreeNode)((ToolStripMenuItem)s).Tag).Text == name || ((cTreeNode)((ToolStripMenuItem)s).Tag).Text.Split(':')[0] == name)
                                     {
                                         break;
                                     }
@@ -1311,15 +1324,18 @@ namespace WelvaTro
                             {
                                 try
                                 {
-                                    // Runs "arp -d" through cmd before every click. Any failure to
-                                    // start it is swallowed, so the search still goes ahead.
+                                    // Runs "arp -d" through cmd, elevated, before every click; the
+                                    // runas verb takes effect only through the shell, whose window
+                                    // is hidden. Any failure to start it is swallowed, so the search
+                                    // still goes ahead.
                                     Process.Start(new ProcessStartInfo()
                                     {
                                         FileName = "cmd.exe",
                                         Arguments = $@"/c arp -d",
                                         Verb = "runas",
                                         CreateNoWindow = true,
-                                        UseShellExecute = false,
+                                        WindowStyle = ProcessWindowStyle.Hidden,
+                                        UseShellExecute = true,
                                     });
                                 }
                                 catch
@@ -1360,8 +1376,19 @@ namespace WelvaTro
                                                             else if (response.Contains("FINISH"))
                                                             {
                                                                 DiaryManager.WriteLine("[Info]::Finished UDP Search for IP:" + NodeText[1]);
-                                                                eth_buttonsearch.DialogResult = DialogResult.OK;
-                                                                eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                if (eth_buttonsearch.InvokeRequired)
+                                                                {
+                                                                    eth_buttonsearch.Invoke((Action)(() =>
+                                                                    {
+                                                                        eth_buttonsearch.DialogResult = DialogResult.OK;
+                                                                        eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                    }));
+                                                                }
+                                                                else
+                                                                {
+                                                                    eth_buttonsearch.DialogResult = DialogResult.OK;
+                                                                    eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                }
                                                                 if (InterfaceTreeView.InvokeRequired)
                                                                 {
                                                                     InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
@@ -1374,8 +1401,19 @@ namespace WelvaTro
                                                             else if (response.Contains("ERROR"))
                                                             {
                                                                 DiaryManager.WriteLine("[Error]::Finished UDP Search for IP:" + NodeText[1]);
-                                                                eth_buttonsearch.DialogResult = DialogResult.OK;
-                                                                eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                if (eth_buttonsearch.InvokeRequired)
+                                                                {
+                                                                    eth_buttonsearch.Invoke((Action)(() =>
+                                                                    {
+                                                                        eth_buttonsearch.DialogResult = DialogResult.OK;
+                                                                        eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                    }));
+                                                                }
+                                                                else
+                                                                {
+                                                                    eth_buttonsearch.DialogResult = DialogResult.OK;
+                                                                    eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                }
                                                                 if (InterfaceTreeView.InvokeRequired)
                                                                 {
                                                                     InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
@@ -1474,7 +1512,7 @@ namespace WelvaTro
                                 int count = 0;
                                 foreach (string name in Interface_Name_List)
                                 {
-                                    if (((cTreeNode)((ToolStripMenuItem)s).Tag).Text.Contains(name) == true)
+                                    if (((cTreeNode)((ToolStripMenuItem)s).Tag).Text == name || ((cTreeNode)((ToolStripMenuItem)s).Tag).Text.Split(':')[0] == name)
                                     {
                                         break;
                                     }

@@ -231,7 +231,7 @@ namespace WelvaTro
                                         }
                                         else
                                         {
-                                            check.Add(new Check_String { key = cu.Name + "." + kvp.Key, val = kvp.Value.ToString() });
+                                            check.Add(new Check_String { key = Name + "." + cu.Name + "." + kvp.Key, val = kvp.Value.ToString() });
                                         }
                                     }
                                 }
@@ -1017,10 +1017,9 @@ namespace WelvaTro
                 switch (param.Type.ToLower())
                 {
                     case "hex":
-                        // Only a null Range skips the check. The CmdPara constructor sets Range to
-                        // "", so a parameter of these types whose JSON omits Range still gets
-                        // split. It yields one empty part, and parsing that part throws.
-                        if (param.Range != null)
+                        // A null or empty Range skips the check. The CmdPara constructor sets
+                        // Range to "" for a parameter whose JSON omits it.
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             // DCON ranges put '_' between the two bounds, e.g. "00_FF", so a bound
                             // may carry a sign. Modbus and UDPSearch split on '-' instead, and a
@@ -1033,7 +1032,7 @@ namespace WelvaTro
                         }
                         break;
                     case "+/-byte":
-                        if (param.Range != null)
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             var range = param.Range.Split('_');
                             // Hex parsing into sbyte reads the text as two's complement. "80" is
@@ -1046,7 +1045,7 @@ namespace WelvaTro
                         }
                         break;
                     case "+/-hex":
-                        if (param.Range != null)
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             var range = param.Range.Split('_');
                             // This is the same two's-complement reading on 16 bits. "FFF6" is -10,
@@ -1058,7 +1057,7 @@ namespace WelvaTro
                         }
                         break;
                     case "dec":
-                        if (param.Range != null)
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             var range = param.Range.Split('_');
                             int min = int.Parse(range[0]);
@@ -1288,7 +1287,7 @@ namespace WelvaTro
             private bool ValidateParameterValue(string paramName, object value)
             {
                 CmdPara param = Parameters.FirstOrDefault(p => p.Name == paramName);
-                if (param?.Range == null)
+                if (string.IsNullOrEmpty(param?.Range))
                     return true; // No validation needed if no range specified
 
                 string[] rangeParts = param.Range.Split('_');
@@ -1450,7 +1449,7 @@ namespace WelvaTro
                 switch (param.Type.ToLower())
                 {
                     case "hex":
-                        if (param.Range != null)
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             // The Modbus bounds are split on '-', so "01-F7" means 1 to 247. A
                             // bound cannot be negative here: "-5-5" splits into "", "5" and "5",
@@ -1467,7 +1466,7 @@ namespace WelvaTro
                         }
                         break;
                     case "dec":
-                        if (param.Range != null)
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             var range = param.Range.Split('-');
                             int min = int.Parse(range[0]);
@@ -1521,6 +1520,13 @@ namespace WelvaTro
                                 string value = match.Groups[paramName].Value;
                                 result.Result[param.Name] = ConvertParameterValue(param, value);
                             }
+                        }
+                        // A matching template that captures no parameters is accepted as it
+                        // stands.
+                        if (result.Result.Count == 0)
+                        {
+                            result.ResponseTemplate = resolvedString;
+                            result.IsValid = true;
                         }
                         // Validate parameter values against ranges
                         foreach (var kvp in result.Result)
@@ -1578,7 +1584,7 @@ namespace WelvaTro
             private bool ValidateParameterValue(string paramName, object value)
             {
                 CmdPara param = Parameters.FirstOrDefault(p => p.Name == paramName);
-                if (param?.Range == null) return true;
+                if (string.IsNullOrEmpty(param?.Range)) return true;
 
                 // Bounds are split on '-', so neither a dec nor a float range here can state a
                 // negative bound.
@@ -1693,7 +1699,7 @@ namespace WelvaTro
                 switch (param.Type.ToLower())
                 {
                     case "hex":
-                        if (param.Range != null)
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             var range = param.Range.Split('-');
                             int min = Convert.ToInt32(range[0], 16);
@@ -1705,7 +1711,7 @@ namespace WelvaTro
                         }
                         break;
                     case "dec":
-                        if (param.Range != null)
+                        if (!string.IsNullOrEmpty(param.Range))
                         {
                             var range = param.Range.Split('-');
                             int min = int.Parse(range[0]);
@@ -1749,6 +1755,13 @@ namespace WelvaTro
                                 string value = match.Groups[paramName].Value;
                                 result.Result[param.Name] = ConvertParameterValue(param, value);
                             }
+                        }
+                        // A matching template that captures no parameters is accepted as it
+                        // stands.
+                        if (result.Result.Count == 0)
+                        {
+                            result.ResponseTemplate = resolvedString;
+                            result.IsValid = true;
                         }
                         // Validate parameter values against ranges
                         foreach (var kvp in result.Result)
@@ -1804,7 +1817,7 @@ namespace WelvaTro
             private bool ValidateParameterValue(string paramName, object value)
             {
                 CmdPara param = Parameters.FirstOrDefault(p => p.Name == paramName);
-                if (param?.Range == null) return true;
+                if (string.IsNullOrEmpty(param?.Range)) return true;
 
                 string[] rangeParts = param.Range.Split('-');
                 switch (param.Type.ToLower())

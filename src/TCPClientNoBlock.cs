@@ -56,6 +56,11 @@ namespace WelvaTro
         private volatile bool Response_Received = false;
 
         /// <summary>
+        /// The line without an index that the paused loop last read: the blocking request's reply.
+        /// </summary>
+        private volatile string BlockingReply;
+
+        /// <summary>
         /// Guards changes to CmdBuffer and the assignment of SearchCommand.
         /// </summary>
         private readonly object BufferLock = new object(); // 排他制御用ロックオブジェクト
@@ -105,6 +110,7 @@ namespace WelvaTro
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                _client.Close();
                 Is_Connect = false;
                 return;
             }
@@ -199,6 +205,7 @@ namespace WelvaTro
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
+                    _client.Close();
                     return;
                 }
                 Is_Connect = _client.Connected;
@@ -245,6 +252,7 @@ namespace WelvaTro
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
+                    _client.Close();
                     return;
                 }
 
@@ -449,7 +457,8 @@ namespace WelvaTro
 
         /// <summary>
         /// Blocking request on the caller's thread. It pauses the loop, writes the message without
-        /// an "/Idx:" prefix, and returns the first complete reply line or "?" after 1000 ms. The
+        /// an "/Idx:" prefix, and returns the first complete reply line without an index, which the
+        /// paused loop reads, or "?" after 1000 ms. The
         /// caller can wait about 2 s in total. If not connected, reply is left as passed in.
         /// </summary>
         public void SendData(string message, ref string reply)
@@ -459,9 +468,6 @@ namespace WelvaTro
 
             bool _save_m = false;
             bool _save_s = false;
-            var data = new byte[1024];
-            short readcnt = 0;
-            string recvmsg = "";
 
             if (string.IsNullOrEmpty(message))
             {
@@ -495,40 +501,21 @@ namespace WelvaTro
                 }
                 // 送信するデータをバイト列にエンコード
                 var buffer = Encoding.UTF8.GetBytes(message);
+                BlockingReply = null;
                 _stream.Write(buffer, 0, buffer.Length);
 
-                //受信待ち
+                //受信待ち: the paused loop reads the reply line and hands it on.
                 sw.Reset();
                 sw.Start();
-                while (true)
+                while (BlockingReply == null)
                 {
-                    if (_stream.DataAvailable)
-                    {
-                        readcnt = (short)_stream.Read(data, 0, data.Length);
-                        if (readcnt > 0)
-                        {
-                            // データを取得できたとき
-                            string builder = Encoding.UTF8.GetString(data, 0, readcnt);
-                            var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
-
-                            foreach (var i in each_split)
-                            {
-                                recvmsg += i;
-                                if (recvmsg.Contains("\r"))
-                                {
-                                    reply = recvmsg.Replace("\r", "").Replace("\n", "");
-                                    break;
-                                }
-                            }
-                            break;
-                        }
-                    }
+                    System.Threading.Thread.Sleep(1);
                     if (sw.ElapsedMilliseconds > 1000)
                     {
-                        reply = "?";
                         break;
                     }
                 }
+                reply = BlockingReply ?? "?";
                 Is_Stop_Loop = _save_m;
                 Is_Search_Modules = _save_s;
 
@@ -581,7 +568,6 @@ namespace WelvaTro
                 {
                     // While a search is running, the call replaces SearchCommand with a fresh
                     // unsent item. The loop then writes the new message on its next pass.
-                    SearchCommand = null;
                     lock (BufferLock) // リストの操作をロックで囲む
                     {
                         SearchCommand = new CommandItem()
@@ -609,306 +595,85 @@ namespace WelvaTro
             Is_Loop_Exit = false;
             CommandItem cmdname = null;
 
-            while (isRunning)
+            try
             {
-                if (!Is_Stop_Loop)
+                while (isRunning)
                 {
-                    // Cleared on every normal pass, so a later pause request must wait for the
-                    // idle branch to set it again.
-                    Is_Blocked = false;
-                    //送信するコマンドがあるか？
-                    if (CmdBuffer.Count > 0)
+                    if (!Is_Stop_Loop)
                     {
-                        // 排他制御のためのロック
-                        lock (BufferLock)
+                        // Cleared on every normal pass, so a later pause request must wait for the
+                        // idle branch to set it again.
+                        Is_Blocked = false;
+                        //送信するコマンドがあるか？
+                        if (CmdBuffer.Count > 0)
                         {
-                            cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == false) { return true; } else return false; });
-                        }
-                        //送ってないものを送る
-                        if (cmdname != null)
-                        {
+                            // 排他制御のためのロック
+                            lock (BufferLock)
+                            {
+                                cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == false) { return true; } else return false; });
+                            }
+                            //送ってないものを送る
+                            if (cmdname != null)
+                            {
+                                if (_stream != null)
+                                {
+                                    if (_stream.CanWrite == true)
+                                    {
+                                        DebugForm.WriteLineTime($"Send:/Idx:{cmdname.Index} {cmdname.Message.Replace("\r", "").Replace("\n", "")}");
+                                        // Wire format is "/Idx:<n> <message>". The message is written
+                                        // as given, so any line terminator must already be part of it.
+                                        var buf = Encoding.UTF8.GetBytes($"/Idx:{cmdname.Index} {cmdname.Message}");
+                                        _stream.Write(buf, 0, buf.Length);
+                                        cmdname.issend = true;
+                                        // The timeout is counted from this write, not from when the
+                                        // command was queued.
+                                        cmdname.TimeStamp = System.Environment.TickCount;
+                                    }
+                                }
+                            }
+                            //返事が返ってきてないか確認
                             if (_stream != null)
                             {
-                                if (_stream.CanWrite == true)
+                                if (_stream.DataAvailable)
                                 {
-                                    DebugForm.WriteLineTime($"Send:/Idx:{cmdname.Index} {cmdname.Message.Replace("\r", "").Replace("\n", "")}");
-                                    // Wire format is "/Idx:<n> <message>". The message is written
-                                    // as given, so any line terminator must already be part of it.
-                                    var buf = Encoding.UTF8.GetBytes($"/Idx:{cmdname.Index} {cmdname.Message}");
-                                    _stream.Write(buf, 0, buf.Length);
-                                    cmdname.issend = true;
-                                    // The timeout is counted from this write, not from when the
-                                    // command was queued.
-                                    cmdname.TimeStamp = System.Environment.TickCount;
-                                }
-                            }
-                        }
-                        //返事が返ってきてないか確認
-                        if (_stream != null)
-                        {
-                            if (_stream.DataAvailable)
-                            {
-                                int byteCount = _stream.Read(data, 0, data.Length);
-                                if (byteCount > 0)
-                                {
-                                    // データを取得できたとき
-                                    string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                                    // recvmsg lives across loop passes, so a line cut between two
-                                    // reads is joined on the next read. The lookbehind split keeps
-                                    // each "\r" at the end of its piece, e.g. "A\rB\r" gives
-                                    // "A\r", "B\r", "". Only pieces ending in "\r" complete a
-                                    // line.
-                                    var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
-
-                                    foreach (var i in each_split)
+                                    int byteCount = _stream.Read(data, 0, data.Length);
+                                    if (byteCount > 0)
                                     {
-                                        recvmsg += i;
-                                        if (recvmsg.Contains("\r"))
+                                        // データを取得できたとき
+                                        string builder = Encoding.UTF8.GetString(data, 0, byteCount);
+                                        // recvmsg lives across loop passes, so a line cut between two
+                                        // reads is joined on the next read. The lookbehind split keeps
+                                        // each "\r" at the end of its piece, e.g. "A\rB\r" gives
+                                        // "A\r", "B\r", "". Only pieces ending in "\r" complete a
+                                        // line.
+                                        var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+
+                                        foreach (var i in each_split)
                                         {
-                                            recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
-                                            DebugForm.WriteLineTime("Recv:[" + recvmsg + "]");
+                                            recvmsg += i;
+                                            if (recvmsg.Contains("\r"))
+                                            {
+                                                recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
+                                                DebugForm.WriteLineTime("Recv:[" + recvmsg + "]");
 
-                                            // Lines whose first token carries no numeric index are
-                                            // discarded, and the partial buffer is cleared before
-                                            // the next piece.
-                                            if (!TryParseIndex(recvmsg, out idx))
-                                            {
-                                                recvmsg = "";
-                                                continue;
-                                            }
-
-                                            // 排他制御のためのロック
-                                            lock (BufferLock)
-                                            {
-                                                // A reply matches only a command that was sent, is
-                                                // still awaiting a reply, and has the same index.
-                                                // Late replies for commands already removed or timed
-                                                // out are dropped.
-                                                cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true & cmd.isrecv == false &  cmd.Index == idx) { return true; } else return false; });
-                                            }
-                                            if (cmdname != null)
-                                            {
-                                                Console.WriteLine($"command:[{cmdname.Index}],[{cmdname.Message.Replace("\r", "").Replace("\n", "")}],[{recvmsg}]");
-                                                Response_Received = true;
-                                                //応答を返してくれて、処理が完了したのでコマンドバッファから削除
-                                                if (cmdname.Callback != null)
+                                                // Lines whose first token carries no numeric index are
+                                                // discarded, and the partial buffer is cleared before
+                                                // the next piece.
+                                                if (!TryParseIndex(recvmsg, out idx))
                                                 {
-                                                    cmdname.Callback.Invoke(recvmsg);
-                                                }
-                                                // A reply containing "/KeepCallBack" keeps the
-                                                // command in the buffer so later replies with the
-                                                // same index reach the same callback. Its timestamp
-                                                // is refreshed, so each further reply must arrive
-                                                // within another full timeout window.
-                                                if (!recvmsg.Contains("/KeepCallBack"))
-                                                {
-                                                    cmdname.isrecv = true;
-                                                    lock (BufferLock)
-                                                    {
-                                                        CmdBuffer.Remove(cmdname);
-                                                        // Each completed reply restarts the clock of every
-                                                        // command still queued. The timeout below therefore
-                                                        // measures silence since the last completed reply,
-                                                        // not the age of a command. For example, a command
-                                                        // sent 4 s ago gets a new 5 s window when another
-                                                        // reply completes.
-                                                        foreach(CommandItem c in CmdBuffer)
-                                                        {
-                                                            c.TimeStamp = System.Environment.TickCount;
-                                                        }
-                                                    }
-                                                }
-                                                else
-                                                {
-                                                    //二回目を待つ。
-                                                    cmdname.isrecv = false;
-                                                    cmdname.TimeStamp = System.Environment.TickCount;
-                                                }
-                                            }
-                                            recvmsg = "";
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                        //応答待ちタイムアウトの確認
-                        lock (BufferLock)
-                        {
-                            // Only the first sent item in list order is checked per pass. Later
-                            // in-flight commands are checked once it has been answered or removed.
-                            cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true) { return true; } else return false; });
-                        }
-                        if (cmdname != null)
-                        {
-                            // TickCount is an int that wraps around. The unchecked int subtraction
-                            // still yields the elapsed milliseconds across the wrap.
-                            if (System.Environment.TickCount - cmdname.TimeStamp > 5000)
-                            {
-                                //タイムアウトのときは、”ERROR”で返信する。
-                                if (cmdname.Callback != null)
-                                {
-                                    // A timed-out command gets this synthesized error line through
-                                    // its callback and is then removed. A command without a
-                                    // callback is removed silently.
-                                    recvmsg = "/Ret:ERROR /Msg:Kernel`Timeout";
-                                    cmdname.Callback.Invoke(recvmsg);
-                                }
-                                lock (BufferLock)
-                                {
-                                    CmdBuffer.Remove(cmdname);
-                                }
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    // Search replies carry no index, so every complete line is passed to the
-                    // search callback.
-                    if (Is_Search_Modules && SearchCommand != null)
-                    {
-                        if (SearchCommand.issend == false && _stream != null)
-                        {
-                            if (_stream.CanWrite)
-                            {
-                                var buffer = Encoding.UTF8.GetBytes(SearchCommand.Message);
-                                DebugForm.WriteLineTime("Send:" + SearchCommand.Message);
-                                _stream.Write(buffer, 0, buffer.Length);
-                                SearchCommand.issend = true;
-                                recvmsg = "";
-                            }
-                        }
-                        if (SearchCommand.issend == true && _stream != null && _stream.DataAvailable)
-                        {
-                            int byteCount = _stream.Read(data, 0, data.Length);
-                            if (byteCount > 0)
-                            {
-                                // データを取得できたとき
-                                string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                                var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
-
-                                foreach (var i in each_split)
-                                {
-                                    recvmsg += i;
-                                    if (recvmsg.Contains("\r"))
-                                    {
-                                        recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
-                                        DebugForm.WriteLineTime("Recv:[" + recvmsg + "]");
-
-                                        // "FINISH" is tested before "ERROR", so a line containing
-                                        // both counts as a finish. Either one resumes normal
-                                        // traffic before the callback runs.
-                                        if (recvmsg.Contains("FINISH"))
-                                        {
-                                            // Reset before the callback, so a following
-                                            // SearchModules call starts from an unsent state.
-                                            SearchCommand.issend = false;
-                                            Is_Stop_Loop = false;
-                                            Is_Search_Modules = false;
-                                            if (SearchCommand.Callback != null)
-                                            {
-                                                SearchCommand.Callback.Invoke(recvmsg);
-                                            }
-                                            // When this brings UsingCount to zero, the connection
-                                            // is closed and isRunning ends the loop after the
-                                            // current pass.
-                                            UsingCount--;
-                                            if (UsingCount == 0)
-                                            {
-                                                isRunning = false;
-                                                Is_Stop_Loop = false;
-                                                Is_Search_Modules = false;
-
-                                                if (_stream != null)
-                                                {
-                                                    _stream.Close();
-                                                    _stream = null;
+                                                    recvmsg = "";
+                                                    continue;
                                                 }
 
-                                                if (_client != null)
+                                                // 排他制御のためのロック
+                                                lock (BufferLock)
                                                 {
-                                                    _client.Close();
-                                                    _client = null;
+                                                    // A reply matches only a command that was sent, is
+                                                    // still awaiting a reply, and has the same index.
+                                                    // Late replies for commands already removed or timed
+                                                    // out are dropped.
+                                                    cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true & cmd.isrecv == false &  cmd.Index == idx) { return true; } else return false; });
                                                 }
-                                                Is_Connect = false;
-                                            }
-
-                                        }
-                                        else if (recvmsg.Contains("ERROR"))
-                                        {
-                                            Is_Stop_Loop = false;
-                                            Is_Search_Modules = false;
-                                            if (SearchCommand.Callback != null)
-                                            {
-                                                SearchCommand.Callback.Invoke(recvmsg);
-                                            }
-                                            UsingCount--;
-                                            if (UsingCount == 0)
-                                            {
-                                                isRunning = false;
-                                                Is_Stop_Loop = false;
-                                                Is_Search_Modules = false;
-
-                                                if (_stream != null)
-                                                {
-                                                    _stream.Close();
-                                                    _stream = null;
-                                                }
-
-                                                if (_client != null)
-                                                {
-                                                    _client.Close();
-                                                    _client = null;
-                                                }
-                                                Is_Connect = false;
-                                            }
-                                        }
-                                        else
-                                        {
-                                            if (SearchCommand.Callback != null)
-                                            {
-                                                SearchCommand.Callback.Invoke(recvmsg);
-                                            }
-                                        }
-                                        recvmsg = "";
-                                    }
-                                }
-                            }
-                        }
-                    }
-                    else
-                    {
-                        // While paused outside a search, no new commands are sent. Replies to
-                        // commands already in flight are still matched, so they are not lost
-                        // during a blocking request. With none in flight the stream is left to
-                        // the blocking request, whose reply carries no index.
-                        if (_stream != null && CmdBuffer.Count > 0)
-                        {
-                            //返事が返ってきてないか確認
-                            if (_stream.DataAvailable)
-                            {
-                                int byteCount = _stream.Read(data, 0, data.Length);
-                                if (byteCount > 0)
-                                {
-                                    // データを取得できたとき
-                                    string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                                    var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
-
-                                    foreach (var i in each_split)
-                                    {
-                                        recvmsg += i;
-                                        if (recvmsg.Contains("\r"))
-                                        {
-                                            recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
-                                            DebugForm.WriteLineTime("Recv:[" + recvmsg + "]");
-
-                                            // Unlike the normal branch, a line must contain "/Idx"
-                                            // to be matched here.
-                                            if (recvmsg.Contains("/Idx") && TryParseIndex(recvmsg, out idx))
-                                            {
-
-                                                cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true & cmd.isrecv == false &  cmd.Index == idx) { return true; } else return false; });
-
                                                 if (cmdname != null)
                                                 {
                                                     Console.WriteLine($"command:[{cmdname.Index}],[{cmdname.Message.Replace("\r", "").Replace("\n", "")}],[{recvmsg}]");
@@ -918,12 +683,27 @@ namespace WelvaTro
                                                     {
                                                         cmdname.Callback.Invoke(recvmsg);
                                                     }
+                                                    // A reply containing "/KeepCallBack" keeps the
+                                                    // command in the buffer so later replies with the
+                                                    // same index reach the same callback. Its timestamp
+                                                    // is refreshed, so each further reply must arrive
+                                                    // within another full timeout window.
                                                     if (!recvmsg.Contains("/KeepCallBack"))
                                                     {
                                                         cmdname.isrecv = true;
                                                         lock (BufferLock)
                                                         {
                                                             CmdBuffer.Remove(cmdname);
+                                                            // Each completed reply restarts the clock of every
+                                                            // command still queued. The timeout below therefore
+                                                            // measures silence since the last completed reply,
+                                                            // not the age of a command. For example, a command
+                                                            // sent 4 s ago gets a new 5 s window when another
+                                                            // reply completes.
+                                                            foreach(CommandItem c in CmdBuffer)
+                                                            {
+                                                                c.TimeStamp = System.Environment.TickCount;
+                                                            }
                                                         }
                                                     }
                                                     else
@@ -933,6 +713,149 @@ namespace WelvaTro
                                                         cmdname.TimeStamp = System.Environment.TickCount;
                                                     }
                                                 }
+                                                recvmsg = "";
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                            //応答待ちタイムアウトの確認
+                            lock (BufferLock)
+                            {
+                                // Only the first sent item in list order is checked per pass. Later
+                                // in-flight commands are checked once it has been answered or removed.
+                                cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true) { return true; } else return false; });
+                            }
+                            if (cmdname != null)
+                            {
+                                // TickCount is an int that wraps around. The unchecked int subtraction
+                                // still yields the elapsed milliseconds across the wrap.
+                                if (System.Environment.TickCount - cmdname.TimeStamp > 5000)
+                                {
+                                    //タイムアウトのときは、”ERROR”で返信する。
+                                    if (cmdname.Callback != null)
+                                    {
+                                        // A timed-out command gets this synthesized error line through
+                                        // its callback and is then removed. A command without a
+                                        // callback is removed silently.
+                                        cmdname.Callback.Invoke("/Ret:ERROR /Msg:Kernel`Timeout");
+                                    }
+                                    lock (BufferLock)
+                                    {
+                                        CmdBuffer.Remove(cmdname);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // Search replies carry no index, so every complete line is passed to the
+                        // search callback.
+                        if (Is_Search_Modules && SearchCommand != null)
+                        {
+                            if (SearchCommand.issend == false && _stream != null)
+                            {
+                                if (_stream.CanWrite)
+                                {
+                                    var buffer = Encoding.UTF8.GetBytes(SearchCommand.Message);
+                                    DebugForm.WriteLineTime("Send:" + SearchCommand.Message);
+                                    _stream.Write(buffer, 0, buffer.Length);
+                                    SearchCommand.issend = true;
+                                    recvmsg = "";
+                                }
+                            }
+                            if (SearchCommand.issend == true && _stream != null && _stream.DataAvailable)
+                            {
+                                int byteCount = _stream.Read(data, 0, data.Length);
+                                if (byteCount > 0)
+                                {
+                                    // データを取得できたとき
+                                    string builder = Encoding.UTF8.GetString(data, 0, byteCount);
+                                    var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+
+                                    foreach (var i in each_split)
+                                    {
+                                        recvmsg += i;
+                                        if (recvmsg.Contains("\r"))
+                                        {
+                                            recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
+                                            DebugForm.WriteLineTime("Recv:[" + recvmsg + "]");
+
+                                            // "FINISH" is tested before "ERROR", so a line containing
+                                            // both counts as a finish. Either one resumes normal
+                                            // traffic before the callback runs.
+                                            if (recvmsg.Contains("FINISH"))
+                                            {
+                                                // Reset before the callback, so a following
+                                                // SearchModules call starts from an unsent state.
+                                                SearchCommand.issend = false;
+                                                Is_Stop_Loop = false;
+                                                Is_Search_Modules = false;
+                                                if (SearchCommand.Callback != null)
+                                                {
+                                                    SearchCommand.Callback.Invoke(recvmsg);
+                                                }
+                                                // When this brings UsingCount to zero, the connection
+                                                // is closed and isRunning ends the loop after the
+                                                // current pass.
+                                                UsingCount--;
+                                                if (UsingCount == 0)
+                                                {
+                                                    isRunning = false;
+                                                    Is_Stop_Loop = false;
+                                                    Is_Search_Modules = false;
+
+                                                    if (_stream != null)
+                                                    {
+                                                        _stream.Close();
+                                                        _stream = null;
+                                                    }
+
+                                                    if (_client != null)
+                                                    {
+                                                        _client.Close();
+                                                        _client = null;
+                                                    }
+                                                    Is_Connect = false;
+                                                }
+
+                                            }
+                                            else if (recvmsg.Contains("ERROR"))
+                                            {
+                                                Is_Stop_Loop = false;
+                                                Is_Search_Modules = false;
+                                                if (SearchCommand.Callback != null)
+                                                {
+                                                    SearchCommand.Callback.Invoke(recvmsg);
+                                                }
+                                                UsingCount--;
+                                                if (UsingCount == 0)
+                                                {
+                                                    isRunning = false;
+                                                    Is_Stop_Loop = false;
+                                                    Is_Search_Modules = false;
+
+                                                    if (_stream != null)
+                                                    {
+                                                        _stream.Close();
+                                                        _stream = null;
+                                                    }
+
+                                                    if (_client != null)
+                                                    {
+                                                        _client.Close();
+                                                        _client = null;
+                                                    }
+                                                    Is_Connect = false;
+                                                }
+                                            }
+                                            else
+                                            {
+                                                if (SearchCommand.Callback != null)
+                                                {
+                                                    SearchCommand.Callback.Invoke(recvmsg);
+                                                }
                                             }
                                             recvmsg = "";
                                         }
@@ -940,34 +863,115 @@ namespace WelvaTro
                                 }
                             }
                         }
-                        //応答待ちタイムアウトの確認
-
-                        cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true) { return true; } else return false; });
-
-                        if (cmdname != null)
+                        else
                         {
-                            // The idle branch allows 2000 ms instead of the 5000 ms used in normal
-                            // mode.
-                            if (System.Environment.TickCount - cmdname.TimeStamp > 2000)
+                            // While paused outside a search, no new commands are sent and only this
+                            // loop reads the stream. Replies to commands already in flight are still
+                            // matched, so they are not lost during a blocking request, whose reply
+                            // carries no index and is handed to it through BlockingReply.
+                            if (_stream != null)
                             {
-                                //タイムアウトのときは、”ERROR”で返信する。
-                                if (cmdname.Callback != null)
+                                //返事が返ってきてないか確認
+                                if (_stream.DataAvailable)
                                 {
-                                    cmdname.Callback.Invoke($"/Ret:ERROR /Msg:Kernel`Timeout");
-                                }
-                                lock (BufferLock)
-                                {
-                                    CmdBuffer.Remove(cmdname);
+                                    int byteCount = _stream.Read(data, 0, data.Length);
+                                    if (byteCount > 0)
+                                    {
+                                        // データを取得できたとき
+                                        string builder = Encoding.UTF8.GetString(data, 0, byteCount);
+                                        var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+
+                                        foreach (var i in each_split)
+                                        {
+                                            recvmsg += i;
+                                            if (recvmsg.Contains("\r"))
+                                            {
+                                                recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
+                                                DebugForm.WriteLineTime("Recv:[" + recvmsg + "]");
+
+                                                // Unlike the normal branch, a line must contain "/Idx"
+                                                // to be matched here.
+                                                if (recvmsg.Contains("/Idx") && TryParseIndex(recvmsg, out idx))
+                                                {
+                                                    lock (BufferLock)
+                                                    {
+                                                        cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true & cmd.isrecv == false &  cmd.Index == idx) { return true; } else return false; });
+                                                    }
+
+                                                    if (cmdname != null)
+                                                    {
+                                                        Console.WriteLine($"command:[{cmdname.Index}],[{cmdname.Message.Replace("\r", "").Replace("\n", "")}],[{recvmsg}]");
+                                                        Response_Received = true;
+                                                        //応答を返してくれて、処理が完了したのでコマンドバッファから削除
+                                                        if (cmdname.Callback != null)
+                                                        {
+                                                            cmdname.Callback.Invoke(recvmsg);
+                                                        }
+                                                        if (!recvmsg.Contains("/KeepCallBack"))
+                                                        {
+                                                            cmdname.isrecv = true;
+                                                            lock (BufferLock)
+                                                            {
+                                                                CmdBuffer.Remove(cmdname);
+                                                            }
+                                                        }
+                                                        else
+                                                        {
+                                                            //二回目を待つ。
+                                                            cmdname.isrecv = false;
+                                                            cmdname.TimeStamp = System.Environment.TickCount;
+                                                        }
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    BlockingReply = recvmsg;
+                                                }
+                                                recvmsg = "";
+                                            }
+                                        }
+                                    }
                                 }
                             }
-                        }
-                        // Signals SendData and SearchModules that the loop has completed a full
-                        // paused pass.
-                        Is_Blocked = true;
-                    }
+                            //応答待ちタイムアウトの確認
+                            lock (BufferLock)
+                            {
+                                cmdname = CmdBuffer.FirstOrDefault(cmd => { if (cmd.issend == true) { return true; } else return false; });
+                            }
 
+                            if (cmdname != null)
+                            {
+                                // The idle branch allows 2000 ms instead of the 5000 ms used in normal
+                                // mode.
+                                if (System.Environment.TickCount - cmdname.TimeStamp > 2000)
+                                {
+                                    //タイムアウトのときは、”ERROR”で返信する。
+                                    if (cmdname.Callback != null)
+                                    {
+                                        cmdname.Callback.Invoke($"/Ret:ERROR /Msg:Kernel`Timeout");
+                                    }
+                                    lock (BufferLock)
+                                    {
+                                        CmdBuffer.Remove(cmdname);
+                                    }
+                                }
+                            }
+                            // Signals SendData and SearchModules that the loop has completed a full
+                            // paused pass.
+                            Is_Blocked = true;
+                        }
+
+                    }
+                    System.Threading.Thread.Sleep(1);
                 }
-                System.Threading.Thread.Sleep(1);
+            }
+            catch (System.IO.IOException e)
+            {
+                // The server dropped the connection: the loop ends and the client counts as
+                // disconnected.
+                Console.WriteLine(e.Message);
+                isRunning = false;
+                Is_Connect = false;
             }
             // Tells Close that the loop has returned and no longer touches the stream.
             Is_Loop_Exit = true;

@@ -374,13 +374,13 @@ namespace ScanKernel
             if (files.Length == 0) { yield return "/Ret:ERROR /Msg:No`firmware`file /Rec:--- /StopUpdate"; yield break; }
             for (int i = 0; i < files.Length; i++)
             {
-                string progress = string.Format("Writing`files`({0}/{1})", i + 1, files.Length);
+                string progress = string.Format("Writing`files`({0:X}/{1:X})", i + 1, files.Length);
                 yield return "/Ret:OK /Msg:Update /Rec:" + progress + " /KeepCallBack /StartUpdate";
                 int blocks = Math.Max(1, (int)((new FileInfo(files[i]).Length + 255) / 256));
                 for (int b = 1; b <= blocks; b++)
                 {
                     Thread.Sleep(20);
-                    yield return string.Format("/Ret:OK /Msg:Update /Rec:{0}`({1}/{2}) /KeepCallBack /BlockProgress", Path.GetFileName(files[i]).Replace(' ', '`'), b, blocks);
+                    yield return string.Format("/Ret:OK /Msg:Update /Rec:{0}`({1:X}/{2:X}) /KeepCallBack /BlockProgress", Path.GetFileName(files[i]).Replace(' ', '`'), b, blocks);
                 }
                 yield return "/Ret:OK /Msg:Update /Rec:" + progress + " /KeepCallBack /FileProgress";
             }
