@@ -387,6 +387,8 @@ namespace WelvaTro
 								// 03,,0A" becomes ",01,03,0A"; a leading space turns into a
 								// leading comma. The line ends with "\n". The baud cast needs a
 								// selected item, which index 4 at start provides.
+								// The log shows the command as sent, whatever the box holds when the reply comes.
+								string SentCommand = Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : "");
 								ModuleClient.SendData(
 									"SendCOM /COM:" + this.TabText.Split(new[] { "::" }, StringSplitOptions.None)[1].Split(':')[0] + 
 									" /Pro:" +
@@ -432,7 +434,7 @@ namespace WelvaTro
 										// The log shows the normalised command plus a marker for
 										// the end character, for example "01,03{CR}"; None adds
 										// nothing. The timestamp is local time to the millisecond.
-										lvi.SubItems.Add(Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : ""));
+										lvi.SubItems.Add(SentCommand);
 										// On Ret OK the response column holds Rec, otherwise it
 										// holds the Msg text.
 										if( ret == "OK" )
@@ -478,6 +480,8 @@ namespace WelvaTro
 
 						if (TabText.Contains("COM"))
 						{
+							// The log shows the command as sent, whatever the box holds when the reply comes.
+							string SentCommand = Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : "");
 							ModuleClient.SendData(
 								"SendCOM /COM:" + this.TabText.Split(new[] { "::" }, StringSplitOptions.None)[1].Split(':')[0] +
 								" /Pro:" +
@@ -513,7 +517,7 @@ namespace WelvaTro
 									ListViewItem lvi = new ListViewItem();
 
 									lvi.Text = DateTime.Now.ToString("HH:mm:ss.fff");
-									lvi.SubItems.Add(Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : ""));
+									lvi.SubItems.Add(SentCommand);
 									if( ret == "OK" )
 									{
 										lvi.SubItems.Add(Rec);
@@ -610,6 +614,8 @@ namespace WelvaTro
                                     // sent below reflect that reset. If the index is already 0,
                                     // the user's end-character choice is kept.
                                     Protocol_cmb.SelectedIndex = 0;
+                                    // The log shows the command as sent, whatever the box holds when the reply comes.
+                                    string SentCommand = Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : "");
                                     ModuleClient.SendData(
                                         "SendCOM /COM:" + this.TabText.Split(new[] { "::" }, StringSplitOptions.None)[1].Split(':')[0] +
                                         " /Pro:" +
@@ -662,6 +668,8 @@ namespace WelvaTro
                                                             ResponseTemplate_tlp.Invoke(new Action(() =>
                                                                                                         {
                                                                                                             ResponseTemplate_tlp.SuspendLayout();
+                                                                                                            // The rows of the last command or reply are released, the headers kept.
+                                                                                                            ResponseTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { resParameter_lab, resRange_lab, resValue_lab }).ToList().ForEach(old => old.Dispose());
                                                                                                             ResponseTemplate_tlp.Controls.Clear();
                                                                                                             ResponseTemplate_tlp.Controls.Add(resParameter_lab);
                                                                                                             ResponseTemplate_tlp.Controls.Add(resRange_lab);
@@ -671,6 +679,8 @@ namespace WelvaTro
                                                         else
                                                         {
                                                             ResponseTemplate_tlp.SuspendLayout();
+                                                            // The rows of the last command or reply are released, the headers kept.
+                                                            ResponseTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { resParameter_lab, resRange_lab, resValue_lab }).ToList().ForEach(old => old.Dispose());
                                                             ResponseTemplate_tlp.Controls.Clear();
                                                             ResponseTemplate_tlp.Controls.Add(resParameter_lab);
                                                             ResponseTemplate_tlp.Controls.Add(resRange_lab);
@@ -719,6 +729,15 @@ namespace WelvaTro
                                                                 break;
                                                             }
                                                         }
+                                                        // Layout resumes also when no row was added.
+                                                        if (ResponseTemplate_tlp.InvokeRequired)
+                                                        {
+                                                            ResponseTemplate_tlp.Invoke(new Action(() => ResponseTemplate_tlp.ResumeLayout()));
+                                                        }
+                                                        else
+                                                        {
+                                                            ResponseTemplate_tlp.ResumeLayout();
+                                                        }
                                                     }
                                                 }
                                             }
@@ -726,7 +745,7 @@ namespace WelvaTro
                                             ListViewItem lvi = new ListViewItem();
 
                                             lvi.Text = DateTime.Now.ToString("HH:mm:ss.fff");
-                                            lvi.SubItems.Add(Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : ""));
+                                            lvi.SubItems.Add(SentCommand);
                                             if (ret == "OK")
                                             {
                                                 lvi.SubItems.Add(Rec);
@@ -782,6 +801,8 @@ namespace WelvaTro
                                         // RTU is already selected, the current boxes are sent as
                                         // they stand.
                                         Protocol_cmb.SelectedIndex = 1;
+                                        // The log shows the command as sent, whatever the box holds when the reply comes.
+                                        string SentCommand = Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : "");
                                         ModuleClient.SendData(
                                             "SendCOM /COM:" + this.TabText.Split(new[] { "::" }, StringSplitOptions.None)[1].Split(':')[0] +
                                             " /Pro:" +
@@ -830,6 +851,8 @@ namespace WelvaTro
                                                                 ResponseTemplate_tlp.Invoke(new Action(() =>
                                                                                                        {
                                                                                                            ResponseTemplate_tlp.SuspendLayout();
+                                                                                                           // The rows of the last command or reply are released, the headers kept.
+                                                                                                           ResponseTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { resParameter_lab, resRange_lab, resValue_lab }).ToList().ForEach(old => old.Dispose());
                                                                                                            ResponseTemplate_tlp.Controls.Clear();
                                                                                                            ResponseTemplate_tlp.Controls.Add(resParameter_lab);
                                                                                                            ResponseTemplate_tlp.Controls.Add(resRange_lab);
@@ -839,6 +862,8 @@ namespace WelvaTro
                                                             else
                                                             {
                                                                 ResponseTemplate_tlp.SuspendLayout();
+                                                                // The rows of the last command or reply are released, the headers kept.
+                                                                ResponseTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { resParameter_lab, resRange_lab, resValue_lab }).ToList().ForEach(old => old.Dispose());
                                                                 ResponseTemplate_tlp.Controls.Clear();
                                                                 ResponseTemplate_tlp.Controls.Add(resParameter_lab);
                                                                 ResponseTemplate_tlp.Controls.Add(resRange_lab);
@@ -879,6 +904,15 @@ namespace WelvaTro
                                                                     break;
                                                                 }
                                                             }
+                                                            // Layout resumes also when no row was added.
+                                                            if (ResponseTemplate_tlp.InvokeRequired)
+                                                            {
+                                                                ResponseTemplate_tlp.Invoke(new Action(() => ResponseTemplate_tlp.ResumeLayout()));
+                                                            }
+                                                            else
+                                                            {
+                                                                ResponseTemplate_tlp.ResumeLayout();
+                                                            }
                                                         }
                                                     }
                                                 }
@@ -886,7 +920,7 @@ namespace WelvaTro
                                                 ListViewItem lvi = new ListViewItem();
 
                                                 lvi.Text = DateTime.Now.ToString("HH:mm:ss.fff");
-                                                lvi.SubItems.Add(Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + (IsCR.Checked ? "{CR}" : IsLF.Checked ? "{LF}" : IsCRLF.Checked ? "{CRLF}" : IsLFCR.Checked ? "{LFCR}" : ""));
+                                                lvi.SubItems.Add(SentCommand);
                                                 if (ret == "OK")
                                                 {
                                                     lvi.SubItems.Add(Rec);
@@ -976,6 +1010,8 @@ namespace WelvaTro
 								// are sent exactly as typed, and /Pro is MBTCP for any index. The
 								// command is normalised as on serial, with no end character or CRC
 								// fields.
+								// The log shows the command as sent, whatever the box holds when the reply comes.
+								string SentCommand = Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") ?? "";
 								_module.SendData("SendEthernet /cIP:" + this.TabText.Split(new[] { "::" }, StringSplitOptions.None)[1].Split(':')[1] + " /cPort:0" + " /sIP:" +
 									IPAddress_txt.Text + " /sPort:" + Port_txt.Text + " /Pro:" + (Protocol_cmb.SelectedIndex == 0 ? "MBTCP" : "MBTCP") + " /Cmd:" + Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + "\n"
 									, _response => {
@@ -1000,7 +1036,7 @@ namespace WelvaTro
 
 									lvi.Text	= DateTime.Now.ToString("HH:mm:ss.fff");
 									// Ethernet log entries carry no end-character marker.
-									lvi.SubItems.Add(Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") ?? "");
+									lvi.SubItems.Add(SentCommand);
 									if( ret == "OK" )
 									{
 										lvi.SubItems.Add(rec ?? "");
@@ -1040,6 +1076,8 @@ namespace WelvaTro
 						{
 							TCPClientNoBlock _module = this.ModuleClient;
 
+							// The log shows the command as sent, whatever the box holds when the reply comes.
+							string SentCommand = Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") ?? "";
 							_module.SendData("SendEthernet /cIP:" + this.TabText.Split(new[] { "::" }, StringSplitOptions.None)[1].Split(':')[1] + " /cPort:0" + " /sIP:" +
 							                 IPAddress_txt.Text + " /sPort:" + Port_txt.Text + " /Pro:" + (Protocol_cmb.SelectedIndex == 0 ? "MBTCP" : "MBTCP") + " /Cmd:" + Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") + "\n"
 							                 , _response => {
@@ -1063,7 +1101,7 @@ namespace WelvaTro
 								ListViewItem lvi = new ListViewItem();
 
 								lvi.Text = DateTime.Now.ToString("HH:mm:ss.fff");
-								lvi.SubItems.Add(Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") ?? "");
+								lvi.SubItems.Add(SentCommand);
 								if( ret == "OK" )
 								{
 									lvi.SubItems.Add(Rec ?? "");
@@ -1143,6 +1181,8 @@ namespace WelvaTro
                                     // This branch attaches no SelectedIndexChanged handler, so
                                     // this assignment changes no other setting.
                                     Protocol_cmb.SelectedIndex = 0;
+                                    // The log shows the command as sent, whatever the box holds when the reply comes.
+                                    string SentCommand = Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") ?? "";
                                     ModuleClient.SendData(
                                         "SendEthernet /cIP:" + this.TabText.Split(new[] { "::" }, StringSplitOptions.None)[1].Split(':')[1] +
                                         " /cPort:0" +
@@ -1189,6 +1229,8 @@ namespace WelvaTro
                                                             ResponseTemplate_tlp.Invoke(new Action(() =>
                                                                                                    {
                                                                                                        ResponseTemplate_tlp.SuspendLayout();
+                                                                                                       // The rows of the last command or reply are released, the headers kept.
+                                                                                                       ResponseTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { resParameter_lab, resRange_lab, resValue_lab }).ToList().ForEach(old => old.Dispose());
                                                                                                        ResponseTemplate_tlp.Controls.Clear();
                                                                                                        ResponseTemplate_tlp.Controls.Add(resParameter_lab);
                                                                                                        ResponseTemplate_tlp.Controls.Add(resRange_lab);
@@ -1198,6 +1240,8 @@ namespace WelvaTro
                                                         else
                                                         {
                                                             ResponseTemplate_tlp.SuspendLayout();
+                                                            // The rows of the last command or reply are released, the headers kept.
+                                                            ResponseTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { resParameter_lab, resRange_lab, resValue_lab }).ToList().ForEach(old => old.Dispose());
                                                             ResponseTemplate_tlp.Controls.Clear();
                                                             ResponseTemplate_tlp.Controls.Add(resParameter_lab);
                                                             ResponseTemplate_tlp.Controls.Add(resRange_lab);
@@ -1238,6 +1282,15 @@ namespace WelvaTro
                                                                 break;
                                                             }
                                                         }
+                                                        // Layout resumes also when no row was added.
+                                                        if (ResponseTemplate_tlp.InvokeRequired)
+                                                        {
+                                                            ResponseTemplate_tlp.Invoke(new Action(() => ResponseTemplate_tlp.ResumeLayout()));
+                                                        }
+                                                        else
+                                                        {
+                                                            ResponseTemplate_tlp.ResumeLayout();
+                                                        }
                                                     }
                                                 }
                                             }
@@ -1245,7 +1298,7 @@ namespace WelvaTro
                                             ListViewItem lvi = new ListViewItem();
 
                                             lvi.Text = DateTime.Now.ToString("HH:mm:ss.fff");
-                                            lvi.SubItems.Add(Regex.Replace(Regex.Replace(Command_txt.Text, @"\s+", ","), @",+", ",") ?? "");
+                                            lvi.SubItems.Add(SentCommand);
                                             if (ret == "OK")
                                             {
                                                 lvi.SubItems.Add(Rec ?? "");
@@ -1498,6 +1551,8 @@ namespace WelvaTro
 
 					ResTemplate_lab.Text = "...";
 					ResponseTemplate_tlp.SuspendLayout();
+					// The rows of the last command or reply are released, the headers kept.
+					ResponseTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { resParameter_lab, resRange_lab, resValue_lab }).ToList().ForEach(old => old.Dispose());
 					ResponseTemplate_tlp.Controls.Clear();
 					ResponseTemplate_tlp.Controls.Add(resParameter_lab);
 					ResponseTemplate_tlp.Controls.Add(resRange_lab);
@@ -1505,6 +1560,8 @@ namespace WelvaTro
 					ResponseTemplate_tlp.ResumeLayout();
 						
 					CommandTemplate_tlp.SuspendLayout();
+					// The rows of the last command or reply are released, the headers kept.
+					CommandTemplate_tlp.Controls.Cast<Control>().Except(new Control[] { cmdParameter_lab, cmdRange_lab, cmdValue_lab, Apply_btn }).ToList().ForEach(old => old.Dispose());
 					CommandTemplate_tlp.Controls.Clear();
 					CommandTemplate_tlp.Controls.Add(cmdParameter_lab);
 					CommandTemplate_tlp.Controls.Add(cmdRange_lab);

@@ -137,8 +137,9 @@ namespace WelvaTro
                         item.zhCN != null)
                     {
                         // The CSV column order is en, ja, zhTW, ko, zhCN, which differs from the
-                        // JSON property order. For example: "Save","保存","儲存","저장","保存".
-                        strings_ex += "\"" + item.en + "\"" + ",\"" + item.ja + "\"" + ",\"" + item.zhTW + "\"" + ",\"" + item.ko + "\"" + ",\"" + item.zhCN + "\"\n";
+                        // JSON property order. For example: "Save","保存","儲存","저장","保存". A
+                        // double quote inside a text is doubled, as CSV escapes it.
+                        strings_ex += "\"" + item.en.Replace("\"", "\"\"") + "\"" + ",\"" + item.ja.Replace("\"", "\"\"") + "\"" + ",\"" + item.zhTW.Replace("\"", "\"\"") + "\"" + ",\"" + item.ko.Replace("\"", "\"\"") + "\"" + ",\"" + item.zhCN.Replace("\"", "\"\"") + "\"\n";
                     }
                 }
                 // Passing Encoding.UTF8 writes a byte order mark. The JSON files use the default
@@ -292,9 +293,9 @@ namespace WelvaTro
         public static void WriteLine(bool value) { Write(value.ToString() + "\r\n"); }
         public static void WriteLine() { Write("\r\n"); }
         public static void WriteLine(object value) { Write(value.ToString() + "\r\n"); }
-        public static void WriteLine(string format, object arg0) { Write(format.ToString() + arg0.ToString() + "\r\n"); ; }
-        public static void WriteLine(string format, object arg0, object arg1) { Write(format.ToString() + arg0.ToString() + arg1.ToString() + "\r\n"); }
-        public static void WriteLine(string format, object arg0, object arg1, object arg2) { Write(format.ToString() + arg0.ToString() + arg1.ToString() + arg2.ToString() + "\r\n"); }
+        public static void WriteLine(string format, object arg0) { Write(string.Format(format, arg0) + "\r\n"); ; }
+        public static void WriteLine(string format, object arg0, object arg1) { Write(string.Format(format, arg0, arg1) + "\r\n"); }
+        public static void WriteLine(string format, object arg0, object arg1, object arg2) { Write(string.Format(format, arg0, arg1, arg2) + "\r\n"); }
 
         // WriteTime系列方法
         public static void WriteTime(string value)
@@ -329,9 +330,9 @@ namespace WelvaTro
         public static void WriteLineTime(bool value) { WriteTime(value.ToString() + "\r\n"); }
         public static void WriteLineTime() { WriteTime("\r\n"); }
         public static void WriteLineTime(object value) { WriteTime(value.ToString() + "\r\n"); }
-        public static void WriteLineTime(string format, object arg0) { WriteTime(format.ToString() + arg0.ToString() + "\r\n"); ; }
-        public static void WriteLineTime(string format, object arg0, object arg1) { WriteTime(format.ToString() + arg0.ToString() + arg1.ToString() + "\r\n"); }
-        public static void WriteLineTime(string format, object arg0, object arg1, object arg2) { WriteTime(format.ToString() + arg0.ToString() + arg1.ToString() + arg2.ToString() + "\r\n"); }
+        public static void WriteLineTime(string format, object arg0) { WriteTime(string.Format(format, arg0) + "\r\n"); ; }
+        public static void WriteLineTime(string format, object arg0, object arg1) { WriteTime(string.Format(format, arg0, arg1) + "\r\n"); }
+        public static void WriteLineTime(string format, object arg0, object arg1, object arg2) { WriteTime(string.Format(format, arg0, arg1, arg2) + "\r\n"); }
     }
 
 

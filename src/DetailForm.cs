@@ -189,20 +189,21 @@ namespace WelvaTro
             if (Instance != null)
             {
                 string[] strs = msg.Split('_');
-                // The first time an object name is seen, it becomes a filter choice.
-                if (Instance.Filter_stcb.Items.Cast<string>().Any(item => item == strs[0]) == false)
+                // The first time an object name is seen, it becomes a filter choice. The check and
+                // the add both run on the UI thread, so two callers cannot add the same name.
+                if (Instance.InvokeRequired)
                 {
-                    if (Instance.InvokeRequired)
+                    Instance.Invoke(new Action(() =>
                     {
-                        Instance.Invoke(new Action(() =>
+                        if (Instance.Filter_stcb.Items.Cast<string>().Any(item => item == strs[0]) == false)
                         {
                             Instance.Filter_stcb.Items.Add(strs[0]);
-                        }));
-                    }
-                    else
-                    {
-                        Instance.Filter_stcb.Items.Add(strs[0]);
-                    }
+                        }
+                    }));
+                }
+                else if (Instance.Filter_stcb.Items.Cast<string>().Any(item => item == strs[0]) == false)
+                {
+                    Instance.Filter_stcb.Items.Add(strs[0]);
                 }
 
                 ListViewItem lvi = new ListViewItem();

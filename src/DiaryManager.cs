@@ -173,9 +173,11 @@ namespace WelvaTro
                     using (StreamReader sr = new StreamReader(fs))
                     {
                         buf = sr.ReadToEnd();
-                        // The length reached by the full read becomes the start point for the
-                        // timer's tail reads.
-                        SelectedDiary.lPosition = fs.Length;
+                        // The length reached by the full read, less a last line that is not
+                        // finished yet, becomes the start point for the timer's tail reads.
+                        string partial = buf.Substring(buf.LastIndexOf('\n') + 1);
+                        buf = buf.Substring(0, buf.Length - partial.Length);
+                        SelectedDiary.lPosition = fs.Length - System.Text.Encoding.UTF8.GetByteCount(partial);
                         sr.Close();
                     }
 
@@ -452,6 +454,7 @@ namespace WelvaTro
                     Settingform.Close();
                 });
                 Settingform.ShowDialog();
+                Settingform.Dispose();
             });
             Exit_btn.Click += new System.EventHandler((object bs, EventArgs be) =>
             {
@@ -532,7 +535,8 @@ namespace WelvaTro
                         }
                     }
                 }
-                lCNT = 0;
+                // Appended rows go on from the rows already shown.
+                lCNT = Content_lv.Items.Count;
                 if (SelectedDiary == null)
                 {
                     return;
@@ -559,10 +563,13 @@ namespace WelvaTro
                             using (StreamReader sr = new StreamReader(fs))
                             {
                                 buf = sr.ReadToEnd();
-                                // The next read starts from the current end. For example, with
-                                // lPosition at 1200 and a length of 1350, only those 150 bytes are
-                                // shown.
-                                SelectedDiary.lPosition = fs.Length;
+                                // The next read starts from the current end, less a last line
+                                // that the service has not finished: it is read again whole. For
+                                // example, with lPosition at 1200 and a length of 1350, only those
+                                // 150 bytes are shown.
+                                string partial = buf.Substring(buf.LastIndexOf('\n') + 1);
+                                buf = buf.Substring(0, buf.Length - partial.Length);
+                                SelectedDiary.lPosition = fs.Length - System.Text.Encoding.UTF8.GetByteCount(partial);
                                 sr.Close();
                             }
                         }

@@ -298,7 +298,17 @@ namespace WelvaTro
                 };
                 return newForm;
             }
-            else return null;
+            else
+            {
+                // Any other pane type is not built: the form is released and the button put back.
+                newForm.Dispose();
+                if (imgl != null)
+                {
+                    cbtn.BackgroundImage = imgl.Images[0];
+                }
+                cbtn.ClickStatus = 0;
+                return null;
+            }
         }
 
        

@@ -12,7 +12,7 @@ namespace WelvaTro
 {
     /// <summary>
     /// Dialog that edits Settings as hex strings. The caller must assign Settings, with at least
-    /// seven entries, before the form is shown. OK writes the entries back in place.
+    /// seven entries, before the form is shown. OK replaces it with an array of the new entries.
     /// </summary>
     public class Interface_Settings : DockContent
     {
@@ -49,12 +49,15 @@ namespace WelvaTro
             OK_btn.Click += (s, be) =>
             {
                 uint v = 0;
+                // The entries are written to a copy, which replaces Settings only once all of them
+                // are read.
+                string[] values = (string[])Settings.Clone();
 
                 // Non-digit text throws FormatException, and values above 65535 throw
                 // OverflowException. Either one stops the handler before the dialog closes, and
-                // any entries already written stay changed.
-                Settings[0] = Convert.ToUInt16(sAddress_txt.Text).ToString("X");
-                Settings[1] = Convert.ToUInt16(eAddress_txt.Text).ToString("X");
+                // Settings stays as it was.
+                values[0] = Convert.ToUInt16(sAddress_txt.Text).ToString("X");
+                values[1] = Convert.ToUInt16(eAddress_txt.Text).ToString("X");
 
                 v = 0;
                 // Walks from the last box to the first, shifting left each time, so bit i ends up
@@ -67,7 +70,7 @@ namespace WelvaTro
                         v |= 0x01;
                     }
                 }
-                Settings[2] = v.ToString("X");
+                values[2] = v.ToString("X");
 
                 v = 0;
                 // Bit 0 is 921600 and bit 13 is 1200. For example, 115200 (index 4) plus 9600
@@ -80,7 +83,7 @@ namespace WelvaTro
                         v |= 0x01;
                     }
                 }
-                Settings[3] = v.ToString("X");
+                values[3] = v.ToString("X");
 
                 v = 0;
                 for (int i = parity_list.Count - 1; i >= 0; i--)
@@ -91,7 +94,7 @@ namespace WelvaTro
                         v |= 0x01;
                     }
                 }
-                Settings[4] = v.ToString("X");
+                values[4] = v.ToString("X");
 
                 v = 0;
                 for (int i = checksum_list.Count - 1; i >= 0; i--)
@@ -102,12 +105,12 @@ namespace WelvaTro
                         v |= 0x01;
                     }
                 }
-                Settings[5] = v.ToString("X");
+                values[5] = v.ToString("X");
 
-                // Empty or non-numeric timeout text throws here, after [0] to [5] are already
-                // written.
-                Settings[6] = Convert.ToUInt32(Timeout_txt.Text).ToString("X");
+                // Empty or non-numeric timeout text throws here, before Settings is replaced.
+                values[6] = Convert.ToUInt32(Timeout_txt.Text).ToString("X");
 
+                Settings = values;
                 DialogResult = DialogResult.OK;
                 Close();
             };

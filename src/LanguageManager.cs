@@ -710,6 +710,7 @@ namespace WelvaTro
                         },
                         Selected = "English:en",
                     };
+                    Instance._selectedlanguage = Instance.SupportLanguages.Selected;
                     var contents = JsonConvert.SerializeObject(Instance.SupportLanguages, Formatting.Indented);
                     File.WriteAllText(Instance._SelectLangPath, contents);
                 }
@@ -746,22 +747,29 @@ namespace WelvaTro
             }
             catch (Exception ex)
             {
-                // Any failure, whether bad JSON or an IO error, resets the supported languages and
-                // overwrites Languages.json. Tables loaded before the failure are kept.
-                Instance.SupportLanguages = new LanguageSettings()
+                // Any failure, whether bad JSON or an IO error, is written to the console. One
+                // before the selection was read resets the supported languages and overwrites
+                // Languages.json; a table that fails leaves the selection as read. Tables loaded
+                // before the failure are kept.
+                Console.WriteLine(ex.Message);
+                if (string.IsNullOrEmpty(Instance._selectedlanguage))
                 {
-                    Support = new List<string>()
+                    Instance.SupportLanguages = new LanguageSettings()
                     {
-                        "日本語:ja",
-                        "繁體中文:zh-TW",
-                        "English:en",
-                        "한국어:ko",
-                        "简体中文:zh-CN",
-                    },
-                    Selected = "English:en",
-                };
-                var contents = JsonConvert.SerializeObject(Instance.SupportLanguages, Formatting.Indented);
-                File.WriteAllText(Instance._SelectLangPath, contents);
+                        Support = new List<string>()
+                        {
+                            "日本語:ja",
+                            "繁體中文:zh-TW",
+                            "English:en",
+                            "한국어:ko",
+                            "简体中文:zh-CN",
+                        },
+                        Selected = "English:en",
+                    };
+                    Instance._selectedlanguage = Instance.SupportLanguages.Selected;
+                    var contents = JsonConvert.SerializeObject(Instance.SupportLanguages, Formatting.Indented);
+                    File.WriteAllText(Instance._SelectLangPath, contents);
+                }
             }
         }
         /// <summary>

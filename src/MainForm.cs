@@ -26,6 +26,8 @@ namespace WelvaTro
         private TCPClientNoBlock MainClient = null;
 
         private Process KernelProcess =  null;
+        /// <summary>The page controls hidden for a drag, shown again when it ends.</summary>
+        private List<Control> ResizeHidden = new List<Control>();
 
         protected override void WndProc(ref Message m)
         {
@@ -368,6 +370,8 @@ namespace WelvaTro
                     Aboutform.Close();
                 };
                 Aboutform.ShowDialog();
+                LOGO_pb.Image.Dispose();
+                Aboutform.Dispose();
             };
 
             foreach (var i in LanguageManager.GetSupportLanguages())
@@ -459,7 +463,7 @@ namespace WelvaTro
                     {
                         foreach(Control c in frm.Controls)
                         {
-                            if(c != null) { c.Visible = false; }
+                            if(c != null && c.Visible) { c.Visible = false; ResizeHidden.Add(c); }
                         }
                     }
                 }
@@ -476,13 +480,13 @@ namespace WelvaTro
                         {
                             if (c != null)
                             {
-                                // Only enabled controls are shown again. Visibility from before
-                                // the drag is not remembered.
-                                if (c.Enabled) { c.Visible = true; }
+                                // Only the controls hidden for the drag are shown again.
+                                if (ResizeHidden.Contains(c)) { c.Visible = true; }
                             }
                         }
                     }
                 }
+                ResizeHidden.Clear();
                 Refresh();
             };
             Shown += (s, e) =>

@@ -152,6 +152,8 @@ namespace WelvaTro
                         FadeOutTimer.Start();
                     };
 
+                    // The box's own font goes with it when the form closes and disposes the box.
+                    tb.Disposed += (ts, te) => ((TextBox)ts).Font.Dispose();
                     tb.Text = i.msg;
                     Message_flp.Controls.Add(tb);
                     {
@@ -204,10 +206,10 @@ namespace WelvaTro
 
         public static void Write(string value)
         {
-            // The default anchor is 10 px above the working-area bottom, using the current Height,
-            // and the tick subtracts Height again. For example, working-area height 1040 and
-            // Height 30 give Y = 1000, and the form top lands at 1000 - 5 - 30 = 965.
-            Instance.Messageitems.Add(new MessageItem(value, new Point(10, Screen.PrimaryScreen.WorkingArea.Height - Instance.Height - 10)));
+            // The default anchor is 10 px above the working-area bottom, and the tick subtracts
+            // Height. For example, working-area height 1040 and Height 30 give Y = 1030, and the
+            // form top lands at 1030 - 5 - 30 = 995.
+            Instance.Messageitems.Add(new MessageItem(value, new Point(10, Screen.PrimaryScreen.WorkingArea.Height - 10)));
             Instance.isreset = true;
             // Starting the timer here also resumes it if hovering had paused it.
             Instance.FadeOutTimer.Start();
@@ -343,17 +345,17 @@ namespace WelvaTro
 
         public static void WriteLine(string format, object arg0)
         {
-            Write(format.ToString() + arg0.ToString() + "\r\n");
+            Write(string.Format(format, arg0) + "\r\n");
         }
 
         public static void WriteLine(string format, object arg0, object arg1)
         {
-            Write(format.ToString() + arg0.ToString() + arg1.ToString() + "\r\n");
+            Write(string.Format(format, arg0, arg1) + "\r\n");
         }
 
         public static void WriteLine(string format, object arg0, object arg1, object arg2)
         {
-            Write(format.ToString() + arg0.ToString() + arg1.ToString() + arg2.ToString() + "\r\n");
+            Write(string.Format(format, arg0, arg1, arg2) + "\r\n");
         }
 
 
@@ -480,17 +482,17 @@ namespace WelvaTro
 
         public static void WriteLine(string format, object arg0, Point location)
         {
-            Write(format.ToString() + arg0.ToString() + "\r\n", location);
+            Write(string.Format(format, arg0) + "\r\n", location);
         }
 
         public static void WriteLine(string format, object arg0, object arg1, Point location)
         {
-            Write(format.ToString() + arg0.ToString() + arg1.ToString() + "\r\n", location);
+            Write(string.Format(format, arg0, arg1) + "\r\n", location);
         }
 
         public static void WriteLine(string format, object arg0, object arg1, object arg2, Point location)
         {
-            Write(format.ToString() + arg0.ToString() + arg1.ToString() + arg2.ToString() + "\r\n", location);
+            Write(string.Format(format, arg0, arg1, arg2) + "\r\n", location);
         }
     }
 }

@@ -133,8 +133,15 @@ namespace WelvaTro
             Instance.ForeColor = Color.Black;
             Instance.BackColor = Color.White;
             // Because defaults are saved here, a missing or unreadable file is replaced on the
-            // next load.
-            SaveStyle();
+            // next load. A file that cannot be written leaves the defaults in use.
+            try
+            {
+                SaveStyle();
+            }
+            catch (Exception ex)
+            {
+                DebugForm.WriteLineTime($"Error saving style: {ex.Message}");
+            }
         }
 
 

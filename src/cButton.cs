@@ -15,12 +15,21 @@ namespace WelvaTro
         /// </summary>
         private cResponsePaintTimer _responsepainttimer;
         /// <summary>
-        /// Replacing the timer leaves the constructor's Tick subscription on the old instance, so a
-        /// new timer does not invalidate this button.
+        /// The timer whose ticks repaint this button; a new one replaces and releases the old.
         /// </summary>
         public cResponsePaintTimer ResponsePaintTimer {
             get { return _responsepainttimer; }
-            set { _responsepainttimer = value; }
+            set
+            {
+                // The old timer is stopped and released, and the new one repaints this control.
+                if (_responsepainttimer != null)
+                {
+                    _responsepainttimer.Tick -= ResponsePaintTick;
+                    _responsepainttimer.Dispose();
+                }
+                _responsepainttimer = value;
+                _responsepainttimer.Tick += new EventHandler(ResponsePaintTick);
+            }
         }
 
         /// <summary>
@@ -65,7 +74,6 @@ namespace WelvaTro
             this.BackColor = System.Drawing.Color.Transparent;
             this.Font = new System.Drawing.Font("微軟正黑體", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, System.Convert.ToByte(136));
             ResponsePaintTimer = new cResponsePaintTimer();
-            ResponsePaintTimer.Tick += new EventHandler(ResponsePaintTick);
             // A tooltip appears only when a ToolTip instance has been assigned and the text is
             // non-empty.
             this.MouseHover += (s, e) =>

@@ -63,7 +63,17 @@ namespace WelvaTro
         public cResponsePaintTimer ResponsePaintTimer
         {
             get { return _responsepainttimer; }
-            set { _responsepainttimer = value; }
+            set
+            {
+                // The old timer is stopped and released, and the new one repaints this control.
+                if (_responsepainttimer != null)
+                {
+                    _responsepainttimer.Tick -= ResponsePaintTick;
+                    _responsepainttimer.Dispose();
+                }
+                _responsepainttimer = value;
+                _responsepainttimer.Tick += new EventHandler(ResponsePaintTick);
+            }
         }
 
         /// <summary>
@@ -163,7 +173,6 @@ namespace WelvaTro
             this.Appearance = Appearance.Button;
             this.Font = new System.Drawing.Font("微軟正黑體", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, System.Convert.ToByte(136));
             ResponsePaintTimer = new cResponsePaintTimer();
-            ResponsePaintTimer.Tick += new EventHandler(ResponsePaintTick);
             this.MouseHover += (s, e) =>
             {
                 if (_tooltip != null)

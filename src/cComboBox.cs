@@ -94,29 +94,33 @@ namespace WelvaTro
         {
             // Index is -1 when there is nothing to draw, e.g. an empty list or no selection.
             if (e.Index < 0) return;
+            // The brushes of this paint, released when it ends.
+            using SolidBrush BackBrush = new SolidBrush(this.BackColor);
+            using SolidBrush DimForeBrush = new SolidBrush(Color.FromArgb(200, this.ForeColor));
+            using SolidBrush ForeBrush = new SolidBrush(this.ForeColor);
             if (e.State == DrawItemState.None)
             {
                 //ドロップダウンリストに項目を（通常時に）表示
-                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, new SolidBrush(this.BackColor), e.Bounds);
+                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, BackBrush, e.Bounds);
                 // No background is filled, so the text is first drawn in BackColor and then in
                 // ForeColor at alpha 200. Glyph pixels end up about 78 % ForeColor and 22 %
                 // BackColor.
-                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, new SolidBrush(Color.FromArgb(200, this.ForeColor)), e.Bounds);
+                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, DimForeBrush, e.Bounds);
             }
             //項目が選択されている場合
             else if (((e.State & DrawItemState.Selected) > 0))
             {
                 //ドロップダウンリストの項目が選択されているときの色を指定
-                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, new SolidBrush(Color.FromArgb(200, this.ForeColor)), e.Bounds);
+                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, DimForeBrush, e.Bounds);
             }
             //ドロップダウンされておらず、アイテムも選択されていない場合
             else
             {
                 //ドロップダウンリストに項目を表示
-                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, new SolidBrush(this.BackColor), e.Bounds);
+                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, BackBrush, e.Bounds);
                 // Unselected items in the open list get full-opacity ForeColor, unlike the alpha
                 // 200 of the other branches.
-                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, new SolidBrush(this.ForeColor), e.Bounds);
+                e.Graphics.DrawString(((cComboBoxItem)this.Items[e.Index]).Text.ToString(), this.Font, ForeBrush, e.Bounds);
             }
 
             // The underline is drawn inside the item being painted and scales with e.Bounds.Width,
@@ -125,7 +129,7 @@ namespace WelvaTro
             {
                 using (Pen pen = new Pen(ResponsePaintTimer.Color, 4))
                 {
-                    e.Graphics.DrawLine(pen, 0, e.Bounds.Height - 1, ResponsePaintTimer.Percent * e.Bounds.Width, e.Bounds.Height - 1);
+                    e.Graphics.DrawLine(pen, e.Bounds.X, e.Bounds.Bottom - 1, e.Bounds.X + ResponsePaintTimer.Percent * e.Bounds.Width, e.Bounds.Bottom - 1);
                 }
             }
             else if (ResponsePaintTimer.Stage == 1)
@@ -134,12 +138,12 @@ namespace WelvaTro
                 // BackColor. Without it, strokes from earlier ticks would pile up.
                 using (Pen pen = new Pen(Color.FromArgb(255, this.BackColor), 5))
                 {
-                    e.Graphics.DrawLine(pen, 0, e.Bounds.Height - 1, e.Bounds.Width, e.Bounds.Height - 1);
+                    e.Graphics.DrawLine(pen, e.Bounds.X, e.Bounds.Bottom - 1, e.Bounds.Right, e.Bounds.Bottom - 1);
                 }
                 // Alpha is Percent × 255; Percent outside 0..1 makes Color.FromArgb throw.
                 using (Pen pen = new Pen(Color.FromArgb((int)(ResponsePaintTimer.Percent * 255), ResponsePaintTimer.Color), 5))
                 {
-                    e.Graphics.DrawLine(pen, 0, e.Bounds.Height - 1, e.Bounds.Width, e.Bounds.Height - 1);
+                    e.Graphics.DrawLine(pen, e.Bounds.X, e.Bounds.Bottom - 1, e.Bounds.Right, e.Bounds.Bottom - 1);
                 }
             }
         }

@@ -11,6 +11,7 @@ namespace WelvaTro
 	{
 		private ToolTip _tooltip = null;
 		private bool _tooltip_showing = false;
+		private Control _tooltip_child = null;
 		public ToolTip _ToolTip
 		{
 			get
@@ -34,8 +35,8 @@ namespace WelvaTro
 			this.Font = new System.Drawing.Font("微軟正黑體", 10F, ((System.Drawing.FontStyle)((FontStyle.Regular))), System.Drawing.GraphicsUnit.Point, ((System.Byte)(136)));
 
 			// Shows the ToolTipText of the direct child under the mouse, found by reflection on
-			// any control type. The flag prevents re-showing on each move, and leaving such a
-			// child hides the tip.
+			// any control type. The flag and the child it was shown for prevent re-showing on
+			// each move over the same child, and leaving such a child hides the tip.
 			this.MouseMove += (s, e) =>
 			{
 				if (_tooltip != null)
@@ -52,11 +53,13 @@ namespace WelvaTro
 							string tooltipText = property.GetValue(childControl, null).ToString();
 							if (!string.IsNullOrEmpty(tooltipText))
 							{
-								if (!_tooltip_showing)
+								// A tip is shown again when the mouse moves on to another child.
+								if (!_tooltip_showing || _tooltip_child != childControl)
 								{
 									// 在鼠標位置顯示 ToolTip
 									_tooltip.Show(tooltipText, this, e.X, e.Y);
 									_tooltip_showing = true;
+									_tooltip_child = childControl;
 								}
 								// Returning keeps the tip visible while the mouse stays over the
 								// child.

@@ -56,6 +56,14 @@ namespace WelvaTro
 					}
 				}
 			};
+			// Leaving the label hides the tip that hovering showed.
+			this.MouseLeave += (s, e) =>
+			{
+				if (_tooltip != null)
+				{
+					_tooltip.Hide(this);
+				}
+			};
 		}
 		protected override void OnFontChanged(EventArgs e)
 		{

@@ -13,13 +13,16 @@ namespace WelvaTro
 			get { return _columnsheaders; }
 			set {
 				_columnsheaders = value;
-				// Each set adds one column per comma-separated name and keeps earlier columns. At
-				// least two names are needed, because the widths below index columns 0 and 1.
+				// Each set adds one column per comma-separated name and keeps earlier columns. The
+				// second column, where there is one, is the wide one.
 				foreach (string t in _columnsheaders.Split(new char[] { ',' })){
 					this.Columns.Add(t);
 				}
 				this.Columns[0].Width = 100;
-				this.Columns[1].Width = 250;
+				if (this.Columns.Count > 1)
+				{
+					this.Columns[1].Width = 250;
+				}
 			}
 		}
 		public cListView()

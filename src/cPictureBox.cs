@@ -65,9 +65,9 @@ namespace WelvaTro {
 			}
 			set {
 				_oncolor = value;
-				// BackColor only follows the color of the state currently shown. Setting it is
-				// what repaints the lamp for a color change.
-				if (_status) BackColor = value;
+				// Only the lamp of the state currently shown is repainted; the background keeps
+				// its own color, so the shape stays visible.
+				if (_status) Invalidate();
 			}
 		}
 		public Color OffColor {
@@ -76,7 +76,7 @@ namespace WelvaTro {
 			}
 			set {
 				_offcolor = value;
-				if (!_status) BackColor = value;
+				if (!_status) Invalidate();
 			}
 		}
 		public int Shape

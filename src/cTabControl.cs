@@ -130,8 +130,9 @@ namespace WelvaTro
 		protected override void OnSelectedIndexChanged(EventArgs e)
 		{
 			// Is_Selected raises the page's Selected event only on a change from false to true.
+			// With no page left, nothing is selected.
 			base.OnSelectedIndexChanged(e);
-			((cTabPage)(object)SelectedTab).Is_Selected = true;
+			if (SelectedTab != null) ((cTabPage)(object)SelectedTab).Is_Selected = true;
 		}
 	}
 }

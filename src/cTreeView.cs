@@ -74,8 +74,8 @@ namespace WelvaTro
 		protected virtual void OnEnabledChanged(cTreeNode node)
 		{
 			this.SetNodeEnable(node, node.Enabled);
-			// The node must belong to a TreeView, because TreeView is null for a detached node.
-			this.TreeView.Invalidate(node.Bounds);
+			// A node not yet in a TreeView has nothing to repaint.
+			this.TreeView?.Invalidate(node.Bounds);
 		}
 		public void SetNodeEnable(cTreeNode node, bool enable)
 		{

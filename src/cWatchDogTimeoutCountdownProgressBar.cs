@@ -104,5 +104,15 @@ namespace WelvaTro
 			}
 			CustomText=string.Format("Watch Dog Timeout countdown {0} (ms)", _milliseconds);
 		}
+		protected override void Dispose(bool disposing)
+		{
+			// A countdown still running stops with the control and raises nothing more.
+			if (disposing)
+			{
+				Timer.Stop();
+				Timer.Dispose();
+			}
+			base.Dispose(disposing);
+		}
 	}
 }
