@@ -268,8 +268,6 @@ namespace WelvaTro
                 }
                 else
                 {
-                    // No command to wait for: the next tick takes the loading panel down.
-                    load_cpb.Maximum = 0;
                     Is_Loading_Finish = true;
                     Is_Event_Enable = true;
                 }
@@ -342,7 +340,7 @@ namespace WelvaTro
                 if (validinit.Count != 0)
                 {
                     // Commands are sent only when Is_SameSubnet is true. Otherwise loading is
-                    // marked finished, nothing is sent and the next tick takes the panel down.
+                    // marked finished and nothing is sent.
                     if (Is_SameSubnet)
                     {
                         load_cpb.Maximum = validinit.Count;
@@ -359,14 +357,12 @@ namespace WelvaTro
                     }
                     else
                     {
-                        load_cpb.Maximum = 0;
                         Is_Loading_Finish = true;
                         Is_Event_Enable = true;
                     }
                 }
                 else
                 {
-                    load_cpb.Maximum = 0;
                     Is_Loading_Finish = true;
                     Is_Event_Enable = true;
                 }

@@ -113,6 +113,8 @@ namespace WelvaTro.Tests
                 Assert.Equal("", log.Text);
                 Ui.Field<cButton>(DebugForm.Instance, "Check_Language_btn").PerformClick();
                 Assert.Contains("Read outputs and inputs", File.ReadAllText("temp/_notrepeatstrings.json"));
+                // Every module string is keyed under its module's name, plain tool tips too.
+                Assert.Contains("\"CPSR-ET7060.DI0_pb.ToolTipText\"", File.ReadAllText("temp/_allstrings.json"));
                 DebugForm.Instance.Close();
             });
         }

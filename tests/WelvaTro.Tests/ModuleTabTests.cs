@@ -196,7 +196,10 @@ namespace WelvaTro.Tests
             Directory.CreateDirectory(bin);
             string firmware = Path.Combine(bin, "CPSRET7060_fw.hex");
             File.Delete(firmware);
-            File.WriteAllText(Path.Combine(bin, "main.bin"), new string('x', 700));
+            // Eleven blocks of 256 bytes: the kernel counts them in hex, up to B.
+            File.WriteAllText(Path.Combine(bin, "main.bin"), new string('x', 2600));
+            string broken = Path.Combine(bin, "CPSRET7060_broken.hex");
+            File.WriteAllText(broken, "not an archive");
             Process.Start(new ProcessStartInfo("7za", "a -tzip \"" + firmware + "\" \"" + Path.Combine(bin, "main.bin") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
             Ui.Run(() =>
                 {
@@ -212,6 +215,12 @@ namespace WelvaTro.Tests
                     Flow.Click(Flow.Ctl(tab, "Update_btn"));
                     Assert.True(Ui.Until(() => Flow.Detail(app, "Update Firmware|Finished|OK") != null, 20000));
                     Assert.True(Ui.Until(() => messages.Any(m => m.EndsWith("Firmware updated."))));
+                    Assert.Empty(Directory.GetDirectories("temp/update"));
+
+                    // An archive that cannot be unpacked is refused before anything is sent.
+                    Dialogs.ChooseFile(broken);
+                    Flow.Click(Flow.Ctl(tab, "Update_btn"));
+                    Assert.True(Ui.Until(() => messages.Contains("The firmware file cannot be used.")));
                     Assert.Empty(Directory.GetDirectories("temp/update"));
                     tab.Close();
                 });

@@ -132,6 +132,17 @@ namespace WelvaTro.Tests
         }
 
         [Fact]
+        public void MessagePopUpsFillTheirFormatAndSitAboveTheScreensBottom()
+        {
+            Ui.Run(() =>
+            {
+                MessageForm.WriteLine("{0} of {1} modules found", 2, 3);
+                Assert.True(Ui.Until(() => MessageForm.Instance.Message_flp.Controls.OfType<TextBox>().Any(t => t.Text.StartsWith("2 of 3 modules found"))));
+                Assert.InRange(MessageForm.Instance.Bottom, Screen.PrimaryScreen.WorkingArea.Bottom - 20, Screen.PrimaryScreen.WorkingArea.Bottom);
+            });
+        }
+
+        [Fact]
         public void DiaryListsFilesShowsLinesAndReadsAndWritesTheKernelsMode()
         {
             Ui.Run(() =>
@@ -147,6 +158,15 @@ namespace WelvaTro.Tests
                 Assert.True(Ui.Until(() => lines.Items.Cast<ListViewItem>().Any(i => Row(i).Contains("|[User Interface]|[Info]|IXRORA Robust IO Utility Start"))));
                 DiaryManager.WriteLine("[Info]::written by the test");
                 Assert.True(Ui.Until(() => lines.Items.Cast<ListViewItem>().Any(i => Row(i).EndsWith("|[Info]|written by the test"))));
+                // Rows that come later go on numbering in file order, and a line the kernel
+                // writes in two parts is shown once, whole.
+                Assert.Equal(Enumerable.Range(0, lines.Items.Count).Select(n => n.ToString()), lines.Items.Cast<ListViewItem>().Select(i => i.Text));
+                string path = Path.Combine("Diary", today);
+                File.AppendAllText(path, DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + "::[User Interface]::[Info]::half");
+                Ui.Wait(2500);
+                File.AppendAllText(path, " and half\n");
+                Assert.True(Ui.Until(() => lines.Items.Cast<ListViewItem>().Any(i => Row(i).Contains("|[Info]|half and half"))));
+                Assert.DoesNotContain(lines.Items.Cast<ListViewItem>(), i => Row(i).EndsWith("|half") || Row(i).StartsWith(" and half") || Row(i).Contains("| and half"));
 
                 // Settings as a user sets them: the file limit, the last number box, changed and
                 // confirmed, is read back from the kernel (the field cleared first, as if the

@@ -67,6 +67,16 @@ namespace WelvaTro.Tests
                 Assert.Equal(1, version.Result["VerH"]);
                 Assert.Equal(5, version.Result["VerL"]);
                 Assert.False(command.CheckResponse("MBRTU", "ReadFirmware", "0283").IsValid);
+                // A parameter whose file gives no Range is not range-checked.
+                command.DCON.First(c => c.Name == "ReadDIO").Parameters.ForEach(p => p.Range = "");
+                Assert.True(command.CheckResponse("DCON", "ReadDIO", ">0A05").IsValid);
+                // A reply template that captures nothing accepts the reply it matches.
+                command.ModbusRTU.First(c => c.Name == "SetDO").RevTemplate = "020F00000004";
+                Assert.True(command.CheckResponse("MBRTU", "SetDO", "020F00000004").IsValid);
+                var udp = new JSON_Interpreter();
+                udp.LoadJson("System/Modules/CPSR-ET7060.json");
+                udp.Info.Command.UDPSearch[0].RevTemplate = "ET7060,OK";
+                Assert.True(udp.Info.Command.CheckResponse("UDPSearch", udp.Info.Command.UDPSearch[0].Name, "ET7060,OK").IsValid);
             });
         }
 
@@ -87,6 +97,40 @@ namespace WelvaTro.Tests
                 var signed = new Expression_Function("HexToInt16(Raw)");
                 signed.SetParametersfromData(new Dictionary<string, object> { { "Raw", "FFFE" } });
                 Assert.Equal("-2", signed.ReturnString());
+                // A parameter outside a call and two calls side by side ask for what they name.
+                var scaled = new Expression_Function("Raw * 2");
+                scaled.SetParametersfromData(new Dictionary<string, object> { { "Raw", 21 } });
+                Assert.True(scaled.Is_Valid());
+                Assert.False(new Expression_Function("Raw * 2").Is_Valid());
+                var sum = new Expression_Function("ToInt16(A) + ToInt16(B)");
+                sum.SetParametersfromData(new Dictionary<string, object> { { "A", 1 }, { "B", 2 } });
+                Assert.True(sum.Is_Valid());
+                Assert.Equal("0", new Expression_Function("OR(5, 'x')").ReturnString());
+            });
+        }
+
+        [Fact]
+        public void ControlsHoldAtTheirEdges()
+        {
+            Ui.Run(() =>
+            {
+                // A list with one column header only.
+                Assert.Single(new cListView { ColumnsHeaders = "Name" }.Columns.Cast<ColumnHeader>());
+                // A node disabled while the tree is still being built.
+                new cTreeNode("COM3").Enabled = false;
+                // A lamp's colour paints the lamp, not the whole control.
+                var lamp = new cPictureBox { Status = true, Shape = 0 };
+                lamp.OnColor = System.Drawing.Color.Red;
+                Assert.Equal(System.Drawing.Color.Transparent, lamp.BackColor);
+                // A tab control whose last page goes.
+                using (var form = new Form())
+                {
+                    var tabs = new cTabControl { Parent = form };
+                    form.Show();
+                    tabs.TabPages.Add(new cTabPage { Text = "Only" });
+                    tabs.TabPages.Clear();
+                    Assert.Null(tabs.SelectedTab);
+                }
             });
         }
 
@@ -115,6 +159,18 @@ namespace WelvaTro.Tests
                 Assert.True(baud115200);
                 Assert.True(fits, "the dialog or its OK and Cancel lie off the screen");
                 Assert.Equal(new[] { "1", "12C", "2", "410", "1", "3", "32" }, dialog.Settings);
+
+                // OK on a timeout that is no number, then Cancel: the settings stay as they were.
+                string[] before = { "1", "8", "3", "10", "1", "1", "32" };
+                var cancelled = new Interface_Settings { Settings = (string[])before.Clone() };
+                Dialogs.Answer(f => f == cancelled, f =>
+                {
+                    Ui.Field<cTextBox>(cancelled, "eAddress_txt").Text = "300";
+                    Ui.Field<cTextBox>(cancelled, "Timeout_txt").Text = "soon";
+                    Ui.Find<cButton>(cancelled, b => b.Text == "OK").PerformClick();
+                });
+                Assert.NotEqual(DialogResult.OK, cancelled.ShowDialog());
+                Assert.Equal(before, cancelled.Settings);
             });
         }
     }
