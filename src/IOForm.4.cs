@@ -353,9 +353,7 @@ namespace WelvaTro
                                                                     {
                                                                         loading_pl.Controls.Remove(files_cpb);
                                                                         loading_pl.Controls.Remove(block_cpb);
-                                                                        files_cpb.TextFont.Dispose();
                                                                         files_cpb.Dispose();
-                                                                        block_cpb.TextFont.Dispose();
                                                                         block_cpb.Dispose();
                                                                     })));
                                                                 }
@@ -363,9 +361,7 @@ namespace WelvaTro
                                                                 {
                                                                     loading_pl.Controls.Remove(files_cpb);
                                                                     loading_pl.Controls.Remove(block_cpb);
-                                                                    files_cpb.TextFont.Dispose();
                                                                     files_cpb.Dispose();
-                                                                    block_cpb.TextFont.Dispose();
                                                                     block_cpb.Dispose();
                                                                 }
                                                                 if (this.InvokeRequired)
@@ -692,9 +688,7 @@ namespace WelvaTro
                                                                         {
                                                                             loading_pl.Controls.Remove(files_cpb);
                                                                             loading_pl.Controls.Remove(block_cpb);
-                                                                            files_cpb.TextFont.Dispose();
                                                                             files_cpb.Dispose();
-                                                                            block_cpb.TextFont.Dispose();
                                                                             block_cpb.Dispose();
                                                                         })));
                                                                     }
@@ -702,9 +696,7 @@ namespace WelvaTro
                                                                     {
                                                                         loading_pl.Controls.Remove(files_cpb);
                                                                         loading_pl.Controls.Remove(block_cpb);
-                                                                        files_cpb.TextFont.Dispose();
                                                                         files_cpb.Dispose();
-                                                                        block_cpb.TextFont.Dispose();
                                                                         block_cpb.Dispose();
                                                                     }
                                                                     if (this.InvokeRequired)

@@ -458,8 +458,8 @@ namespace WelvaTro
         /// <summary>
         /// Blocking request on the caller's thread. It pauses the loop, writes the message without
         /// an "/Idx:" prefix, and returns the first complete reply line without an index, which the
-        /// paused loop reads, or "?" after 1000 ms. The
-        /// caller can wait about 2 s in total. If not connected, reply is left as passed in.
+        /// paused loop reads, or "?" after 1000 ms. The caller can wait about 2 s in total. If not
+        /// connected, reply is left as passed in.
         /// </summary>
         public void SendData(string message, ref string reply)
         {
