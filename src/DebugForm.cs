@@ -248,11 +248,12 @@ namespace WelvaTro
             // buffered.
             if (Instance.Visible && Instance._enable)
             {
-                // The label may only be touched on the UI thread. Invoke blocks the caller until
-                // the UI thread has run the update.
+                // The label may only be touched on the UI thread. BeginInvoke queues the update
+                // there without waiting, so a thread that logs while the UI thread waits on it
+                // goes on.
                 if (Instance.InvokeRequired)
                 {
-                    Instance.Invoke((Action)(() =>
+                    Instance.BeginInvoke((Action)(() =>
                     {
                         // New text is prepended, so the newest entry shows at the top.
                         Instance.Message_lab.Text = value + Instance.Message_lab.Text;

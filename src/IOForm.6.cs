@@ -211,8 +211,9 @@ namespace WelvaTro
                                                 {
                                                     // The text box is read as a decimal number before
                                                     // the hex conversion, so "12" is sent as "0C". Text
-                                                    // that is no number sets no parameter, and the
-                                                    // command is not built.
+                                                    // that is no number sets no parameter, so its
+                                                    // placeholder stays in the command, as for a
+                                                    // value out of range.
                                                     if (int.TryParse((_Controls[_control] as cTextBox).Text, out int number))
                                                     {
                                                         inputpara[p["Para"].ToString()] = number.ToString("X2");
@@ -371,15 +372,15 @@ namespace WelvaTro
 
         /// <summary>
         /// Binds the events listed in the JSON UI description to public methods of this form, by
-        /// name and through reflection. Controls missing from _Controls, or null there, are
-        /// skipped.
+        /// name and through reflection. Entries without a name, controls missing from _Controls,
+        /// or null there, are skipped.
         /// </summary>
         private void Set_Events(JSON_Interpreter minfo)
         {
             foreach (var e in minfo.Info.UI.Controls)
             {
                 Control control;
-                if (_Controls.TryGetValue(e.Name, out control))
+                if (!String.IsNullOrEmpty(e.Name) && _Controls.TryGetValue(e.Name, out control))
                 {
                     if (control != null)
                     {

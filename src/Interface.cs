@@ -1324,18 +1324,15 @@ namespace WelvaTro
                             {
                                 try
                                 {
-                                    // Runs "arp -d" through cmd, elevated, before every click; the
-                                    // runas verb takes effect only through the shell, whose window
-                                    // is hidden. Any failure to start it is swallowed, so the search
-                                    // still goes ahead.
+                                    // Runs "arp -d" through cmd before every click. Any failure to
+                                    // start it is swallowed, so the search still goes ahead.
                                     Process.Start(new ProcessStartInfo()
                                     {
                                         FileName = "cmd.exe",
                                         Arguments = $@"/c arp -d",
                                         Verb = "runas",
                                         CreateNoWindow = true,
-                                        WindowStyle = ProcessWindowStyle.Hidden,
-                                        UseShellExecute = true,
+                                        UseShellExecute = false,
                                     });
                                 }
                                 catch
@@ -1429,8 +1426,19 @@ namespace WelvaTro
                                                             else if (response.Contains("BUSY"))
                                                             {
                                                                 MessageForm.Write(LanguageManager.DefaultMessages["_Ethernet_BUSY_"].GetString(), new Point(this.ParentForm.Location.X, this.ParentForm.Location.Y + this.ParentForm.Height));
-                                                                eth_buttonsearch.DialogResult = DialogResult.OK;
-                                                                eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                if (eth_buttonsearch.InvokeRequired)
+                                                                {
+                                                                    eth_buttonsearch.Invoke((Action)(() =>
+                                                                    {
+                                                                        eth_buttonsearch.DialogResult = DialogResult.OK;
+                                                                        eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                    }));
+                                                                }
+                                                                else
+                                                                {
+                                                                    eth_buttonsearch.DialogResult = DialogResult.OK;
+                                                                    eth_buttonsearch.BackgroundImage = imageList1.Images[0];
+                                                                }
                                                                 if (InterfaceTreeView.InvokeRequired)
                                                                 {
                                                                     InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));

@@ -106,6 +106,10 @@ namespace WelvaTro.Tests
                 File.Delete("temp/_notrepeatstrings.json");
                 Ui.Call(app.Main, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Shift | Keys.D));
                 Assert.True(DebugForm.Instance.Visible);
+                // A blocking request from the UI thread gets its reply while the link logs it here.
+                DiaryManager.Instance.MAX_File_Limit = uint.MaxValue;
+                DiaryManager.GetDiaryMode();
+                Assert.NotEqual(uint.MaxValue, DiaryManager.Instance.MAX_File_Limit);
                 var log = Ui.Field<cLabel>(DebugForm.Instance, "Message_lab");
                 Ui.Call(Ui.Field<Button>(app.Main, "btn_Exit").Parent, "OnClick", EventArgs.Empty);
                 Assert.Contains("panel2", log.Text);

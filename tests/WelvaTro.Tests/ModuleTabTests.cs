@@ -45,17 +45,30 @@ namespace WelvaTro.Tests
         public void OpeningLoadsTheFileAndFillsControlsFromTheModule()
         {
             Kernel("SendCOM /COM:COM3 /Pro:DCON /Par:N81 /Bau:115200 /Cmd:@0106");
-            Ui.Run(() =>
+            // The file holds a control entry whose name is null.
+            const string file = "System/Modules/CPSR-M7060PDG.json";
+            byte[] shipped = File.ReadAllBytes(file);
+            var module = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
+            ((Newtonsoft.Json.Linq.JArray)module["UI"]["Controls"]).Add(Newtonsoft.Json.Linq.JObject.Parse("{\"Type\": \"cLabel\", \"Name\": null, \"Text\": \"en::Note\", \"Parent\": \"IO_flp\"}"));
+            File.WriteAllText(file, module.ToString());
+            try
             {
-                IOForm tab = Flow.Open(app, Dcon);
-                Assert.Equal(new[] { "I/O", "Settings", "Backup" }, ((TabControl)tab._Controls["IO_tc"]).TabPages.Cast<TabPage>().Select(p => p.Text));
-                Assert.Equal("0105", Flow.Ctl(tab, "Version_txt").Text);
-                Assert.Equal("261", tab.cConfig["Version"].ToString());
-                Assert.True(((cCheckBox)Flow.Ctl(tab, "DO1_chk")).Checked && ((cCheckBox)Flow.Ctl(tab, "DO2_chk")).Checked && !((cCheckBox)Flow.Ctl(tab, "DO0_chk")).Checked);
-                Assert.True(((cPictureBox)Flow.Ctl(tab, "DI2_pb")).Status);
-                Assert.Equal(new[] { "9600", "19200", "38400", "57600", "115200" }, ((cComboBox)Flow.Ctl(tab, "Baud_cb")).Items.Cast<cComboBoxItem>().Select(i => i.Text));
-                Assert.DoesNotContain(tab.Controls.Cast<Control>(), c => c is Panel && c.BackColor == System.Drawing.Color.DarkGray);
-            });
+                Ui.Run(() =>
+                {
+                    IOForm tab = Flow.Open(app, Dcon);
+                    Assert.Equal(new[] { "I/O", "Settings", "Backup" }, ((TabControl)tab._Controls["IO_tc"]).TabPages.Cast<TabPage>().Select(p => p.Text));
+                    Assert.Equal("0105", Flow.Ctl(tab, "Version_txt").Text);
+                    Assert.Equal("261", tab.cConfig["Version"].ToString());
+                    Assert.True(((cCheckBox)Flow.Ctl(tab, "DO1_chk")).Checked && ((cCheckBox)Flow.Ctl(tab, "DO2_chk")).Checked && !((cCheckBox)Flow.Ctl(tab, "DO0_chk")).Checked);
+                    Assert.True(((cPictureBox)Flow.Ctl(tab, "DI2_pb")).Status);
+                    Assert.Equal(new[] { "9600", "19200", "38400", "57600", "115200" }, ((cComboBox)Flow.Ctl(tab, "Baud_cb")).Items.Cast<cComboBoxItem>().Select(i => i.Text));
+                    Assert.DoesNotContain(tab.Controls.Cast<Control>(), c => c is Panel && c.BackColor == System.Drawing.Color.DarkGray);
+                });
+            }
+            finally
+            {
+                File.WriteAllBytes(file, shipped);
+            }
         }
 
         [Fact]
