@@ -139,10 +139,11 @@ namespace WelvaTro
                 foreach (ControlInfo cu in UI.Controls)
                 {
                     // Controls named exactly "Desc_content_lab", or whose name contains "empty",
-                    // are skipped entirely, including their properties and event messages.
-                    if (!cu.Name.Equals("Desc_content_lab"))
+                    // are skipped entirely, including their properties and event messages. A
+                    // control without a name is kept.
+                    if (cu.Name != "Desc_content_lab")
                     {
-                        if (!cu.Name.Contains("empty"))
+                        if (!(cu.Name ?? "").Contains("empty"))
                         {
                             if (!string.IsNullOrEmpty(cu.Text))
                             {

@@ -63,6 +63,9 @@ namespace WelvaTro.Tests
                     Assert.True(((cPictureBox)Flow.Ctl(tab, "DI2_pb")).Status);
                     Assert.Equal(new[] { "9600", "19200", "38400", "57600", "115200" }, ((cComboBox)Flow.Ctl(tab, "Baud_cb")).Items.Cast<cComboBoxItem>().Select(i => i.Text));
                     Assert.DoesNotContain(tab.Controls.Cast<Control>(), c => c is Panel && c.BackColor == System.Drawing.Color.DarkGray);
+                    // The debug window's language audit reads the same file.
+                    Flow.Click(Ui.Field<cButton>(DebugForm.Instance, "Check_Language_btn"));
+                    Assert.Contains("\"CPSR-M7060PDG..Text\"", File.ReadAllText("temp/_allstrings.json"));
                 });
             }
             finally
