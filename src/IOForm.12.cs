@@ -78,7 +78,7 @@ namespace WelvaTro
                                 // With Is_Connect cleared, neither warning dialog is shown when
                                 // the last entry's reply arrives.
                                 _form.Is_Connect = false;
-                                _form.Invoke(new Action(_Set_Json_Res));
+                                _form.Invoke(new Action(_Func_Leave_Loading));
                             }
                             DebugForm.WriteLineTime(_sync_cmd_.Split(':')[1]);
                         }
@@ -875,7 +875,7 @@ namespace WelvaTro
                             {
                                 // Invoke waits for each handler, so the register dialog comes
                                 // after the version dialog, not alongside it.
-                                _form.Invoke(new Action(_Func_Dialog_Version_Invaild));
+                                _form.Invoke(new Action(_Func_Dialog_Version_Invalid));
                             }
 
                             if (_form.Is_Init_Failed == true)

@@ -42,7 +42,7 @@ namespace WelvaTro
                 // This is only consulted when no project type matches. The name is prefixed with
                 // the System.Windows.Forms namespace, so Type must be a bare class name such as
                 // TextBox.
-                ctype = Windows_Forms_ass.GetType("System.Windows.Forms." + controlinfo.Type);
+                ctype = WindowsFormsAssembly.GetType("System.Windows.Forms." + controlinfo.Type);
                 if (ctype != null)
                 {
                     control = (Control)Activator.CreateInstance(ctype);

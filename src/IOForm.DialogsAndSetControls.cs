@@ -35,19 +35,19 @@ namespace WelvaTro
                 label.Width = thisForm.ClientSize.Width - 40;
                 label.AutoSize = false;
                 label.Location = new System.Drawing.Point(label.Height, 12);
-                label.Text = this.TabText.Substring(0, this.TabText.IndexOf(':')) + ": " + (String)(LanguageManager.Translate("Warning/Message1:Response data mismatch!", "English:en"));
+                label.Text = this.TabText.Substring(0, this.TabText.IndexOf(':')) + ": " + LanguageManager.Translate("Warning/Message1:Response data mismatch!", "English:en");
                 thisForm.Controls.Add(label);
                 Label label1 = new Label();
                 label1.Width = thisForm.ClientSize.Width - 40;
                 label1.AutoSize = false;
                 label1.Location = new System.Drawing.Point(label.Height, label.Height * 2 + 12);
-                label1.Text = this.TabText.Substring(0, this.TabText.IndexOf(':')) + ": " + (String)(LanguageManager.Translate("Warning/Message2:Please check the Detail.", "English:en"));
+                label1.Text = this.TabText.Substring(0, this.TabText.IndexOf(':')) + ": " + LanguageManager.Translate("Warning/Message2:Please check the Detail.", "English:en");
                 thisForm.Controls.Add(label1);
                 Button button = new Button();
                 button.Width = label.Height * 2;
                 button.Height = label.Height;
                 button.Location = new System.Drawing.Point(((thisForm.ClientSize.Width - button.Width) / 2), label.Height * 3 + 12);
-                button.Text = (String)(LanguageManager.Translate("OK:OK", "English:en"));
+                button.Text = LanguageManager.Translate("OK:OK", "English:en");
                 button.Click += new EventHandler((sender1, e1) =>
                 {
                     thisForm.Close();
@@ -61,7 +61,7 @@ namespace WelvaTro
         /// <summary>
         /// Shown once loading has ended when the module reported a version of 0 or less.
         /// </summary>
-        private void _Func_Dialog_Version_Invaild()
+        private void _Func_Dialog_Version_Invalid()
         {
             cMessageBox.Show(this.TabText.Substring(0, this.TabText.IndexOf(':')) + ": " + LanguageManager.Translate("Warning/Message3:Invalid module version!", "English:en"), "WARNING!", LanguageManager.Translate("OK:OK", "English:en"));
         }
@@ -70,7 +70,7 @@ namespace WelvaTro
         /// Runs on the UI thread when the kernel could not connect to the module: the tab leaves
         /// its loading state, as when the module file does not load, and can be closed.
         /// </summary>
-        private void _Set_Json_Res()
+        private void _Func_Leave_Loading()
         {
             loading_pl.Controls.Remove(load_cpb);
             Controls.Remove(loading_pl);

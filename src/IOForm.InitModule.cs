@@ -33,7 +33,7 @@ namespace WelvaTro
                     loading_pl.Invoke((Action)(() =>
                    {
                        loading_pl.Controls.Remove(load_cpb);
-                   })); ;
+                   }));
                 }
                 else
                 {
@@ -45,7 +45,7 @@ namespace WelvaTro
                     Invoke((Action)(() =>
                     {
                         Controls.Remove(loading_pl);
-                    })); ;
+                    }));
                 }
                 else
                 {
@@ -178,7 +178,6 @@ namespace WelvaTro
                         {
                             var cmdname = c.Name;
                             Dictionary<string, string> inputpara = new Dictionary<string, string>();
-                            Dictionary<string, string> pretreatment = new Dictionary<string, string>();
                             // Keys in each parameter entry are read by position. The first must be
                             // "Para", naming the command parameter. The second picks the source:
                             // "Current" reads cConfig, "Control" reads the named screen control,
@@ -285,7 +284,6 @@ namespace WelvaTro
                         {
                             var cmdname = c.Name;
                             Dictionary<string, string> inputpara = new Dictionary<string, string>();
-                            Dictionary<string, string> pretreatment = new Dictionary<string, string>();
                             foreach (var p in c.Parameters)
                             {
                                 if (p.Count > 0)

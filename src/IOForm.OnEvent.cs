@@ -35,7 +35,7 @@ namespace WelvaTro
                     // Only names with no instance method of that name on this form reach the else
                     // branch below. Adding a method named like one of those actions would move it
                     // into this branch, where no case matches it and nothing runs.
-                    if (GetType().GetMethod(apiinfo.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != (MethodInfo)null)
+                    if (GetType().GetMethod(apiinfo.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
                     {
                         if (apiinfo.Name == "SendRecvCmds")
                         {
@@ -96,7 +96,7 @@ namespace WelvaTro
                                     if (Module_json.Info.Series == "ET-7200" || Module_json.Info.Series == "ET-7000")
                                     {
                                         List<Dictionary<string, object>> msgs = apiinfo.Messages;
-                                        string hs = "";
+                                        string hexFile = "";
                                         using (OpenFileDialog ofd = new OpenFileDialog()
                                         {
                                             Multiselect = false,
@@ -109,10 +109,10 @@ namespace WelvaTro
                                                 // and cut to at most 10 characters, must appear in
                                                 // the chosen file name. Example: "ET-7026" gives
                                                 // "et7026", matched by "ET7026_fw.hex".
-                                                string ht = cConfig["Name"].ToString().Replace("-", "").ToLower();
-                                                if (Path.GetFileNameWithoutExtension(ofd.FileName).ToLower().Contains(ht.Length >= 10 ? ht.Substring(0, 10) : ht))
+                                                string moduleName = cConfig["Name"].ToString().Replace("-", "").ToLower();
+                                                if (Path.GetFileNameWithoutExtension(ofd.FileName).ToLower().Contains(moduleName.Length >= 10 ? moduleName.Substring(0, 10) : moduleName))
                                                 {
-                                                    hs = ofd.FileName;
+                                                    hexFile = ofd.FileName;
                                                     // Relative paths resolve against the current working
                                                     // directory, not necessarily the program folder.
                                                     if (!Directory.Exists(@".\temp"))
@@ -150,7 +150,7 @@ namespace WelvaTro
                                                     psi = new ProcessStartInfo
                                                     {
                                                         FileName = "7za.exe",
-                                                        Arguments = $"e \"{hs}\" -o\"{targetpath}\" -aoa",
+                                                        Arguments = $"e \"{hexFile}\" -o\"{targetpath}\" -aoa",
                                                         CreateNoWindow = true,
                                                         UseShellExecute = false,
                                                         RedirectStandardOutput = true,
@@ -221,14 +221,14 @@ namespace WelvaTro
                                                         // and log get empty text. This callback can run once
                                                         // per reply during one update.
                                                         string[] Slist = _response.Split(' ');
-                                                        string AR = "";
+                                                        string Ret = "";
                                                         string Msg = "";
                                                         string Rec = "";
                                                         foreach (string s in Slist)
                                                         {
                                                             if (s.Contains("/Ret:"))
                                                             {
-                                                                AR = s.Split(':')[1];
+                                                                Ret = s.Split(':')[1];
                                                             }
                                                             else if (s.Contains("/Msg:"))
                                                             {
@@ -340,7 +340,7 @@ namespace WelvaTro
                                                                 // command, record, result, message. Underscores in
                                                                 // the record become backticks so they do not split a
                                                                 // field.
-                                                                DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + AR + "_" + Msg);
+                                                                DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + Ret + "_" + Msg);
                                                             }
                                                             else if (s.Contains("/StopUpdate"))
                                                             {
@@ -376,7 +376,7 @@ namespace WelvaTro
                                                                     Controls.Remove(loading_pl);
                                                                 }
                                                                 Msg = LanguageManager.Translate(Msg, "English:en");
-                                                                DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + AR + "_" + Msg);
+                                                                DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + Ret + "_" + Msg);
                                                                 try
                                                                 {
                                                                     // The extraction folder is removed only here, when
@@ -393,7 +393,7 @@ namespace WelvaTro
                                                                 // A configured message needs "Condition" as its
                                                                 // first key and "String" as its second, so it
                                                                 // depends on the key order in which the entry was
-                                                                // built. "Update failed" shows when AR is not "OK",
+                                                                // built. "Update failed" shows when Ret is not "OK",
                                                                 // including when no /Ret: token came; "Update
                                                                 // success" shows only on "OK".
                                                                 if (msgs != null)
@@ -404,7 +404,7 @@ namespace WelvaTro
                                                                         {
                                                                             if (msg["Condition"].ToString() == "Update failed")
                                                                             {
-                                                                                if (AR != "OK")
+                                                                                if (Ret != "OK")
                                                                                 {
                                                                                     if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                                     {
@@ -420,7 +420,7 @@ namespace WelvaTro
                                                                             }
                                                                             else if (msg["Condition"].ToString() == "Update success")
                                                                             {
-                                                                                if (AR == "OK")
+                                                                                if (Ret == "OK")
                                                                                 {
                                                                                     if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                                     {
@@ -499,7 +499,7 @@ namespace WelvaTro
                                                                     files_cpb.Refresh();
                                                                 }
                                                                 Msg = LanguageManager.Translate(Msg, "English:en");
-                                                                DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + AR + "_" + Msg);
+                                                                DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + Ret + "_" + Msg);
                                                             }
                                                         }
                                                     }));
@@ -516,7 +516,7 @@ namespace WelvaTro
                                     else if (Module_json.Info.Series == "ET-2200")
                                     {
                                         List<Dictionary<string, object>> msgs = apiinfo.Messages;
-                                        string susp = "";
+                                        string webPassword = "";
                                         using (OpenFileDialog ofd = new OpenFileDialog()
                                         {
                                             Multiselect = false,
@@ -529,10 +529,10 @@ namespace WelvaTro
                                                 // contain "DIO" (case-sensitive), and the module
                                                 // name must contain "et2255"; otherwise the file
                                                 // error is shown.
-                                                string test = cConfig["Name"].ToString().Replace("-", "").ToLower();
+                                                string moduleName = cConfig["Name"].ToString().Replace("-", "").ToLower();
                                                 if (ofd.FileName.Contains("DIO"))
                                                 {
-                                                    if (test.Contains("et2255"))
+                                                    if (moduleName.Contains("et2255"))
                                                     {
                                                         // Cancelling the password dialog returns from
                                                         // OnEvent, so no update is sent and later actions in
@@ -541,7 +541,7 @@ namespace WelvaTro
                                                         {
                                                             if (pf.ShowDialog() == DialogResult.OK)
                                                             {
-                                                                susp = pf.PasswordText;
+                                                                webPassword = pf.PasswordText;
                                                             }
                                                             else
                                                             {
@@ -578,17 +578,17 @@ namespace WelvaTro
                                                         // goes in /Cmd, with the configured port, the MAC
                                                         // and the password from the dialog. Nothing is
                                                         // extracted, so there is nothing to delete on stop.
-                                                        ModuleClient.SendData("UpdateFW /Series:" + Module_json.Info.Series + " " + string.Format("/cIP:{0} ", cConfig["MyIP"]) + string.Format("/cPort:{0} ", cConfig["MyPort"]) + string.Format("/sIP:{0} ", cConfig["IP"]) + string.Format("/sPort:{0} ", cConfig["Port"]) + string.Format("/MAC:{0} ", cConfig["MAC"]) + "/Pro:PROTOCOL_UPDATEFW /Webpwd:" + susp + " /Cmd:" + ofd.FileName + "\n", new Action<string>(_response =>
+                                                        ModuleClient.SendData("UpdateFW /Series:" + Module_json.Info.Series + " " + string.Format("/cIP:{0} ", cConfig["MyIP"]) + string.Format("/cPort:{0} ", cConfig["MyPort"]) + string.Format("/sIP:{0} ", cConfig["IP"]) + string.Format("/sPort:{0} ", cConfig["Port"]) + string.Format("/MAC:{0} ", cConfig["MAC"]) + "/Pro:PROTOCOL_UPDATEFW /Webpwd:" + webPassword + " /Cmd:" + ofd.FileName + "\n", new Action<string>(_response =>
                                                         {
                                                             string[] Slist = _response.Split(' ');
-                                                            string AR = "";
+                                                            string Ret = "";
                                                             string Msg = "";
                                                             string Rec = "";
                                                             foreach (string s in Slist)
                                                             {
                                                                 if (s.Contains("/Ret:"))
                                                                 {
-                                                                    AR = s.Split(':')[1];
+                                                                    Ret = s.Split(':')[1];
                                                                 }
                                                                 else if (s.Contains("/Msg:"))
                                                                 {
@@ -676,7 +676,7 @@ namespace WelvaTro
                                                                         files_cpb.Refresh();
                                                                     }
                                                                     Msg = LanguageManager.Translate(Msg, "English:en");
-                                                                    DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + AR + "_" + Msg);
+                                                                    DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + Ret + "_" + Msg);
                                                                 }
                                                                 else if (s.Contains("/StopUpdate"))
                                                                 {
@@ -711,7 +711,7 @@ namespace WelvaTro
                                                                         Controls.Remove(loading_pl);
                                                                     }
                                                                     Msg = LanguageManager.Translate(Msg, "English:en");
-                                                                    DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + AR + "_" + Msg);
+                                                                    DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + Ret + "_" + Msg);
                                                                     // Same condition rules as the hex branch:
                                                                     // "Condition" first, then "String".
                                                                     if (msgs != null)
@@ -722,7 +722,7 @@ namespace WelvaTro
                                                                             {
                                                                                 if (msg["Condition"].ToString() == "Update failed")
                                                                                 {
-                                                                                    if (AR != "OK")
+                                                                                    if (Ret != "OK")
                                                                                     {
                                                                                         if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                                         {
@@ -735,7 +735,7 @@ namespace WelvaTro
                                                                                 }
                                                                                 else if (msg["Condition"].ToString() == "Update success")
                                                                                 {
-                                                                                    if (AR == "OK")
+                                                                                    if (Ret == "OK")
                                                                                     {
                                                                                         if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                                         {
@@ -810,7 +810,7 @@ namespace WelvaTro
                                                                         files_cpb.Refresh();
                                                                     }
                                                                     Msg = LanguageManager.Translate(Msg, "English:en");
-                                                                    DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + AR + "_" + Msg);
+                                                                    DetailForm.Add(TabText + "_Update Firmware_" + Rec.Replace('_', '`') + "_" + Ret + "_" + Msg);
                                                                 }
                                                             }
                                                         }));
@@ -1160,15 +1160,15 @@ namespace WelvaTro
                                                 ModuleClient.SendData("SendCOM " + string.Format("/COM:{0} ", cConfig["COM"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + string.Format("/Par:{0} ", cConfig["Parity"]) + string.Format("/Bau:{0} ", cConfig["BaudRate"]) + string.Format("/Add:{0} ", cConfig["Address"]) + "/Cmd:" + it.SubItems[0].Text.Replace("{Address}", cConfig["Address"].ToString()) + "\n", new Action<string>(_response =>
                                                 {
                                                     string[] Slist = _response.Split(' ');
-                                                    string AR = "";
+                                                    string Ret = "";
                                                     string Msg = "";
                                                     string Rec = "";
                                                     foreach (string s in Slist)
                                                     {
                                                         if (s.Contains("/Ret:"))
                                                         {
-                                                            AR = s.Split(':')[1];
-                                                            if (AR != "OK")
+                                                            Ret = s.Split(':')[1];
+                                                            if (Ret != "OK")
                                                             {
                                                                 if (painttimer != null)
                                                                 {
@@ -1187,7 +1187,7 @@ namespace WelvaTro
                                                             Command.ValidationResult result = new Command.ValidationResult();
                                                             // The reply is checked against the definition of the
                                                             // command named in SubItems[3]. An invalid reply
-                                                            // forces AR to "ERROR" even if /Ret: said OK. That
+                                                            // forces Ret to "ERROR" even if /Ret: said OK. That
                                                             // only holds while /Ret: comes before /Rec: in the
                                                             // reply; a later /Ret: would overwrite it.
                                                             result = Module_json.Info.Command.CheckResponse(cConfig["Protocol"].ToString(), it.SubItems[3].Text, s.Split(':')[1].Replace('`', ' '));
@@ -1239,7 +1239,7 @@ namespace WelvaTro
                                                             {
                                                                 // An invalid reply also turns the control red, and
                                                                 // that is kept for the rest of the run.
-                                                                AR = "ERROR";
+                                                                Ret = "ERROR";
                                                                 if (painttimer != null)
                                                                 {
                                                                     painttimer.Color = System.Drawing.Color.Red;
@@ -1249,7 +1249,7 @@ namespace WelvaTro
                                                         }
                                                     }
                                                     // Configured messages are checked on every reply.
-                                                    // "Command failed" shows when AR is not "OK", which
+                                                    // "Command failed" shows when Ret is not "OK", which
                                                     // includes a reply with no /Ret: token; "Command
                                                     // success" shows only on "OK".
                                                     if (apiinfo.Messages != null)
@@ -1260,7 +1260,7 @@ namespace WelvaTro
                                                             {
                                                                 if (msg["Condition"].ToString() == "Command failed")
                                                                 {
-                                                                    if (AR != "OK")
+                                                                    if (Ret != "OK")
                                                                     {
                                                                         if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                         {
@@ -1273,7 +1273,7 @@ namespace WelvaTro
                                                                 }
                                                                 else if (msg["Condition"].ToString() == "Command success")
                                                                 {
-                                                                    if (AR == "OK")
+                                                                    if (Ret == "OK")
                                                                     {
                                                                         if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                         {
@@ -1297,7 +1297,7 @@ namespace WelvaTro
                                                     Msg = LanguageManager.Translate(Msg, "English:en");
                                                     // The logged command shows the address already
                                                     // filled in, the same text that was sent.
-                                                    DetailForm.Add(TabText + "_" + it.SubItems[0].Text.Replace("{Address}", cConfig["Address"].ToString()) + "_" + Rec + "_" + AR + "_" + Msg);
+                                                    DetailForm.Add(TabText + "_" + it.SubItems[0].Text.Replace("{Address}", cConfig["Address"].ToString()) + "_" + Rec + "_" + Ret + "_" + Msg);
                                                 }));
                                             }
                                             else if (cConfig["Interface"].ToString().Contains("Ethernet"))
@@ -1309,15 +1309,15 @@ namespace WelvaTro
                                                     ModuleClient.SendData("SendEthernet " + string.Format("/cIP:{0} ", cConfig["MyIP"]) + string.Format("/cPort:{0} ", cConfig["MyPort"]) + string.Format("/sIP:{0} ", cConfig["IP"]) + string.Format("/sPort:{0} ", cConfig["Port"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + "/Cmd:" + it.SubItems[0].Text.Replace("{Address}", cConfig["Address"].ToString()) + "\n", new Action<string>(_response =>
                                                     {
                                                         string[] Slist = _response.Split(' ');
-                                                        string AR = "";
+                                                        string Ret = "";
                                                         string Msg = "";
                                                         string Rec = "";
                                                         foreach (string s in Slist)
                                                         {
                                                             if (s.Contains("/Ret:"))
                                                             {
-                                                                AR = s.Split(':')[1];
-                                                                if (AR != "OK")
+                                                                Ret = s.Split(':')[1];
+                                                                if (Ret != "OK")
                                                                 {
                                                                     if (painttimer != null)
                                                                     {
@@ -1375,7 +1375,7 @@ namespace WelvaTro
                                                                 }
                                                                 else
                                                                 {
-                                                                    AR = "ERROR";
+                                                                    Ret = "ERROR";
                                                                     if (painttimer != null)
                                                                     {
                                                                         painttimer.Color = System.Drawing.Color.Red;
@@ -1392,7 +1392,7 @@ namespace WelvaTro
                                                                 {
                                                                     if (msg["Condition"].ToString() == "Command failed")
                                                                     {
-                                                                        if (AR != "OK")
+                                                                        if (Ret != "OK")
                                                                         {
                                                                             if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                             {
@@ -1405,7 +1405,7 @@ namespace WelvaTro
                                                                     }
                                                                     else if (msg["Condition"].ToString() == "Command success")
                                                                     {
-                                                                        if (AR == "OK")
+                                                                        if (Ret == "OK")
                                                                         {
                                                                             if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                                                             {
@@ -1425,7 +1425,7 @@ namespace WelvaTro
                                                             painttimer.PaintStart = true;
                                                         }
                                                         Msg = LanguageManager.Translate(Msg, "English:en");
-                                                        DetailForm.Add(TabText + "_" + it.SubItems[0].Text.Replace("{Address}", cConfig["Address"].ToString()) + "_" + Rec + "_" + AR + "_" + Msg);
+                                                        DetailForm.Add(TabText + "_" + it.SubItems[0].Text.Replace("{Address}", cConfig["Address"].ToString()) + "_" + Rec + "_" + Ret + "_" + Msg);
                                                     }));
                                                 }
                                                 else

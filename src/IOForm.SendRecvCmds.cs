@@ -204,43 +204,43 @@ namespace WelvaTro
                                 // with a on, b off and c on gives binary 101 = 5, sent as "05".
                                 // Combo boxes, text boxes and up-downs in the list are skipped and
                                 // take no bit.
-                                var ret16 = 0;
-                                var ctrls16 = para["Controls"].ToString().Split('+');
-                                foreach (var ctrl16 in ctrls16)
+                                var bits = 0;
+                                var bitControls = para["Controls"].ToString().Split('+');
+                                foreach (var bitControl in bitControls)
                                 {
-                                    var xcombo = _Controls[ctrl16] as cComboBox;
+                                    var xcombo = _Controls[bitControl] as cComboBox;
                                     if (xcombo != null)
                                     {
                                         continue;
                                     }
-                                    var xtext = _Controls[ctrl16] as cTextBox;
+                                    var xtext = _Controls[bitControl] as cTextBox;
                                     if (xtext != null)
                                     {
                                         continue;
                                     }
-                                    var xupdown = _Controls[ctrl16] as cNumericUpDown;
+                                    var xupdown = _Controls[bitControl] as cNumericUpDown;
                                     if (xupdown != null)
                                     {
                                         continue;
                                     }
-                                    var xcheck = _Controls[ctrl16] as cCheckBox;
+                                    var xcheck = _Controls[bitControl] as cCheckBox;
                                     if (xcheck != null)
                                     {
                                         if (xcheck.Checked == true)
                                         {
-                                            ret16 = ret16 << 1;
-                                            ret16 = ret16 | 0x01;
+                                            bits = bits << 1;
+                                            bits = bits | 0x01;
                                         }
                                         else
                                         {
-                                            ret16 = ret16 << 1;
-                                            ret16 = ret16 & 0xFFFE;
+                                            bits = bits << 1;
+                                            bits = bits & 0xFFFE;
                                         }
                                     }
                                 }
                                 // X2 gives at least two hex digits and more when needed. Nine
                                 // checked boxes give 0x1FF, sent as "1FF".
-                                inputpara[para["Para"].ToString()] = ret16.ToString("X2");
+                                inputpara[para["Para"].ToString()] = bits.ToString("X2");
                             }
                             else if (para.Count > 1 && para.Keys.ElementAt(1) == "Controlf")
                             {
@@ -251,7 +251,7 @@ namespace WelvaTro
                                 var ef = new Expression_Function(para["Controlf"].ToString());
                                 ef.SetParametersfromControls(_Controls);
                                 inputpara[para["Para"].ToString()] =
-                                    Convert.ToSByte((SByte)Convert.ToSingle(ef.ReturnObject().ToString())).ToString("X2");
+                                    ((SByte)Convert.ToSingle(ef.ReturnObject().ToString())).ToString("X2");
                             }
                             else if (para.Count > 1 && para.Keys.ElementAt(1) == "ControlX")
                             {
@@ -260,7 +260,7 @@ namespace WelvaTro
                                 var ef = new Expression_Function(para["ControlX"].ToString());
                                 ef.SetParametersfromControls(_Controls);
                                 inputpara[para["Para"].ToString()] =
-                                    Convert.ToInt16((Int16)Convert.ToSingle(ef.ReturnObject().ToString())).ToString("X4");
+                                    ((Int16)Convert.ToSingle(ef.ReturnObject().ToString())).ToString("X4");
                             }
                             else if (para.Count > 1 && para.Keys.ElementAt(1) == "ControlStr")
                             {
@@ -550,48 +550,48 @@ namespace WelvaTro
                             }
                             else if (para.Count > 1 && para.Keys.ElementAt(1) == "Controls")
                             {
-                                var ret16 = 0;
-                                var ctrls16 = para["Controls"].ToString().Split('+');
-                                foreach (var ctrl16 in ctrls16)
+                                var bits = 0;
+                                var bitControls = para["Controls"].ToString().Split('+');
+                                foreach (var bitControl in bitControls)
                                 {
-                                    var xcombo = _Controls[ctrl16] as cComboBox;
+                                    var xcombo = _Controls[bitControl] as cComboBox;
                                     if (xcombo != null)
                                     {
                                         continue;
                                     }
-                                    var xtext = _Controls[ctrl16] as cTextBox;
+                                    var xtext = _Controls[bitControl] as cTextBox;
                                     if (xtext != null)
                                     {
                                         continue;
                                     }
-                                    var xupdown = _Controls[ctrl16] as cNumericUpDown;
+                                    var xupdown = _Controls[bitControl] as cNumericUpDown;
                                     if (xupdown != null)
                                     {
                                         continue;
                                     }
-                                    var xcheck = _Controls[ctrl16] as cCheckBox;
+                                    var xcheck = _Controls[bitControl] as cCheckBox;
                                     if (xcheck != null)
                                     {
                                         if (xcheck.Checked == true)
                                         {
-                                            ret16 = ret16 << 1;
-                                            ret16 = ret16 | 0x01;
+                                            bits = bits << 1;
+                                            bits = bits | 0x01;
                                         }
                                         else
                                         {
-                                            ret16 = ret16 << 1;
-                                            ret16 = ret16 & 0xFFFE;
+                                            bits = bits << 1;
+                                            bits = bits & 0xFFFE;
                                         }
                                     }
                                 }
-                                inputpara[para["Para"].ToString()] = ret16.ToString("X2");
+                                inputpara[para["Para"].ToString()] = bits.ToString("X2");
                             }
                             else if (para.Count > 1 && para.Keys.ElementAt(1) == "Controlf")
                             {
                                 var ef = new Expression_Function(para["Controlf"].ToString());
                                 ef.SetParametersfromControls(_Controls);
                                 inputpara[para["Para"].ToString()] =
-                                    Convert.ToSByte((SByte)Convert.ToSingle(ef.ReturnObject().ToString())).ToString("X2");
+                                    ((SByte)Convert.ToSingle(ef.ReturnObject().ToString())).ToString("X2");
                             }
                             else if (para.Count > 1 && para.Keys.ElementAt(1) == "Input")
                             {

@@ -12,7 +12,7 @@ namespace WelvaTro
 {
     public partial class IOForm : DockContent
     {
-        public Assembly Windows_Forms_ass = typeof(System.Windows.Forms.TextBox).Assembly;
+        public Assembly WindowsFormsAssembly = typeof(System.Windows.Forms.TextBox).Assembly;
         public String Info { get; set; } = "";//情報
         public TCPClientNoBlock ModuleClient { get; set; }//クライアント
         public String TabTextFormat = "";//フォーマット形式
