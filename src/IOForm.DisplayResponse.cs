@@ -21,12 +21,10 @@ namespace WelvaTro
         /// The other parameters are the sent command's own values from SendRecvCmds.
         public void DisplayResponse(string _response, string cmdname, List<Dictionary<string, object>> output, List<JSON_Interpreter.Controls> ctrls, List<Dictionary<string, object>> msgs, string cmdtemplate, cResponsePaintTimer painttimer, Dictionary<string, string> inputpara)
         {
-            IOForm xs = this;
             // This splits the reply on single spaces into /Ret, /Msg and /Rec tokens, so no token
             // value may contain a space. After that it colours the indicator, applies each output
             // binding, shows the configured messages and writes one detail-log line.
-            char c = ' ';
-            string[] displays = _response.Split(c);
+            string[] displays = _response.Split(' ');
             // The empty default means that a reply without a /Ret token counts as not OK. "Command
             // failed" messages then fire and "Command success" messages do not.
             string ret = "";
@@ -70,13 +68,13 @@ namespace WelvaTro
                     recv = display.Split(':')[1].Replace('`',' ');
                     // The protocol name is read from the settings on every call, so changing
                     // "Protocol" in cConfig changes how later replies are checked.
-                    JSON_Interpreter.Command.ValidationResult _return = xs.Module_json.Info.Command.CheckResponse(xs.cConfig["Protocol"].ToString(), cmdname, display.Split(':')[1].Replace('`',' '));
-                    responsemsg = xs.Module_json.Info.Command.GetDescription(xs.cConfig["Protocol"].ToString(), cmdname);
+                    JSON_Interpreter.Command.ValidationResult _return = Module_json.Info.Command.CheckResponse(cConfig["Protocol"].ToString(), cmdname, display.Split(':')[1].Replace('`',' '));
+                    responsemsg = Module_json.Info.Command.GetDescription(cConfig["Protocol"].ToString(), cmdname);
                     if (_return.IsValid)
                     {
                         // A judge value other than 0, 1 or 2 leaves the colour as it is, but the
                         // bindings below are still applied.
-                        int judge = xs.Module_json.Info.Command.GetCommandEffect(xs.cConfig["Protocol"].ToString(), cmdname);
+                        int judge = Module_json.Info.Command.GetCommandEffect(cConfig["Protocol"].ToString(), cmdname);
                         //0 Info
                         //1 Warning
                         //2 Error
@@ -127,7 +125,7 @@ namespace WelvaTro
                                     // on.
                                     if (refer["Event_Disable"].ToString() == "true")
                                     {
-                                        xs.Is_Event_Enable = false;
+                                        Is_Event_Enable = false;
                                     }
                                 }
                                 // Each binding entry is classified by its first key and targets by
@@ -148,13 +146,13 @@ namespace WelvaTro
                                             {
                                                 // The response value is stored as its string form,
                                                 // not as a parsed number.
-                                                xs.cConfig[refer["Current"].ToString()] = param.Value.ToString();
+                                                cConfig[refer["Current"].ToString()] = param.Value.ToString();
                                             }
                                             else if (refer.Count > 1 && refer.Keys.ElementAt(1) == "Control")
                                             {
                                                 // An unknown control name is skipped without any log
                                                 // entry.
-                                                if (xs._Controls.TryGetValue(refer["Control"].ToString(), out Control control))
+                                                if (_Controls.TryGetValue(refer["Control"].ToString(), out Control control))
                                                 {
                                                     // Off the UI thread, the update is marshalled with
                                                     // Invoke. A disposed control is skipped on this
@@ -207,19 +205,19 @@ namespace WelvaTro
                                                                     {
                                                                         if (refer["Refe"].ToString().Contains(":"))
                                                                         {
-                                                                            string substr2 = refer["Refe"].ToString().Split(':')[1];
+                                                                            string bitField = refer["Refe"].ToString().Split(':')[1];
                                                                             // The bit index is the second non-empty piece after
                                                                             // splitting on brackets. For example "DI:bit[3]"
                                                                             // gives "bit[3]", then ["bit","3"], then 3. A
                                                                             // response value of "10" (decimal) shifted right by
                                                                             // 3 leaves 1, so the box is checked.
-                                                                            if (substr2.Contains("bit"))
+                                                                            if (bitField.Contains("bit"))
                                                                             {
-                                                                                string[] substr3 = substr2.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                                short val = Convert.ToInt16(substr3[1]);
-                                                                                short vali = Convert.ToInt16(param.Value.ToString());
-                                                                                vali = (short)(vali >> val);
-                                                                                if ((vali & 1) > 0)
+                                                                                string[] bitParts = bitField.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                short bitIndex = Convert.ToInt16(bitParts[1]);
+                                                                                short shifted = Convert.ToInt16(param.Value.ToString());
+                                                                                shifted = (short)(shifted >> bitIndex);
+                                                                                if ((shifted & 1) > 0)
                                                                                 {
                                                                                     checkbox.Checked = true;
                                                                                 }
@@ -234,20 +232,20 @@ namespace WelvaTro
                                                                     {
                                                                         if (refer["Refe"].ToString().Contains(":"))
                                                                         {
-                                                                            string substr5 = refer["Refe"].ToString().Split(':')[1];
-                                                                            if (substr5.Contains("bit"))
+                                                                            string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                            if (bitField.Contains("bit"))
                                                                             {
-                                                                                string[] substr6 = substr5.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                                short val2 = Convert.ToInt16(substr6[1]);
+                                                                                string[] bitParts = bitField.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                short bitIndex = Convert.ToInt16(bitParts[1]);
                                                                                 // The digit count picks the integer width. Up to 4
                                                                                 // characters are parsed as Int16 and up to 8 as
                                                                                 // Int32. A longer value leaves Status unchanged. The
                                                                                 // length includes any minus sign.
                                                                                 if(param.Value.ToString().Length <= 4)
                                                                                 {
-                                                                                    short vali2 = Convert.ToInt16(param.Value.ToString());
-                                                                                    vali2 = (short)(vali2 >> val2);
-                                                                                    if ((vali2 & 1) > 0)
+                                                                                    short shifted = Convert.ToInt16(param.Value.ToString());
+                                                                                    shifted = (short)(shifted >> bitIndex);
+                                                                                    if ((shifted & 1) > 0)
                                                                                     {
                                                                                         picturebox.Status = true;
                                                                                     }
@@ -258,9 +256,9 @@ namespace WelvaTro
                                                                                 }
                                                                                 else if(param.Value.ToString().Length <= 8)
                                                                                 {
-                                                                                    int vali = Convert.ToInt32(param.Value.ToString());
-                                                                                    vali = vali >> val2;
-                                                                                    if ((vali & 1) > 0)
+                                                                                    int shifted = Convert.ToInt32(param.Value.ToString());
+                                                                                    shifted = shifted >> bitIndex;
+                                                                                    if ((shifted & 1) > 0)
                                                                                     {
                                                                                         picturebox.Status = true;
                                                                                     }
@@ -323,18 +321,18 @@ namespace WelvaTro
                                                             {
                                                                 if (refer["Refe"].ToString().Contains(":"))
                                                                 {
-                                                                    string substr2 = refer["Refe"].ToString().Split(':')[1];
-                                                                    if (substr2.Contains("bit"))
+                                                                    string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                    if (bitField.Contains("bit"))
                                                                     {
-                                                                        string[] substr3 = substr2.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                        string[] bitParts = bitField.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
                                                                         // The bit index comes from the Refe text, as in
                                                                         // "X:bit[3]", which gives 3. The response value is
                                                                         // read as decimal. A missing bracket throws on
-                                                                        // substr3[1] and is logged below.
-                                                                        short val = Convert.ToInt16(substr3[1]);
-                                                                        short vali = Convert.ToInt16(param.Value.ToString());
-                                                                        vali = (short)(vali >> val);
-                                                                        if ((vali & 1) > 0)
+                                                                        // bitParts[1] and is logged below.
+                                                                        short bitIndex = Convert.ToInt16(bitParts[1]);
+                                                                        short shifted = Convert.ToInt16(param.Value.ToString());
+                                                                        shifted = (short)(shifted >> bitIndex);
+                                                                        if ((shifted & 1) > 0)
                                                                         {
                                                                             checkbox.Checked = true;
                                                                         }
@@ -368,7 +366,7 @@ namespace WelvaTro
                                     {
                                         // An unknown control name is skipped without any log
                                         // entry.
-                                        if (xs._Controls.TryGetValue(refer["Control"].ToString(), out Control control))
+                                        if (_Controls.TryGetValue(refer["Control"].ToString(), out Control control))
                                         {
                                             string join_string = "";
                                             // The listed keys are joined with no separator, in the
@@ -405,17 +403,17 @@ namespace WelvaTro
                                         // Is_Valid holds.
                                         Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                         expression_Function.SetParametersfromData(_return.Result);
-                                        expression_Function.SetParametersfromControls(xs._Controls);
+                                        expression_Function.SetParametersfromControls(_Controls);
                                         if (expression_Function.Is_Valid())
                                         {
-                                            xs.cConfig[refer["Current"].ToString()] = expression_Function.ReturnString();
+                                            cConfig[refer["Current"].ToString()] = expression_Function.ReturnString();
                                         }
                                     }
                                     else if (refer.Count > 1 && refer.Keys.ElementAt(1) == "Control")
                                     {
                                         // An unknown control name is skipped without any log
                                         // entry.
-                                        if (xs._Controls.TryGetValue(refer["Control"].ToString(), out Control control))
+                                        if (_Controls.TryGetValue(refer["Control"].ToString(), out Control control))
                                         {
                                             if (control.InvokeRequired && !control.IsDisposed)
                                             {
@@ -434,7 +432,7 @@ namespace WelvaTro
                                                                 // evaluates as valid.
                                                                 Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                                 expression_Function.SetParametersfromData(_return.Result);
-                                                                expression_Function.SetParametersfromControls(xs._Controls);
+                                                                expression_Function.SetParametersfromControls(_Controls);
                                                                 if (expression_Function.Is_Valid())
                                                                 {
                                                                     textbox.Text = expression_Function.ReturnString();
@@ -445,7 +443,7 @@ namespace WelvaTro
                                                                 DebugForm.WriteLine("SENDRECV Refef Control 0");
                                                                 Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                                 expression_Function.SetParametersfromData(_return.Result);
-                                                                expression_Function.SetParametersfromControls(xs._Controls);
+                                                                expression_Function.SetParametersfromControls(_Controls);
                                                                 if (expression_Function.Is_Valid())
                                                                 {
                                                                     if (updown.DecimalPlaces >= 1)
@@ -539,7 +537,7 @@ namespace WelvaTro
                                                             {
                                                                 Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                                 expression_Function.SetParametersfromData(_return.Result);
-                                                                expression_Function.SetParametersfromControls(xs._Controls);
+                                                                expression_Function.SetParametersfromControls(_Controls);
                                                                 // 判定
                                                                 checkbox.Checked = Convert.ToBoolean(expression_Function.ReturnBool());
                                                             }
@@ -548,7 +546,7 @@ namespace WelvaTro
                                                             {
                                                                 Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                                 expression_Function.SetParametersfromData(_return.Result);
-                                                                expression_Function.SetParametersfromControls(xs._Controls);
+                                                                expression_Function.SetParametersfromControls(_Controls);
                                                                 // 判定
                                                                 picturebox.Status = Convert.ToBoolean(expression_Function.ReturnBool());
                                                             }
@@ -586,7 +584,7 @@ namespace WelvaTro
                                                     {
                                                         Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                         expression_Function.SetParametersfromData(_return.Result);
-                                                        expression_Function.SetParametersfromControls(xs._Controls);
+                                                        expression_Function.SetParametersfromControls(_Controls);
                                                         if (expression_Function.Is_Valid())
                                                         {
                                                             textbox.Text = expression_Function.ReturnString();
@@ -597,7 +595,7 @@ namespace WelvaTro
                                                         DebugForm.WriteLine("SENDRECV Refef Control 1");
                                                         Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                         expression_Function.SetParametersfromData(_return.Result);
-                                                        expression_Function.SetParametersfromControls(xs._Controls);
+                                                        expression_Function.SetParametersfromControls(_Controls);
                                                         if (updown.DecimalPlaces >= 1)
                                                         {
                                                             // The value passes through float as on the UI-thread
@@ -673,7 +671,7 @@ namespace WelvaTro
                                                     {
                                                         Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                         expression_Function.SetParametersfromData(_return.Result);
-                                                        expression_Function.SetParametersfromControls(xs._Controls);
+                                                        expression_Function.SetParametersfromControls(_Controls);
                                                         // 判定
                                                         checkbox.Checked = Convert.ToBoolean(expression_Function.ReturnBool());
                                                     }
@@ -682,7 +680,7 @@ namespace WelvaTro
                                                     {
                                                         Expression_Function expression_Function = new Expression_Function(refer["Refef"].ToString());
                                                         expression_Function.SetParametersfromData(_return.Result);
-                                                        expression_Function.SetParametersfromControls(xs._Controls);
+                                                        expression_Function.SetParametersfromControls(_Controls);
                                                         // 判定
                                                         picturebox.Status = Convert.ToBoolean(expression_Function.ReturnBool());
                                                     }
@@ -713,13 +711,13 @@ namespace WelvaTro
                                     {
                                         // The value sent with the command is copied into the
                                         // settings rather than a value read from the reply.
-                                        xs.cConfig[refer["Current"].ToString()] = inputpara[refer["Para"].ToString()];
+                                        cConfig[refer["Current"].ToString()] = inputpara[refer["Para"].ToString()];
                                     }
                                     else if (refer.Count > 1 && refer.Keys.ElementAt(1) == "this")
                                     {
                                         string ntxt = "";
-                                        ntxt = xs.TabTextFormat;
-                                        foreach (KeyValuePair<string, object> conf in xs.cConfig)
+                                        ntxt = TabTextFormat;
+                                        foreach (KeyValuePair<string, object> conf in cConfig)
                                         {
                                             if (ntxt.Contains(conf.Key))
                                             {
@@ -729,30 +727,30 @@ namespace WelvaTro
                                         // Tag must hold a cTreeNode whose Tag is a
                                         // ToolStripMenuItem, or the casts throw. Nothing in this
                                         // branch catches that.
-                                        if (xs.InvokeRequired)
+                                        if (InvokeRequired)
                                         {
-                                            xs.Invoke((Action)(() =>
+                                            Invoke((Action)(() =>
                                             {
                                                 // The tree node shows only the text before the first
                                                 // "::", for example "Unit1". The tab and the menu
                                                 // item show the full text.
-                                                xs.TabText = ntxt;
-                                                ((cTreeNode)xs.Tag).Text = ntxt.Split(new string[] { "::" }, StringSplitOptions.None)[0];
-                                                ((ToolStripMenuItem)((cTreeNode)xs.Tag).Tag).Text = ntxt;
+                                                TabText = ntxt;
+                                                ((cTreeNode)Tag).Text = ntxt.Split(new string[] { "::" }, StringSplitOptions.None)[0];
+                                                ((ToolStripMenuItem)((cTreeNode)Tag).Tag).Text = ntxt;
                                             }));
                                         }
                                         else
                                         {
-                                            xs.TabText = ntxt;
-                                            ((cTreeNode)xs.Tag).Text = ntxt.Split(new string[] { "::" }, StringSplitOptions.None)[0];
-                                            ((ToolStripMenuItem)((cTreeNode)xs.Tag).Tag).Text = ntxt;
+                                            TabText = ntxt;
+                                            ((cTreeNode)Tag).Text = ntxt.Split(new string[] { "::" }, StringSplitOptions.None)[0];
+                                            ((ToolStripMenuItem)((cTreeNode)Tag).Tag).Text = ntxt;
                                         }
                                     }
                                     else if (refer.Count > 1 && refer.Keys.ElementAt(1) == "Control")
                                     {
                                         // An unknown control name is skipped without any log
                                         // entry.
-                                        if (xs._Controls.TryGetValue(refer["Control"].ToString(), out Control control))
+                                        if (_Controls.TryGetValue(refer["Control"].ToString(), out Control control))
                                         {
                                             if (control.InvokeRequired && !control.IsDisposed)
                                             {
@@ -793,14 +791,14 @@ namespace WelvaTro
                                                                 // throws and the error is logged.
                                                                 if (refer["Refe"].ToString().Contains(":"))
                                                                 {
-                                                                    string substr2 = refer["Refe"].ToString().Split(':')[1];
-                                                                    if (substr2.Contains("bit"))
+                                                                    string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                    if (bitField.Contains("bit"))
                                                                     {
-                                                                        string[] substr3 = substr2.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                        short val = Convert.ToInt16(substr3[1]);
-                                                                        short vali = Convert.ToInt16(inputpara[refer["Para"].ToString()].ToString());
-                                                                        vali = (short)(vali >> val);
-                                                                        if ((vali & 1) > 0)
+                                                                        string[] bitParts = bitField.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                        short bitIndex = Convert.ToInt16(bitParts[1]);
+                                                                        short shifted = Convert.ToInt16(inputpara[refer["Para"].ToString()].ToString());
+                                                                        shifted = (short)(shifted >> bitIndex);
+                                                                        if ((shifted & 1) > 0)
                                                                         {
                                                                             checkbox.Checked = true;
                                                                         }
@@ -815,19 +813,19 @@ namespace WelvaTro
                                                             {
                                                                 if (refer["Refe"].ToString().Contains(":"))
                                                                 {
-                                                                    string substr5 = refer["Refe"].ToString().Split(':')[1];
-                                                                    if (substr5.Contains("bit"))
+                                                                    string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                    if (bitField.Contains("bit"))
                                                                     {
-                                                                        string[] substr6 = substr5.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                        short val2 = Convert.ToInt16(substr6[1]);
+                                                                        string[] bitParts = bitField.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                        short bitIndex = Convert.ToInt16(bitParts[1]);
                                                                         // Same width selection as for the response path. Up
                                                                         // to 4 characters are read as Int16, up to 8 as
                                                                         // Int32, and longer values leave Status unchanged.
                                                                         if(inputpara[refer["Para"].ToString()].ToString().Length <= 4)
                                                                         {
-                                                                            short vali2 = Convert.ToInt16(inputpara[refer["Para"].ToString()].ToString());
-                                                                            vali2 = (short)(vali2 >> val2);
-                                                                            if ((vali2 & 1) > 0)
+                                                                            short shifted = Convert.ToInt16(inputpara[refer["Para"].ToString()].ToString());
+                                                                            shifted = (short)(shifted >> bitIndex);
+                                                                            if ((shifted & 1) > 0)
                                                                             {
                                                                                 picturebox.Status = true;
                                                                             }
@@ -838,9 +836,9 @@ namespace WelvaTro
                                                                         }
                                                                         else if(inputpara[refer["Para"].ToString()].ToString().Length <= 8)
                                                                         {
-                                                                            int vali = Convert.ToInt32(inputpara[refer["Para"].ToString()].ToString());
-                                                                            vali = vali >> val2;
-                                                                            if ((vali & 1) > 0)
+                                                                            int shifted = Convert.ToInt32(inputpara[refer["Para"].ToString()].ToString());
+                                                                            shifted = shifted >> bitIndex;
+                                                                            if ((shifted & 1) > 0)
                                                                             {
                                                                                 picturebox.Status = true;
                                                                             }
@@ -899,14 +897,14 @@ namespace WelvaTro
                                                         // read as decimal.
                                                         if (refer["Refe"].ToString().Contains(":"))
                                                         {
-                                                            string substr2 = refer["Refe"].ToString().Split(':')[1];
-                                                            if (substr2.Contains("bit"))
+                                                            string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                            if (bitField.Contains("bit"))
                                                             {
-                                                                string[] substr3 = substr2.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                short val = Convert.ToInt16(substr3[1]);
-                                                                short vali = Convert.ToInt16(inputpara[refer["Para"].ToString()].ToString());
-                                                                vali = (short)(vali >> val);
-                                                                if ((vali & 1) > 0)
+                                                                string[] bitParts = bitField.Split(new Char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                short bitIndex = Convert.ToInt16(bitParts[1]);
+                                                                short shifted = Convert.ToInt16(inputpara[refer["Para"].ToString()].ToString());
+                                                                shifted = (short)(shifted >> bitIndex);
+                                                                if ((shifted & 1) > 0)
                                                                 {
                                                                     checkbox.Checked = true;
                                                                 }
@@ -934,7 +932,7 @@ namespace WelvaTro
                                 {
                                     if (refer["Event_Disable"].ToString() == "true")
                                     {
-                                        xs.Is_Event_Enable = true;
+                                        Is_Event_Enable = true;
                                     }
                                 }
                             }
@@ -943,7 +941,7 @@ namespace WelvaTro
                         // been applied.
                         if (ctrls != null)
                         {
-                            xs.SetControls(ctrls, null);
+                            SetControls(ctrls, null);
                         }
                     }
                     else
@@ -976,12 +974,12 @@ namespace WelvaTro
                                 if (msg.Count > 1 && msg.Keys.ElementAt(1) == "String")
                                 {
                                     // UIからMessageFormを呼び出す時にはUIではない場合メッセージボックスをスレッドセーフに呼び出します。
-                                    xs.Invoke((Action)(() =>
+                                    Invoke((Action)(() =>
                                     {
                                         // The message is prefixed with the command name. It is
                                         // placed at the parent form's left edge, just below its
                                         // bottom edge.
-                                        MessageForm.Write(cmdname + ":" + LanguageManager.Translate(msg["String"].ToString(), "English:en"), new Point(xs.ParentForm.Location.X, xs.ParentForm.Location.Y + xs.ParentForm.Height));
+                                        MessageForm.Write(cmdname + ":" + LanguageManager.Translate(msg["String"].ToString(), "English:en"), new Point(ParentForm.Location.X, ParentForm.Location.Y + ParentForm.Height));
                                     }));
                                 }
                             }
@@ -994,10 +992,10 @@ namespace WelvaTro
                                 {
                                     // Invoke runs the delegate synchronously, and it runs directly
                                     // when already on the UI thread.
-                                    xs.Invoke((Action)(() =>
+                                    Invoke((Action)(() =>
                                     {
                                         // UIからMessageFormを呼び出す時にはUIではない場合メッセージボックスをスレッドセーフに呼び出します。
-                                        MessageForm.Write(cmdname + ":" + LanguageManager.Translate(msg["String"].ToString(), "English:en"), new Point(xs.ParentForm.Location.X, xs.ParentForm.Location.Y + xs.ParentForm.Height));
+                                        MessageForm.Write(cmdname + ":" + LanguageManager.Translate(msg["String"].ToString(), "English:en"), new Point(ParentForm.Location.X, ParentForm.Location.Y + ParentForm.Height));
                                     }));
                                 }
                             }
@@ -1013,7 +1011,7 @@ namespace WelvaTro
             responsemsg = LanguageManager.Translate(responsemsg, "English:en");
             // Fields are joined with "_", for example "Unit1_GET_00 1F_OK_Read status". A field
             // that itself contains "_" makes the line ambiguous to split.
-            DetailForm.Add(xs.TabText + "_" + cmdtemplate + "_" + recv + "_" + ret + "_" + responsemsg);
+            DetailForm.Add(TabText + "_" + cmdtemplate + "_" + recv + "_" + ret + "_" + responsemsg);
         }
         #endregion
     }

@@ -56,8 +56,8 @@ namespace WelvaTro
                 CloseButton = true;
                 return;
             }
-            idxcpb = 0;
-            validinit = new Dictionary<string, JSON_Interpreter.CMDs>();
+            initReplyCount = 0;
+            initCommands = new Dictionary<string, JSON_Interpreter.CMDs>();
             // A Forms timer ticks on the UI thread. Every 500 ms it asks ModuleClient.RecvResponse
             // whether a reply came and moves the bar one step on true. For example, with Maximum 3
             // and Value 2, one true result makes t 3, which stops the timer and removes the
@@ -238,9 +238,9 @@ namespace WelvaTro
                             string returnMessage = Module_json.Info.Command.BuildCommand(cConfig["Protocol"].ToString(), c.Name, inputpara);
                             if (!string.IsNullOrEmpty(returnMessage))
                             {
-                                if (!validinit.Keys.Contains(returnMessage))
+                                if (!initCommands.Keys.Contains(returnMessage))
                                 {
-                                    validinit.Add(returnMessage, c);
+                                    initCommands.Add(returnMessage, c);
                                 }
                             }
                         }
@@ -252,17 +252,17 @@ namespace WelvaTro
                 }
 
                 // The bar has one step per distinct command.
-                if (validinit.Count != 0)
+                if (initCommands.Count != 0)
                 {
-                    load_cpb.Maximum = validinit.Count;
-                    foreach (var _cmd_ in validinit)
+                    load_cpb.Maximum = initCommands.Count;
+                    foreach (var _cmd_ in initCommands)
                     {
                         // Each command goes out as its own SendCOM line with the serial settings
-                        // from cConfig and /Retry:3. _True handles the reply to this command, and
+                        // from cConfig and /Retry:3. HandleInitReply handles the reply to this command, and
                         // _cmd_ ties it back to its CMDs entry.
                         ModuleClient.SendData("SendCOM " + string.Format("/COM:{0} ", cConfig["COM"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + string.Format("/Par:{0} ", cConfig["Parity"]) + string.Format("/Bau:{0} ", cConfig["BaudRate"]) + string.Format("/Add:{0} ", cConfig["Address"]) + "/Retry:3 " + "/Cmd:" + _cmd_.Key + "\n", (resMessage) =>
                         {
-                            _True(resMessage, _cmd_);
+                            HandleInitReply(resMessage, _cmd_);
                         });
                     }
                 }
@@ -326,8 +326,8 @@ namespace WelvaTro
                                 }
                             }
                             string returnMessage = Module_json.Info.Command.BuildCommand(cConfig["Protocol"].ToString(), c.Name, inputpara);
-                            if (!string.IsNullOrEmpty(returnMessage) && !validinit.Keys.Contains(returnMessage))
-                                validinit.Add(returnMessage, c);
+                            if (!string.IsNullOrEmpty(returnMessage) && !initCommands.Keys.Contains(returnMessage))
+                                initCommands.Add(returnMessage, c);
                         }
                     }
                     else if (t.Name == "SetControls")
@@ -336,21 +336,21 @@ namespace WelvaTro
                     }
                 }
 
-                if (validinit.Count != 0)
+                if (initCommands.Count != 0)
                 {
                     // Commands are sent only when Is_SameSubnet is true. Otherwise loading is
                     // marked finished and nothing is sent.
                     if (Is_SameSubnet)
                     {
-                        load_cpb.Maximum = validinit.Count;
-                        foreach (var _cmd_ in validinit)
+                        load_cpb.Maximum = initCommands.Count;
+                        foreach (var _cmd_ in initCommands)
                         {
                             // Each SendEthernet line carries the local endpoint (MyIP, MyPort) and
                             // the module endpoint (IP, Port) from cConfig. No retry option is
                             // passed, unlike the serial line.
                             ModuleClient.SendData("SendEthernet " + string.Format("/cIP:{0} ", cConfig["MyIP"]) + string.Format("/cPort:{0} ", cConfig["MyPort"]) + string.Format("/sIP:{0} ", cConfig["IP"]) + string.Format("/sPort:{0} ", cConfig["Port"]) + string.Format("/Pro:{0} ", cConfig["Protocol"]) + "/Cmd:" + _cmd_.Key + " \n", (resMessage) =>
                             {
-                                _True(resMessage, _cmd_);
+                                HandleInitReply(resMessage, _cmd_);
                             });
                         }
                     }

@@ -14,20 +14,17 @@ namespace WelvaTro
                 /// Replies to InitModule's commands handled so far, and InitModule's commands by
                 /// the built command string.
                 /// </summary>
-                private int idxcpb = 0;
-                private Dictionary<string, CMDs> validinit = new Dictionary<string, CMDs>();
+                private int initReplyCount = 0;
+                private Dictionary<string, CMDs> initCommands = new Dictionary<string, CMDs>();
 
                 /// <summary>
                 /// Handles one reply for the current init entry _cmd_. It advances the progress
                 /// bar, copies decoded values into the mapped controls, and records a failed Ret.
                 /// After the last entry's reply, it sets the loading flags and shows the warnings.
                 /// </summary>
-                void _True(string _response, KeyValuePair<string, CMDs> _cmd_)
+                void HandleInitReply(string _response, KeyValuePair<string, CMDs> _cmd_)
                 {
-                    IOForm _form = this;
                     System.Console.WriteLine("Start : " + DateTime.Now.ToString("HH:mm:ss.fff") + ": " + _response);
-
-                    int _idxcpbcnt;
 
                     // Tokens are separated by single spaces, so no token can contain a space. A
                     // message carries its spaces as backquotes, which are restored below. Each
@@ -38,58 +35,57 @@ namespace WelvaTro
                     string _msg = "";
                     string _data= "";
 
-                    // idxcpb counts the replies handled so far and drives the bar. The read and
+                    // initReplyCount counts the replies handled so far and drives the bar. The read and
                     // the write are separate steps, so replies must be handled one at a time for
                     // the count to stay exact.
-                    _idxcpbcnt = idxcpb + 1;
-                    idxcpb = _idxcpbcnt;
+                    initReplyCount++;
 
                     // The bar is touched only when this runs off the UI thread. On the UI thread
                     // the count still advances, but the bar is not updated here.
-                    if (_form.load_cpb.InvokeRequired)
+                    if (load_cpb.InvokeRequired)
                     {
-                        _form.load_cpb.Invoke(new Action(() =>
+                        load_cpb.Invoke(new Action(() =>
                         {
-                            _form.load_cpb.CustomText = "Initializing controls...";
-                            // The delegate reads idxcpb when it runs rather than a per-reply copy.
+                            load_cpb.CustomText = "Initializing controls...";
+                            // The delegate reads initReplyCount when it runs rather than a per-reply copy.
                             // Invoke waits, so the bar shows this reply's count.
-                            _form.load_cpb.Value = idxcpb;
-                            _form.load_cpb.Refresh();
+                            load_cpb.Value = initReplyCount;
+                            load_cpb.Refresh();
                         }
                         ));
                     }
 
-                    foreach (var _sync_cmd_ in _rec)
+                    foreach (var token in _rec)
                     {
-                        if (_sync_cmd_.Contains("/Ret:"))
+                        if (token.Contains("/Ret:"))
                         {
                             // When a reply holds several tokens of one kind, the last one wins,
                             // for Ret, Msg and Rec alike.
-                            _ret = _sync_cmd_.Split(':')[1];
-                            DebugForm.WriteLineTime(_sync_cmd_.Split(':')[1]);
+                            _ret = token.Split(':')[1];
+                            DebugForm.WriteLineTime(token.Split(':')[1]);
                         }
-                        else if (_sync_cmd_.Contains("/Msg:"))
+                        else if (token.Contains("/Msg:"))
                         {
                             // Backquotes become spaces before the comparison, so the reply carries
                             // this message as "Connect`failed".
-                            _msg = _sync_cmd_.Split(':')[1].Replace('`',' ');
+                            _msg = token.Split(':')[1].Replace('`',' ');
                             if(_msg == "Connect failed")
                             {
                                 // With Is_Connect cleared, neither warning dialog is shown when
                                 // the last entry's reply arrives.
-                                _form.Is_Connect = false;
-                                _form.Invoke(new Action(_Func_Leave_Loading));
+                                Is_Connect = false;
+                                Invoke(new Action(_Func_Leave_Loading));
                             }
-                            DebugForm.WriteLineTime(_sync_cmd_.Split(':')[1]);
+                            DebugForm.WriteLineTime(token.Split(':')[1]);
                         }
-                        else if (_sync_cmd_.Contains("/Rec:"))
+                        else if (token.Contains("/Rec:"))
                         {
-                            _data = _sync_cmd_.Split(':')[1];
+                            _data = token.Split(':')[1];
 
                             // The reply is checked against the protocol in cConfig and the command
                             // name. Only a valid reply updates controls or runs SetControls. An
                             // invalid one is logged and still goes through the Ret check below.
-                            Command.ValidationResult _return = _form.Module_json.Info.Command.CheckResponse(_form.cConfig["Protocol"].ToString(), _cmd_.Value.Name, _sync_cmd_.Split(':')[1]);
+                            Command.ValidationResult _return = Module_json.Info.Command.CheckResponse(cConfig["Protocol"].ToString(), _cmd_.Value.Name, token.Split(':')[1]);
 
                             if (_return.IsValid)
                             {
@@ -125,7 +121,7 @@ namespace WelvaTro
                                                     {
                                                         // A Control name that is not in _Controls is skipped
                                                         // without a log entry.
-                                                        if (_form._Controls.TryGetValue(refer["Control"].ToString(), out Control control))
+                                                        if (_Controls.TryGetValue(refer["Control"].ToString(), out Control control))
                                                         {
                                                             // Off the UI thread, the update is marshalled with
                                                             // Invoke, which waits until it has run, so the
@@ -229,13 +225,13 @@ namespace WelvaTro
                                                                                 // IndexOutOfRangeException, which is logged.
                                                                                 if (refer["Refe"].ToString().Contains(":"))
                                                                                 {
-                                                                                    string _bitcal = refer["Refe"].ToString().Split(':')[1];
+                                                                                    string bitField = refer["Refe"].ToString().Split(':')[1];
 
-                                                                                    if (_bitcal.Contains("bit"))
+                                                                                    if (bitField.Contains("bit"))
                                                                                     {
-                                                                                        string[] _sft = _bitcal.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                        string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
 
-                                                                                        short _sft_32 = Convert.ToInt16(_sft[1]);
+                                                                                        short bitIndex = Convert.ToInt16(bitParts[1]);
                                                                                         short _val = Convert.ToInt16(param.Value.ToString());
 
                                                                                         // The value is decimal text, and the low bit after
@@ -244,7 +240,7 @@ namespace WelvaTro
                                                                                         // With bit[2] it gives 2, and 2 & 1 = 0, so
                                                                                         // unchecked. Both the value and the bit number must
                                                                                         // fit in a short.
-                                                                                        _val >>= _sft_32;
+                                                                                        _val >>= bitIndex;
 
                                                                                         if ((_val & 0x1) > 0)
                                                                                         {
@@ -262,19 +258,19 @@ namespace WelvaTro
                                                                             {
                                                                                 if (refer["Refe"].ToString().Contains(":"))
                                                                                 {
-                                                                                    string _bitcal = refer["Refe"].ToString().Split(':')[1];
+                                                                                    string bitField = refer["Refe"].ToString().Split(':')[1];
 
-                                                                                    if (_bitcal.Contains("bit"))
+                                                                                    if (bitField.Contains("bit"))
                                                                                     {
-                                                                                        string[] _sft = _bitcal.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                        string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
 
-                                                                                        short _sft_32 = Convert.ToInt16(_sft[1]);
+                                                                                        short bitIndex = Convert.ToInt16(bitParts[1]);
                                                                                         short _val = Convert.ToInt16(param.Value.ToString());
 
                                                                                         // Same bit test as the checkbox, driving Status
                                                                                         // instead: 10 with bit[1] gives 5, which is odd, so
                                                                                         // Status is true.
-                                                                                        _val >>= _sft_32;
+                                                                                        _val >>= bitIndex;
 
                                                                                         if ((_val & 0x1) > 0)
                                                                                         {
@@ -364,18 +360,18 @@ namespace WelvaTro
                                                                     {
                                                                         if (refer["Refe"].ToString().Contains(":"))
                                                                         {
-                                                                            string _bitcal = refer["Refe"].ToString().Split(':')[1];
+                                                                            string bitField = refer["Refe"].ToString().Split(':')[1];
 
-                                                                            if (_bitcal.Contains("bit"))
+                                                                            if (bitField.Contains("bit"))
                                                                             {
-                                                                                string[] _sft = _bitcal.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
 
-                                                                                short _sft_32 = Convert.ToInt16(_sft[1]);
+                                                                                short bitIndex = Convert.ToInt16(bitParts[1]);
                                                                                 short _val = Convert.ToInt16(param.Value.ToString());
 
                                                                                 // Same bit test as the Invoke path: 10 with bit[3]
                                                                                 // gives 1, so checked.
-                                                                                _val >>= _sft_32;
+                                                                                _val >>= bitIndex;
 
                                                                                 if ((_val & 0x1) > 0)
                                                                                 {
@@ -393,16 +389,16 @@ namespace WelvaTro
                                                                     {
                                                                         if (refer["Refe"].ToString().Contains(":"))
                                                                         {
-                                                                            string _bitcal = refer["Refe"].ToString().Split(':')[1];
+                                                                            string bitField = refer["Refe"].ToString().Split(':')[1];
 
-                                                                            if (_bitcal.Contains("bit"))
+                                                                            if (bitField.Contains("bit"))
                                                                             {
-                                                                                string[] _sft = _bitcal.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
 
-                                                                                short _sft_32 = Convert.ToInt16(_sft[1]);
+                                                                                short bitIndex = Convert.ToInt16(bitParts[1]);
                                                                                 short _val = Convert.ToInt16(param.Value.ToString());
 
-                                                                                _val >>= _sft_32;
+                                                                                _val >>= bitIndex;
 
                                                                                 if ((_val & 0x1) > 0)
                                                                                 {
@@ -452,7 +448,7 @@ namespace WelvaTro
                                                 // Convert.ToUInt16 throw OverflowException. The
                                                 // check after the last entry tests this stored
                                                 // value.
-                                                _form.cConfig["Version"] = Convert.ToUInt16(_target, 16);
+                                                cConfig["Version"] = Convert.ToUInt16(_target, 16);
                                             }
                                             else if ((refer.Count > 1) && (refer.Keys.ElementAt(1) == "Control"))
                                             {
@@ -469,7 +465,7 @@ namespace WelvaTro
                                                     }
                                                 }
 
-                                                if (_form._Controls.TryGetValue(refer["Control"].ToString(), out Control control))
+                                                if (_Controls.TryGetValue(refer["Control"].ToString(), out Control control))
                                                 {
                                                     if (control.InvokeRequired && !control.IsDisposed)
                                                     {
@@ -552,7 +548,7 @@ namespace WelvaTro
                                             }
                                             else if ((refer.Count > 1) && (refer.Keys.ElementAt(1) == "Control"))
                                             {
-                                                if (_form._Controls.TryGetValue(refer["Control"].ToString(), out Control control))
+                                                if (_Controls.TryGetValue(refer["Control"].ToString(), out Control control))
                                                 {
                                                     if (control.InvokeRequired && !control.IsDisposed)
                                                     {
@@ -575,7 +571,7 @@ namespace WelvaTro
                                                                         // is built for every update.
                                                                         Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                         _calctr.SetParametersfromData(_return.Result);
-                                                                        _calctr.SetParametersfromControls(_form._Controls);
+                                                                        _calctr.SetParametersfromControls(_Controls);
 
                                                                         // Rounds through Single to the nearest integer, ties
                                                                         // to even: 2.5 gives 2, 3.5 gives 4, 2.6 gives 3.
@@ -595,7 +591,7 @@ namespace WelvaTro
                                                                     {
                                                                         Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                         _calctr.SetParametersfromData(_return.Result);
-                                                                        _calctr.SetParametersfromControls(_form._Controls);
+                                                                        _calctr.SetParametersfromControls(_Controls);
                                                                         _clabel.Text = _calctr.ReturnObject().ToString();
                                                                     }
                                                                     else
@@ -603,7 +599,7 @@ namespace WelvaTro
                                                                     {
                                                                         Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                         _calctr.SetParametersfromData(_return.Result);
-                                                                        _calctr.SetParametersfromControls(_form._Controls);
+                                                                        _calctr.SetParametersfromControls(_Controls);
                                                                         _ctextbox.Text = _calctr.ReturnString();
                                                                     }
                                                                     else
@@ -611,7 +607,7 @@ namespace WelvaTro
                                                                     {
                                                                         Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                         _calctr.SetParametersfromData(_return.Result);
-                                                                        _calctr.SetParametersfromControls(_form._Controls);
+                                                                        _calctr.SetParametersfromControls(_Controls);
 
                                                                         if (_cnumericupdown.DecimalPlaces >= 1)
                                                                         {
@@ -684,7 +680,7 @@ namespace WelvaTro
                                                                     {
                                                                         Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                         _calctr.SetParametersfromData(_return.Result);
-                                                                        _calctr.SetParametersfromControls(_form._Controls);
+                                                                        _calctr.SetParametersfromControls(_Controls);
 
                                                                         // Convert.ToBoolean makes any nonzero number true. A
                                                                         // string result must read "True" or "False".
@@ -716,7 +712,7 @@ namespace WelvaTro
                                                             {
                                                                 Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                 _calctr.SetParametersfromData(_return.Result);
-                                                                _calctr.SetParametersfromControls(_form._Controls);
+                                                                _calctr.SetParametersfromControls(_Controls);
 
                                                                 // Same rounding as the Invoke path: 2.5 gives 2, 3.5
                                                                 // gives 4.
@@ -734,7 +730,7 @@ namespace WelvaTro
                                                             {
                                                                 Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                 _calctr.SetParametersfromData(_return.Result);
-                                                                _calctr.SetParametersfromControls(_form._Controls);
+                                                                _calctr.SetParametersfromControls(_Controls);
                                                                 _clabel.Text = _calctr.ReturnObject().ToString();
                                                             }
                                                             else
@@ -742,7 +738,7 @@ namespace WelvaTro
                                                             {
                                                                 Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                 _calctr.SetParametersfromData(_return.Result);
-                                                                _calctr.SetParametersfromControls(_form._Controls);
+                                                                _calctr.SetParametersfromControls(_Controls);
                                                                 _ctextbox.Text = _calctr.ReturnString();
                                                             }
                                                             else
@@ -750,7 +746,7 @@ namespace WelvaTro
                                                             {
                                                                 Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                 _calctr.SetParametersfromData(_return.Result);
-                                                                _calctr.SetParametersfromControls(_form._Controls);
+                                                                _calctr.SetParametersfromControls(_Controls);
 
                                                                 if (_cnumericupdown.DecimalPlaces >= 1)
                                                                 {
@@ -816,7 +812,7 @@ namespace WelvaTro
                                                             {
                                                                 Expression_Function _calctr = new Expression_Function(refer["Refef"].ToString());
                                                                 _calctr.SetParametersfromData(_return.Result);
-                                                                _calctr.SetParametersfromControls(_form._Controls);
+                                                                _calctr.SetParametersfromControls(_Controls);
 
                                                                 _ccheckbox.Checked = Convert.ToBoolean(_calctr.ReturnObject());
                                                             }
@@ -834,12 +830,12 @@ namespace WelvaTro
                                 // Runs only for a valid reply, after all refers have been applied.
                                 if (_cmd_.Value.Controls != null)
                                 {
-                                    _form.SetControls(_cmd_.Value.Controls);
+                                    SetControls(_cmd_.Value.Controls);
                                 }
                             }
                             else
                             {
-                                DebugForm.WriteLineTime("Invalid response format: " + _sync_cmd_.Split(':')[1]);
+                                DebugForm.WriteLineTime("Invalid response format: " + token.Split(':')[1]);
                             }
                         }
                     }
@@ -849,38 +845,38 @@ namespace WelvaTro
                     // entry raises the register dialog at the end.
                     if (_ret != "OK")
                     {
-                        _form.Is_Init_Failed = true;
+                        Is_Init_Failed = true;
                         _msg = LanguageManager.Translate(_msg, "English:en");
                         // The entry joins tab text, entry key, Rec data, Ret and the translated
                         // message with underscores.
-                        DetailForm.Add(_form.TabText + "_" + _cmd_.Key + "_" + _data + "_" + _ret + "_" + _msg);
+                        DetailForm.Add(TabText + "_" + _cmd_.Key + "_" + _data + "_" + _ret + "_" + _msg);
                     }
 
                     System.Console.WriteLine("End : " + DateTime.Now.ToString("HH:mm:ss.fff") + ": " + _response);
 
-                    // Completion is tied to the reply for the last entry of validinit, matched on
+                    // Completion is tied to the reply for the last entry of initCommands, matched on
                     // both key and value, not to a count of replies. The flags and dialogs below
                     // follow from that reply alone.
-                    if ((_cmd_.Key == validinit.Last().Key) && (_cmd_.Value == validinit.Last().Value))
+                    if ((_cmd_.Key == initCommands.Last().Key) && (_cmd_.Value == initCommands.Last().Value))
                     {
-                        _form.Is_Loading_Finish = true;
-                        _form.Is_Event_Enable = true;
+                        Is_Loading_Finish = true;
+                        Is_Event_Enable = true;
 
                         // A failed connection skips both dialogs, even when entries failed.
-                        if (_form.Is_Connect)
+                        if (Is_Connect)
                         {
                             // Version holds the value built from the Refes registers, and a value
                             // of 0 or below raises the version dialog.
-                            if (Int32.Parse(_form.cConfig["Version"].ToString()) <= 0)
+                            if (Int32.Parse(cConfig["Version"].ToString()) <= 0)
                             {
                                 // Invoke waits for each handler, so the register dialog comes
                                 // after the version dialog, not alongside it.
-                                _form.Invoke(new Action(_Func_Dialog_Version_Invalid));
+                                Invoke(new Action(_Func_Dialog_Version_Invalid));
                             }
 
-                            if (_form.Is_Init_Failed == true)
+                            if (Is_Init_Failed == true)
                             {
-                                _form.Invoke(new Action(_Func_Dialog_Invalid_Register));
+                                Invoke(new Action(_Func_Dialog_Invalid_Register));
                             }
                         }
                     }

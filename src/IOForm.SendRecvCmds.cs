@@ -621,7 +621,7 @@ namespace WelvaTro
                                 "/Cmd:" + cmdtemplate + "\n";
                             ModuleClient.SendData(cmdname, nPriority, sendData, (string res) =>
                             {
-                                resp(res, cmdname, output, ctrls, msgs, cmdtemplate, painttimer, inputpara, ret);
+                                DisplayUDPSearchResponse(res, cmdname, output, ctrls, msgs, cmdtemplate, painttimer, inputpara, ret);
                             });
                         } 
                     }

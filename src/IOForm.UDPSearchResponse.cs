@@ -18,7 +18,7 @@ namespace WelvaTro
         /// the exchange. It can be called off the UI thread, which is why control writes check
         /// InvokeRequired.
         /// </summary>
-        public void resp(string _response, string cmdname, List<Dictionary<string, object>> output, List<JSON_Interpreter.Controls> ctrls, List<Dictionary<string, object>> msgs, string cmdtemplate, cResponsePaintTimer painttimer, Dictionary<string, string> inputpara, JSON_Interpreter.Command.ValidationResult _return)
+        public void DisplayUDPSearchResponse(string _response, string cmdname, List<Dictionary<string, object>> output, List<JSON_Interpreter.Controls> ctrls, List<Dictionary<string, object>> msgs, string cmdtemplate, cResponsePaintTimer painttimer, Dictionary<string, string> inputpara, JSON_Interpreter.Command.ValidationResult _return)
         {
             // The reply is a space-separated list of tokens such as "/Ret:...", "/Msg:..." and
             // "/Rec:...". Tokens are handled in order, and each value is the text between the
@@ -189,8 +189,8 @@ namespace WelvaTro
                                                                         { 
                                                                             if (refer["Refe"].ToString().Contains(":"))
                                                                             {
-                                                                                string forname = refer["Refe"].ToString().Split(':')[1];
-                                                                                if (forname.Contains("bit"))
+                                                                                string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                                if (bitField.Contains("bit"))
                                                                                 {
                                                                                     // The Refe text after the colon is expected in the
                                                                                     // form "bit[n]". Splitting on the brackets with
@@ -200,14 +200,14 @@ namespace WelvaTro
                                                                                     // the box is ticked. A name with "bit" but no
                                                                                     // bracketed number has no index 1 and throws; the
                                                                                     // catch logs it.
-                                                                                    string[] parsearr = forname.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                                    Int16 forbit = Convert.ToInt16(parsearr[1]);
+                                                                                    string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                    Int16 bitIndex = Convert.ToInt16(bitParts[1]);
                                                                                     // The value is read as decimal into Int16. Text
                                                                                     // outside -32768..32767 or not a number throws, and
                                                                                     // the catch logs it, leaving the tick state
                                                                                     // unchanged.
                                                                                     Int16 temp = Convert.ToInt16(param.Value.ToString());
-                                                                                    temp >>= forbit;
+                                                                                    temp >>= bitIndex;
                                                                                     if ((temp & 1) > 0)
                                                                                     {
                                                                                         (control as cCheckBox).Checked = true;
@@ -223,13 +223,13 @@ namespace WelvaTro
                                                                         {
                                                                             if (refer["Refe"].ToString().Contains(":"))
                                                                             {
-                                                                                string forname = refer["Refe"].ToString().Split(':')[1];
-                                                                                if (forname.Contains("bit"))
+                                                                                string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                                if (bitField.Contains("bit"))
                                                                                 {
-                                                                                    string[] parsearr = forname.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                                    Int16 forbit = Convert.ToInt16(parsearr[1]);
+                                                                                    string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                                    Int16 bitIndex = Convert.ToInt16(bitParts[1]);
                                                                                     Int16 temp = Convert.ToInt16(param.Value.ToString());
-                                                                                    temp >>= forbit;
+                                                                                    temp >>= bitIndex;
                                                                                     if ((temp & 1) > 0)
                                                                                     {
                                                                                         (control as cPictureBox).Status = true;
@@ -286,13 +286,13 @@ namespace WelvaTro
                                                                 {
                                                                     if (refer["Refe"].ToString().Contains(":"))
                                                                     {
-                                                                        string forname = refer["Refe"].ToString().Split(':')[1];
-                                                                        if (forname.Contains("bit"))
+                                                                        string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                        if (bitField.Contains("bit"))
                                                                         {
-                                                                            string[] parsearr = forname.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                            Int16 forbit = Convert.ToInt16(parsearr[1]);
+                                                                            string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                            Int16 bitIndex = Convert.ToInt16(bitParts[1]);
                                                                             Int16 temp = Convert.ToInt16(param.Value.ToString());
-                                                                            temp >>= forbit;
+                                                                            temp >>= bitIndex;
                                                                             if ((temp & 1) > 0)
                                                                             {
                                                                                 (control as cCheckBox).Checked = true;
@@ -308,13 +308,13 @@ namespace WelvaTro
                                                                 {
                                                                     if (refer["Refe"].ToString().Contains(":"))
                                                                     {
-                                                                        string forname = refer["Refe"].ToString().Split(':')[1];
-                                                                        if (forname.Contains("bit"))
+                                                                        string bitField = refer["Refe"].ToString().Split(':')[1];
+                                                                        if (bitField.Contains("bit"))
                                                                         {
-                                                                            string[] parsearr = forname.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                            Int16 forbit = Convert.ToInt16(parsearr[1]);
+                                                                            string[] bitParts = bitField.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                            Int16 bitIndex = Convert.ToInt16(bitParts[1]);
                                                                             Int16 temp = Convert.ToInt16(param.Value.ToString());
-                                                                            (control as cPictureBox).Status = ((temp >> forbit) & 1) > 0;
+                                                                            (control as cPictureBox).Status = ((temp >> bitIndex) & 1) > 0;
                                                                         }
                                                                     }
                                                                 }
