@@ -65,7 +65,7 @@ namespace WelvaTro
                 {
                     int tmp = Convert.ToInt16(args.Parameters[0].Evaluate().ToString());
                     // Only positive values are true; zero and negatives give false.
-                    args.Result = tmp > 0 ? true : false;
+                    args.Result = tmp > 0;
                 }
                 else if (name == "X_leftshift8_or_Y")
 				{
@@ -73,9 +73,7 @@ namespace WelvaTro
 					int tmpy   = Convert.ToInt16(args.Parameters[1].Evaluate().ToString());
 					// Packs a high and a low byte: x=0x12, y=0x34 gives 0x1234 (4660). Y is not
 					// masked, so it must stay within 0..255 to keep the bytes apart.
-					int tmpret = (tmpx<<8 | tmpy);
-					int ret=tmpret;
-					args.Result = ret;
+					args.Result = (tmpx<<8 | tmpy);
 				}
                 else if (name == "leftshift")
                 {
@@ -215,65 +213,65 @@ namespace WelvaTro
 				else if (name == "ABS")
 				{
 					float tmpx = Convert.ToSingle(args.Parameters[0].Evaluate().ToString());
-					args.Result = (float)(Math.Abs(tmpx));
+					args.Result = Math.Abs(tmpx);
 				}
 				else if (name == "CalculatePhysical")
 				{
 					var code = args.Parameters[0].Evaluate();
 					float tmpx = Convert.ToSingle(args.Parameters[1].Evaluate().ToString());
 					float tmpret = 0;
-					var carvo = code as cTypeCodeComboBox;
+					var typeCombo = code as cTypeCodeComboBox;
 					// The first argument must be a cTypeCodeComboBox bound via
 					// SetParametersfromControls; otherwise the result is 0. The result is rounded
 					// to 4 decimals.
-					if(carvo != null){
-						tmpret = (float)Math.Round(carvo.CalculatePhysical(tmpx),4);
+					if(typeCombo != null){
+						tmpret = (float)Math.Round(typeCombo.CalculatePhysical(tmpx),4);
 					}
-					args.Result = (float)(tmpret);
+					args.Result = tmpret;
 				}
 				else if (name == "CalculateValue")
 				{
 					var code = args.Parameters[0].Evaluate();
 					float tmpx = Convert.ToSingle(args.Parameters[1].Evaluate().ToString());
 					float tmpret = 0;
-					var carvo = code as cTypeCodeComboBox;
-					if(carvo != null){
-						tmpret = (float)Math.Round(carvo.CalculateValue(tmpx),4);
+					var typeCombo = code as cTypeCodeComboBox;
+					if(typeCombo != null){
+						tmpret = (float)Math.Round(typeCombo.CalculateValue(tmpx),4);
 					}
-					args.Result = (float)(tmpret);
+					args.Result = tmpret;
 				}
 				else if (name == "CalculateFormatValue")
 				{
 					var code = args.Parameters[0].Evaluate();
 					float tmpx = Convert.ToSingle(args.Parameters[1].Evaluate().ToString());
 					string tmpret = "";
-					var carvo = code as cTypeCodeComboBox;
-					if(carvo != null){
-						tmpret = carvo.CalculateFormatValue(tmpx);
+					var typeCombo = code as cTypeCodeComboBox;
+					if(typeCombo != null){
+						tmpret = typeCombo.CalculateFormatValue(tmpx);
 					}
-					args.Result = (string)(tmpret);
+					args.Result = tmpret;
 				}
 				else if (name == "CalculateMagnification")
 				{
 					var code = args.Parameters[0].Evaluate();
 					float tmpret = 0;
-					var carvo = code as cTypeCodeComboBox;
-					if(carvo != null){
-						tmpret = carvo.CalculateMagnification();
+					var typeCombo = code as cTypeCodeComboBox;
+					if(typeCombo != null){
+						tmpret = typeCombo.CalculateMagnification();
 					}
-					args.Result = (float)(tmpret);
+					args.Result = tmpret;
 				}
 				else if (name == "CalculatePhysicalWithUnit")
 				{
 					var code = args.Parameters[0].Evaluate();
 					float tmpx = Convert.ToSingle(args.Parameters[1].Evaluate().ToString());
 					string tmpret = "";
-					var carvo = code as cTypeCodeComboBox;
-					if(carvo != null){
+					var typeCombo = code as cTypeCodeComboBox;
+					if(typeCombo != null){
 						// The value is rounded to 4 decimals and the unit is appended as text.
-						tmpret = Math.Round(carvo.CalculatePhysical(tmpx),4)+carvo.GetUnit();
+						tmpret = Math.Round(typeCombo.CalculatePhysical(tmpx),4)+typeCombo.GetUnit();
 					}
-					args.Result = (string)(tmpret);
+					args.Result = tmpret;
 				}
 				else if (name == "GetHexadecimalMin")
 				{
@@ -424,8 +422,7 @@ namespace WelvaTro
 				}
 				else if (name == "ToFloat")
 				{
-					var tmpx = Convert.ToSingle(args.Parameters[0].Evaluate().ToString());
-					args.Result = tmpx;
+					args.Result = Convert.ToSingle(args.Parameters[0].Evaluate().ToString());
 				}
                 else if (name == "StrInsDots")
                 {
@@ -439,7 +436,7 @@ namespace WelvaTro
                             ret = ret.Insert(Int32.Parse(e.Evaluate().ToString()), ".");
                         }
                     }
-                    args.Result = (string)ret;
+                    args.Result = ret;
                 }
             };
 		}
@@ -486,7 +483,6 @@ namespace WelvaTro
                     require_parameters++;
                     args.Result = 1;
                 };
-                require_parameters = 0;
                 Checker.Evaluate();
             }
             
@@ -502,23 +498,23 @@ namespace WelvaTro
         }
         public string ReturnString()
         {
-            return (string)EXP.Evaluate().ToString();
+            return EXP.Evaluate().ToString();
         }
         public string ReturnFloat()
         {
-            return (string)((float)Convert.ToSingle(EXP.Evaluate())).ToString();
+            return Convert.ToSingle(EXP.Evaluate()).ToString();
         }
         public string ReturnInt16()
         {
             // Doubles round to nearest even (2.5 gives 2, 3.5 gives 4); values outside the Int16
             // range throw.
             Int16 ret = Convert.ToInt16(EXP.Evaluate());
-            return (string)ret.ToString();
+            return ret.ToString();
         }
         public string ReturnBool()
         {
             // Nonzero numbers give True; strings must read "True" or "False".
-            return (string)Convert.ToBoolean(EXP.Evaluate()).ToString();
+            return Convert.ToBoolean(EXP.Evaluate()).ToString();
         }
     }
 }

@@ -132,9 +132,9 @@ namespace WelvaTro
                     {
                         // データを取得できたとき
                         string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                        var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                        var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
 
-                        foreach (var i in each_split)
+                        foreach (var i in lines)
                         {
                             recvmsg += i;
                             if (recvmsg.Contains("\r"))
@@ -274,9 +274,9 @@ namespace WelvaTro
                         {
                             // データを取得できたとき
                             string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                            var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                            var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
 
-                            foreach (var i in each_split)
+                            foreach (var i in lines)
                             {
                                 recvmsg += i;
                                 if (recvmsg.Contains("\r"))
@@ -367,7 +367,7 @@ namespace WelvaTro
         public void SendData(string cmdname, int priority, string message, Action<string> callback)
         {
             int cmdidx = 0;
-            bool flg = false; ;
+            bool duplicate = false;
             if (string.IsNullOrEmpty(cmdname))
             {
                 throw new ArgumentException("CmdName cannot be null or empty");
@@ -390,25 +390,25 @@ namespace WelvaTro
                         Index = CmdBuffer_idx,
                         Priority = priority
                     };
-                    var res = CmdBuffer.Where(c => c.CmdName.Equals(cmd.CmdName)).ToList();
-                    if (res.Count != 0)
+                    var sameName = CmdBuffer.Where(c => c.CmdName.Equals(cmd.CmdName)).ToList();
+                    if (sameName.Count != 0)
                     {
-                        if (res.Count == 1)
+                        if (sameName.Count == 1)
                         {
                             CmdBuffer.Add(cmd);
                             CmdBuffer_idx++;
                         }
                         else
                         {
-                            foreach (var item in res)
+                            foreach (var item in sameName)
                             {
                                 if (item.Message == cmd.Message)
                                 {
-                                    flg = true;
+                                    duplicate = true;
                                     break;
                                 }
                             }
-                            if (flg == false)
+                            if (duplicate == false)
                             {
                                 CmdBuffer.Add(cmd);
                                 CmdBuffer_idx++;
@@ -432,8 +432,8 @@ namespace WelvaTro
                                 // For example, with [P1 a, P0 b, P0 c] a new priority-2 command
                                 // goes in at 1, giving [a, new, b, c]. Priority commands stay in
                                 // arrival order among themselves, ahead of all normal ones.
-                                var res1 = CmdBuffer.FirstOrDefault(c => { if (c.Priority == 0) { return true; } else { cmdidx++; return false; } });
-                                if (res1 != null)
+                                var firstNormal = CmdBuffer.FirstOrDefault(c => { if (c.Priority == 0) { return true; } else { cmdidx++; return false; } });
+                                if (firstNormal != null)
                                 {
                                     CmdBuffer.Insert(cmdidx, cmd);
                                     CmdBuffer_idx++;
@@ -466,8 +466,8 @@ namespace WelvaTro
             //接続待ち時間計測用
             var sw = System.Diagnostics.Stopwatch.StartNew();
 
-            bool _save_m = false;
-            bool _save_s = false;
+            bool savedStopLoop = false;
+            bool savedSearchModules = false;
 
             if (string.IsNullOrEmpty(message))
             {
@@ -475,9 +475,9 @@ namespace WelvaTro
             }
             if (Is_Connect)
             {
-                _save_m = Is_Stop_Loop;
+                savedStopLoop = Is_Stop_Loop;
                 Is_Stop_Loop = true;
-                _save_s = Is_Search_Modules;
+                savedSearchModules = Is_Search_Modules;
                 // Search mode is cleared so the loop goes to the idle branch that sets Is_Blocked.
                 // The saved values are put back on every exit path.
                 Is_Search_Modules = false;
@@ -493,8 +493,8 @@ namespace WelvaTro
                     System.Threading.Thread.Sleep(10);
                     if (sw.ElapsedMilliseconds > 1000)
                     {
-                        Is_Stop_Loop = _save_m;
-                        Is_Search_Modules = _save_s;
+                        Is_Stop_Loop = savedStopLoop;
+                        Is_Search_Modules = savedSearchModules;
                         reply = "?";
                         return;
                     }
@@ -516,8 +516,8 @@ namespace WelvaTro
                     }
                 }
                 reply = BlockingReply ?? "?";
-                Is_Stop_Loop = _save_m;
-                Is_Search_Modules = _save_s;
+                Is_Stop_Loop = savedStopLoop;
+                Is_Search_Modules = savedSearchModules;
 
             }
         }
@@ -646,9 +646,9 @@ namespace WelvaTro
                                         // each "\r" at the end of its piece, e.g. "A\rB\r" gives
                                         // "A\r", "B\r", "". Only pieces ending in "\r" complete a
                                         // line.
-                                        var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                                        var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
 
-                                        foreach (var i in each_split)
+                                        foreach (var i in lines)
                                         {
                                             recvmsg += i;
                                             if (recvmsg.Contains("\r"))
@@ -772,9 +772,9 @@ namespace WelvaTro
                                 {
                                     // データを取得できたとき
                                     string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                                    var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                                    var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
 
-                                    foreach (var i in each_split)
+                                    foreach (var i in lines)
                                     {
                                         recvmsg += i;
                                         if (recvmsg.Contains("\r"))
@@ -879,9 +879,9 @@ namespace WelvaTro
                                     {
                                         // データを取得できたとき
                                         string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                                        var each_split = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                                        var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
 
-                                        foreach (var i in each_split)
+                                        foreach (var i in lines)
                                         {
                                             recvmsg += i;
                                             if (recvmsg.Contains("\r"))
