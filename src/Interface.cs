@@ -90,7 +90,7 @@ namespace WelvaTro
                 // Starts as a single empty entry so the getinterface loop below has something to
                 // skip when gethostcominfo fails. The empty check there is what skips it.
                 string[] response = new string[] { "" } ;
-                string Send_Data = "";
+                string Reply = "";
                 InterfaceClient = new TCPClientNoBlock("127.0.0.1", 35770);
                 // Defers repainting, and so DrawNode and UpdateLocation, until all interface nodes
                 // are added.
@@ -99,15 +99,15 @@ namespace WelvaTro
                 // build and collapse steps below still run and find no nodes.
                 if (InterfaceClient.Is_Connect)
                 {
-                    InterfaceClient.SendData("gethostcominfo\n", ref Send_Data);
-                    if (Send_Data != string.Empty)
+                    InterfaceClient.SendData("gethostcominfo\n", ref Reply);
+                    if (Reply != string.Empty)
                     {
                         // A reply beginning with '!' counts as success. Every other
                         // comma-separated field is a port entry and goes under the "COM Port"
                         // group.
-                        if (Send_Data[0] == '!')
+                        if (Reply[0] == '!')
                         {
-                            response = Send_Data.Split(',');
+                            response = Reply.Split(',');
                             foreach (string part in response)
                             {
                                 if (part[0] != '!')
@@ -123,38 +123,38 @@ namespace WelvaTro
                         {
                             // Only the text before the first ':' names the port. That name is what
                             // the client, settings and progress-bar lookups match against.
-                            string[] inspart = part.Split(':');
-                            InterfaceClient.SendData("getinterface:" + inspart[0] + "\n", ref Send_Data);
-                            if (Send_Data != string.Empty)
+                            string[] portFields = part.Split(':');
+                            InterfaceClient.SendData("getinterface:" + portFields[0] + "\n", ref Reply);
+                            if (Reply != string.Empty)
                             {
-                                if (Send_Data[0] == '!')
+                                if (Reply[0] == '!')
                                 {
                                     // Each interface gets its own client to the same local
                                     // service, stored at the same position as its name. The search
                                     // handlers call Connect on it when Is_Connect is false.
                                     TCPClientNoBlock TmpInterfaceClient = new TCPClientNoBlock("127.0.0.1", 35770, false);
-                                    TmpInterfaceClient.Desc = inspart[0];
+                                    TmpInterfaceClient.Desc = portFields[0];
                                     InterfaceClients.Add(TmpInterfaceClient);
-                                    Interface_Name_List.Add(inspart[0]);
+                                    Interface_Name_List.Add(portFields[0]);
                                     // Skip(1) drops the leading "!" status field and leaves the
                                     // settings fields in order. Fields 0 and 1 give the channel
                                     // span, 2 to 5 are the masks, and setinterface later sends
                                     // fields 0 to 6 back.
-                                    string[] tmpcfg = Send_Data.Split(',').Skip(1).ToArray();
-                                    Interface_Settings_List.Add(tmpcfg);
+                                    string[] portSettings = Reply.Split(',').Skip(1).ToArray();
+                                    Interface_Settings_List.Add(portSettings);
                                     // The channel count includes both hex bounds: fields "00" and
                                     // "07" give 7 − 0 + 1 = 8. These are unsigned values, so the
                                     // end field is expected to be at least the start field.
-                                    UInt32 CH_Count = Convert.ToUInt32(tmpcfg[1], 16) - Convert.ToUInt32(tmpcfg[0], 16) + 1;
-                                    int PositiveWord_Count = BitsLookup.BitsCount(Convert.ToUInt32(tmpcfg[2], 16));
-                                    int NegativeWord_Count = BitsLookup.BitsCount(Convert.ToUInt32(tmpcfg[3], 16));
-                                    int DigitalInput_Count = BitsLookup.BitsCount(Convert.ToUInt32(tmpcfg[4], 16));
-                                    int DigitalOutput_Count = BitsLookup.BitsCount(Convert.ToUInt32(tmpcfg[5], 16));
+                                    UInt32 CH_Count = Convert.ToUInt32(portSettings[1], 16) - Convert.ToUInt32(portSettings[0], 16) + 1;
+                                    int PositiveWord_Count = BitsLookup.BitsCount(Convert.ToUInt32(portSettings[2], 16));
+                                    int NegativeWord_Count = BitsLookup.BitsCount(Convert.ToUInt32(portSettings[3], 16));
+                                    int DigitalInput_Count = BitsLookup.BitsCount(Convert.ToUInt32(portSettings[4], 16));
+                                    int DigitalOutput_Count = BitsLookup.BitsCount(Convert.ToUInt32(portSettings[5], 16));
                                     // The total multiplies the channel count by the BitsCount of
                                     // each of the four mask fields, e.g. 8 × 2 × 1 × 1 × 2 = 32.
                                     // It becomes the Maximum of this port's progress bar. Any mask
                                     // whose count is zero makes the total zero.
-                                    UInt32 TotalCount = (UInt32)CH_Count * (UInt32)PositiveWord_Count * (UInt32)NegativeWord_Count * (UInt32)DigitalInput_Count * (UInt32)DigitalOutput_Count;
+                                    UInt32 TotalCount = CH_Count * (UInt32)PositiveWord_Count * (UInt32)NegativeWord_Count * (UInt32)DigitalInput_Count * (UInt32)DigitalOutput_Count;
                                     Interface_Settings_Count.Add(TotalCount);
                                 }
                             }
@@ -162,12 +162,12 @@ namespace WelvaTro
                     }
                     // Ethernet interfaces are queried only after every COM port is processed,
                     // which keeps the index rule on the lists.
-                    InterfaceClient.SendData("gethostipv4ipinfo\n", ref Send_Data);
-                    if (Send_Data != string.Empty)
+                    InterfaceClient.SendData("gethostipv4ipinfo\n", ref Reply);
+                    if (Reply != string.Empty)
                     {
-                        if (Send_Data[0] == '!')
+                        if (Reply[0] == '!')
                         {
-                            response = Send_Data.Split(',');
+                            response = Reply.Split(',');
                             foreach (string part in response)
                             {
                                 if (part[0] != '!')
@@ -362,15 +362,15 @@ namespace WelvaTro
                     if (Node.Level == 2 && e.Bounds.X > 0)
                     {
                         string SendSourceText = Node.Text.Substring(0, Node.Text.IndexOf('['));
-                        string Source_Header2Text = Node.Text.Substring(Node.Text.IndexOf('['));
+                        string CommunicationText = Node.Text.Substring(Node.Text.IndexOf('['));
                         SizeF SendSourceSize = e.Graphics.MeasureString(SendSourceText, InterfaceTreeView.Font);
-                        SizeF SourceSize = e.Graphics.MeasureString(Source_Header2Text, SmallFont);
-                        PointF CommunicationType_Location = new PointF(e.Bounds.Left + SendSourceSize.Width, e.Bounds.Bottom - SourceSize.Height);
+                        SizeF CommunicationSize = e.Graphics.MeasureString(CommunicationText, SmallFont);
+                        PointF CommunicationType_Location = new PointF(e.Bounds.Left + SendSourceSize.Width, e.Bounds.Bottom - CommunicationSize.Height);
 
                         if (Node.IsVisible)
                         {
                             e.Graphics.DrawString(SendSourceText, InterfaceTreeView.Font, ForeBrush, e.Bounds.Location);
-                            e.Graphics.DrawString(Source_Header2Text, SmallFont, Brushes.Gray, CommunicationType_Location);
+                            e.Graphics.DrawString(CommunicationText, SmallFont, Brushes.Gray, CommunicationType_Location);
                         }
                     }
                     else if (Node.Level == 1)
@@ -630,15 +630,15 @@ namespace WelvaTro
             while (InterfaceNodes.MoveNext())
             {
                 cTreeNode InterfaceNode = (cTreeNode)InterfaceNodes.Current;
-                System.Collections.IEnumerator interfacenode = InterfaceNode.Nodes.GetEnumerator();
-                while (interfacenode.MoveNext())
+                System.Collections.IEnumerator portNodes = InterfaceNode.Nodes.GetEnumerator();
+                while (portNodes.MoveNext())
                 {
-                    cTreeNode interfacenode1 = (cTreeNode)interfacenode.Current;
-                    Rectangle NodeRectangle = new Rectangle(interfacenode1.Bounds.X, interfacenode1.Bounds.Y, interfacenode1.Bounds.Width, interfacenode1.Bounds.Height);
+                    cTreeNode portNode = (cTreeNode)portNodes.Current;
+                    Rectangle NodeRectangle = new Rectangle(portNode.Bounds.X, portNode.Bounds.Y, portNode.Bounds.Width, portNode.Bounds.Height);
 
                     // A COM node is recognised by "COM" before its first ':', an Ethernet node by
                     // "Ethernet" there.
-                    string[] NodeText = interfacenode1.Text.Split(':');
+                    string[] NodeText = portNode.Text.Split(':');
                     if (NodeText[0].Contains("COM"))
                     {
                         cFlowLayoutPanel com_FlowLayoutPanel;
@@ -654,7 +654,7 @@ namespace WelvaTro
                                 Height = NodeRectangle.Height,
                                 Left = TreeViewMaxWidth,
                                 Top = InterfaceTreeView.Top + NodeRectangle.Top,
-                                Tag = interfacenode1,
+                                Tag = portNode,
                                 Margin = new Padding(0),
                                 Padding = new Padding(0)
                             };
@@ -670,7 +670,7 @@ namespace WelvaTro
                                 Height = NodeRectangle.Height,
                                 Left = 0,
                                 Top = 0,
-                                Tag = interfacenode1,
+                                Tag = portNode,
                                 Cursor = Cursors.Hand,
                                 TextAlign = ContentAlignment.MiddleCenter,
                                 DialogResult = DialogResult.OK,
@@ -680,7 +680,7 @@ namespace WelvaTro
                             };
                             // The node's Tag holds its search button, which the double-click,
                             // Command Line and I/O window calls rely on.
-                            interfacenode1.Tag = com_buttonsearch;
+                            portNode.Tag = com_buttonsearch;
                             com_buttonsearch.FlatAppearance.BorderSize = 0;
                             com_buttonsearch.Click += (ss, ev) =>
                             {
@@ -702,9 +702,9 @@ namespace WelvaTro
                                         // Modules from an earlier search are cleared first. The
                                         // node stays disabled until FINISH or ERROR, which blocks
                                         // opening modules mid-search.
-                                        ClearModule_invoke(interfacenode1.Text);
+                                        ClearModule_invoke(portNode.Text);
 
-                                        interfacenode1.Enabled = false;
+                                        portNode.Enabled = false;
                                         // Finds the progress bar that shares the button's Name
                                         // among the side panels.
                                         foreach (Control ctrl in this.Controls)
@@ -757,7 +757,7 @@ namespace WelvaTro
                                                                 if (response.Contains("NEW"))
                                                                 {
                                                                     string[] part = response.Split(',');
-                                                                    AddModule_invoke(interfacenode1, part[2]);
+                                                                    AddModule_invoke(portNode, part[2]);
                                                                     if (percent_bar.InvokeRequired)
                                                                     {
                                                                         percent_bar.Invoke(new Action(() => percent_bar.Value = Int16.Parse(part[1])));
@@ -797,11 +797,11 @@ namespace WelvaTro
                                                                     }
                                                                     if (InterfaceTreeView.InvokeRequired)
                                                                     {
-                                                                        InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                                        InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                                     }
                                                                     else
                                                                     {
-                                                                        interfacenode1.Enabled = true;
+                                                                        portNode.Enabled = true;
                                                                     }
                                                                 }
                                                                 else if (response.Contains("ERROR"))
@@ -834,11 +834,11 @@ namespace WelvaTro
                                                                     }
                                                                     if (InterfaceTreeView.InvokeRequired)
                                                                     {
-                                                                        InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                                        InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                                     }
                                                                     else
                                                                     {
-                                                                        interfacenode1.Enabled = true;
+                                                                        portNode.Enabled = true;
                                                                     }
                                                                 }
                                                                 else if (response.Contains("EMPTY"))
@@ -888,11 +888,11 @@ namespace WelvaTro
                                                     }
                                                     if (InterfaceTreeView.InvokeRequired)
                                                     {
-                                                        InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                        InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                     }
                                                     else
                                                     {
-                                                        interfacenode1.Enabled = true;
+                                                        portNode.Enabled = true;
                                                     }
                                                 }
                                                 break;
@@ -942,7 +942,7 @@ namespace WelvaTro
                                                                 if (response.Contains("NEW"))
                                                                 {
                                                                     string[] part = response.Split(',');
-                                                                    AddModule_invoke(interfacenode1, part[2]);
+                                                                    AddModule_invoke(portNode, part[2]);
                                                                     if (percent_bar.InvokeRequired)
                                                                     {
                                                                         percent_bar.Invoke(new Action(() => percent_bar.Value = Int16.Parse(part[1])));
@@ -984,11 +984,11 @@ namespace WelvaTro
                                                                     }
                                                                     if (InterfaceTreeView.InvokeRequired)
                                                                     {
-                                                                        InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                                        InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                                     }
                                                                     else
                                                                     {
-                                                                        interfacenode1.Enabled = true;
+                                                                        portNode.Enabled = true;
                                                                     }
                                                                 }
                                                                 else if (response.Contains("ERROR"))
@@ -1023,11 +1023,11 @@ namespace WelvaTro
                                                                     }
                                                                     if (InterfaceTreeView.InvokeRequired)
                                                                     {
-                                                                        InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                                        InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                                     }
                                                                     else
                                                                     {
-                                                                        interfacenode1.Enabled = true;
+                                                                        portNode.Enabled = true;
                                                                     }
                                                                 }
                                                                 else if (response.Contains("EMPTY"))
@@ -1051,7 +1051,7 @@ namespace WelvaTro
                                                     com_buttonsearch.DialogResult = DialogResult.OK;
                                                     com_buttonsearch.BackgroundImage = imageList1.Images[0];
                                                     com_buttonsearch.Enabled = true;
-                                                    interfacenode1.Enabled = true;
+                                                    portNode.Enabled = true;
                                                 }
                                                 break;
                                             }
@@ -1070,18 +1070,18 @@ namespace WelvaTro
                             // first in the menu.
                             com_buttonsearch.BackgroundImageChanged += (ss, ev) =>
                             {
-                                interfacenode1.ContextMenuStrip.Items[0].Image = ((cButton)ss).BackgroundImage;
+                                portNode.ContextMenuStrip.Items[0].Image = ((cButton)ss).BackgroundImage;
                                 if (com_buttonsearch.DialogResult == DialogResult.OK)
                                 {
-                                    LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text").en = "Search";
-                                    LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text")._default = "Search";
-                                    LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[0]);
+                                    LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text").en = "Search";
+                                    LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text")._default = "Search";
+                                    LanguageManager.Refresh(portNode.ContextMenuStrip.Items[0]);
                                 }
                                 else
                                 {
-                                    LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text").en = "Stop";
-                                    LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text")._default = "Stop";
-                                    LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[0]);
+                                    LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text").en = "Stop";
+                                    LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text")._default = "Stop";
+                                    LanguageManager.Refresh(portNode.ContextMenuStrip.Items[0]);
                                 }
                             };
                             com_interfacesetting = new cButton
@@ -1093,7 +1093,7 @@ namespace WelvaTro
                                 Height = NodeRectangle.Height,
                                 Left = 0,
                                 Top = 0,
-                                Tag = interfacenode1,
+                                Tag = portNode,
                                 Cursor = Cursors.Hand,
                                 TextAlign = ContentAlignment.MiddleCenter,
                                 BackgroundImage = imageList1.Images[3],
@@ -1159,16 +1159,16 @@ namespace WelvaTro
                                                  int NegativeWord_Count = BitsLookup.BitsCount(Convert.ToUInt32(InterfaceSetting.Settings[3], 16));
                                                  int DigitalInput_Count = BitsLookup.BitsCount(Convert.ToUInt32(InterfaceSetting.Settings[4], 16));
                                                  int DigitalOutput_Count = BitsLookup.BitsCount(Convert.ToUInt32(InterfaceSetting.Settings[5], 16));
-                                                 UInt32 TotalCount = (UInt32)CH_Count * (UInt32)PositiveWord_Count * (UInt32)NegativeWord_Count * (UInt32)DigitalInput_Count * (UInt32)DigitalOutput_Count;
+                                                 UInt32 TotalCount = CH_Count * (UInt32)PositiveWord_Count * (UInt32)NegativeWord_Count * (UInt32)DigitalInput_Count * (UInt32)DigitalOutput_Count;
                                                  Interface_Settings_Count[count] = TotalCount;
                                                  // The bar's Maximum follows the new total so later
                                                  // progress values fit the new range.
                                                  percent_bar.Maximum = (int)Interface_Settings_Count[count];
-                                                 string Send_Data = "";
+                                                 string Reply = "";
                                                  // Sends the port name followed by settings fields 0
                                                  // to 6 in order over the shared InterfaceClient, not
                                                  // the per-interface client.
-                                                 InterfaceClient.SendData("setinterface:" + com_interfacesetting.Name + "," + Interface_Settings_List[count][0] + "," + Interface_Settings_List[count][1] + "," + Interface_Settings_List[count][2] + "," + Interface_Settings_List[count][3] + "," + Interface_Settings_List[count][4] + "," + Interface_Settings_List[count][5] + "," + Interface_Settings_List[count][6] + "\n", ref Send_Data);
+                                                 InterfaceClient.SendData("setinterface:" + com_interfacesetting.Name + "," + Interface_Settings_List[count][0] + "," + Interface_Settings_List[count][1] + "," + Interface_Settings_List[count][2] + "," + Interface_Settings_List[count][3] + "," + Interface_Settings_List[count][4] + "," + Interface_Settings_List[count][5] + "," + Interface_Settings_List[count][6] + "\n", ref Reply);
 
                                              }
                                          }
@@ -1198,7 +1198,7 @@ namespace WelvaTro
                                 Width = 150,
                                 Maximum = settings_index < Interface_Settings_Count.Count ? (int)Interface_Settings_Count[settings_index] : 100,
                                 Height = NodeRectangle.Height,
-                                Tag = interfacenode1,
+                                Tag = portNode,
                                 Left = 0,
                                 Top = 0,
                                 Margin = new Padding(0),
@@ -1210,42 +1210,42 @@ namespace WelvaTro
 
                             // Menu positions are fixed: 0 Search, 1 Settings, 2 Command Line.
                             // Handlers elsewhere address the items by index.
-                            interfacenode1.ContextMenuStrip.Items.Add("Search");
-                            LanguageManager.Add(interfacenode1.ContextMenuStrip.Items[0], "Text", new LanguageManager.Languages()
+                            portNode.ContextMenuStrip.Items.Add("Search");
+                            LanguageManager.Add(portNode.ContextMenuStrip.Items[0], "Text", new LanguageManager.Languages()
                             {
                                 en = "Search",
                                 _default = "Search"
                             });
-                            LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[0]);
-                            interfacenode1.ContextMenuStrip.Items[0].Tag = interfacenode1;
-                            interfacenode1.ContextMenuStrip.Items[0].Image = imageList1.Images[0];
-                            interfacenode1.ContextMenuStrip.Items[0].Click += (s, ne) =>
+                            LanguageManager.Refresh(portNode.ContextMenuStrip.Items[0]);
+                            portNode.ContextMenuStrip.Items[0].Tag = portNode;
+                            portNode.ContextMenuStrip.Items[0].Image = imageList1.Images[0];
+                            portNode.ContextMenuStrip.Items[0].Click += (s, ne) =>
                             {
                                 com_buttonsearch.PerformClick();
                             };
-                            interfacenode1.ContextMenuStrip.Items.Add("Settings");
-                            LanguageManager.Add(interfacenode1.ContextMenuStrip.Items[1], "Text", new LanguageManager.Languages()
+                            portNode.ContextMenuStrip.Items.Add("Settings");
+                            LanguageManager.Add(portNode.ContextMenuStrip.Items[1], "Text", new LanguageManager.Languages()
                             {
                                 en = "Settings",
                                 _default = "Settings"
                             });
-                            LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[1]);
-                            interfacenode1.ContextMenuStrip.Items[1].Tag = interfacenode1;
-                            interfacenode1.ContextMenuStrip.Items[1].Image = imageList1.Images[3];
-                            interfacenode1.ContextMenuStrip.Items[1].Click += (s, ne) =>
+                            LanguageManager.Refresh(portNode.ContextMenuStrip.Items[1]);
+                            portNode.ContextMenuStrip.Items[1].Tag = portNode;
+                            portNode.ContextMenuStrip.Items[1].Image = imageList1.Images[3];
+                            portNode.ContextMenuStrip.Items[1].Click += (s, ne) =>
                             {
                                 com_interfacesetting.PerformClick();
                             };
 
-                            interfacenode1.ContextMenuStrip.Items.Add("Command Line");
-                            LanguageManager.Add(interfacenode1.ContextMenuStrip.Items[2], "Text", new LanguageManager.Languages()
+                            portNode.ContextMenuStrip.Items.Add("Command Line");
+                            LanguageManager.Add(portNode.ContextMenuStrip.Items[2], "Text", new LanguageManager.Languages()
                             {
                                 en = "Command Line",
                                 _default = "Command Line"
                             });
-                            LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[2]);
-                            interfacenode1.ContextMenuStrip.Items[2].Tag = interfacenode1;
-                            interfacenode1.ContextMenuStrip.Items[2].Click += (s, ne) =>
+                            LanguageManager.Refresh(portNode.ContextMenuStrip.Items[2]);
+                            portNode.ContextMenuStrip.Items[2].Tag = portNode;
+                            portNode.ContextMenuStrip.Items[2].Click += (s, ne) =>
                             {
                                 int count = 0;
                                 foreach (string name in Interface_Name_List)
@@ -1295,7 +1295,7 @@ namespace WelvaTro
                                 Height = NodeRectangle.Height,
                                 Left = TreeViewMaxWidth,
                                 Top = InterfaceTreeView.Top + NodeRectangle.Top,
-                                Tag = interfacenode1,
+                                Tag = portNode,
                                 Margin = new Padding(0),
                                 Padding = new Padding(0)
                             };
@@ -1303,14 +1303,14 @@ namespace WelvaTro
                             // stored in Interface_Name_List for Ethernet.
                             eth_buttonsearch = new cButton
                             {
-                                Name = interfacenode1.Text,
+                                Name = portNode.Text,
                                 AutoSize = false,
                                 Text = "",
                                 Width = NodeRectangle.Height,
                                 Height = NodeRectangle.Height,
                                 Left = 0,
                                 Top = 0,
-                                Tag = interfacenode1,
+                                Tag = portNode,
                                 Cursor = Cursors.Hand,
                                 TextAlign = ContentAlignment.MiddleCenter,
                                 DialogResult = DialogResult.OK,
@@ -1318,7 +1318,7 @@ namespace WelvaTro
                                 BackgroundImageLayout = ImageLayout.Stretch,
                                 Margin = new Padding(0)
                             };
-                            interfacenode1.Tag = eth_buttonsearch;
+                            portNode.Tag = eth_buttonsearch;
                             eth_buttonsearch.FlatAppearance.BorderSize = 0;
                             eth_buttonsearch.Click += (ss, ev) =>
                             {
@@ -1345,7 +1345,7 @@ namespace WelvaTro
                                     DiaryManager.WriteLine("[Info]::Begin UDP Search for IP:" + NodeText[1]);
                                     eth_buttonsearch.DialogResult = DialogResult.Cancel;
                                     eth_buttonsearch.BackgroundImage = imageList1.Images[2];
-                                    ClearModule_invoke(interfacenode1.Text);
+                                    ClearModule_invoke(portNode.Text);
                                     int count = 0;
                                     foreach (string interface_name in Interface_Name_List)
                                     {
@@ -1368,7 +1368,7 @@ namespace WelvaTro
                                                             if (response.Contains("NEW"))
                                                             {
                                                                 string[] part = response.Split(',');
-                                                                AddModule_invoke(interfacenode1, part[2]);
+                                                                AddModule_invoke(portNode, part[2]);
                                                             }
                                                             else if (response.Contains("FINISH"))
                                                             {
@@ -1388,11 +1388,11 @@ namespace WelvaTro
                                                                 }
                                                                 if (InterfaceTreeView.InvokeRequired)
                                                                 {
-                                                                    InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                                    InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                                 }
                                                                 else
                                                                 {
-                                                                    interfacenode1.Enabled = true;
+                                                                    portNode.Enabled = true;
                                                                 }
                                                             }
                                                             else if (response.Contains("ERROR"))
@@ -1413,11 +1413,11 @@ namespace WelvaTro
                                                                 }
                                                                 if (InterfaceTreeView.InvokeRequired)
                                                                 {
-                                                                    InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                                    InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                                 }
                                                                 else
                                                                 {
-                                                                    interfacenode1.Enabled = true;
+                                                                    portNode.Enabled = true;
                                                                 }
                                                             }
                                                             else if (response.Contains("EMPTY"))
@@ -1441,11 +1441,11 @@ namespace WelvaTro
                                                                 }
                                                                 if (InterfaceTreeView.InvokeRequired)
                                                                 {
-                                                                    InterfaceTreeView.Invoke((Action)(() => interfacenode1.Enabled = true));
+                                                                    InterfaceTreeView.Invoke((Action)(() => portNode.Enabled = true));
                                                                 }
                                                                 else
                                                                 {
-                                                                    interfacenode1.Enabled = true;
+                                                                    portNode.Enabled = true;
                                                                 }
                                                             }
                                                         }
@@ -1467,55 +1467,55 @@ namespace WelvaTro
                             };
                             eth_buttonsearch.BackgroundImageChanged += (ss, ev) =>
                             {
-                                interfacenode1.ContextMenuStrip.Items[0].Image = ((cButton)ss).BackgroundImage;
+                                portNode.ContextMenuStrip.Items[0].Image = ((cButton)ss).BackgroundImage;
                                 if (eth_buttonsearch.DialogResult == DialogResult.OK)
                                 {
-                                    if (interfacenode1.ContextMenuStrip.InvokeRequired)
+                                    if (portNode.ContextMenuStrip.InvokeRequired)
                                     {
-                                        interfacenode1.ContextMenuStrip.Invoke((Action)(() =>
+                                        portNode.ContextMenuStrip.Invoke((Action)(() =>
                                         {
-                                            LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text").en = "Search";
-                                            LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text")._default = "Search";
-                                            LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[0]);
+                                            LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text").en = "Search";
+                                            LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text")._default = "Search";
+                                            LanguageManager.Refresh(portNode.ContextMenuStrip.Items[0]);
                                         }));
                                     }
                                     else
                                     {
-                                        LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text").en = "Search";
-                                        LanguageManager.GetLanguages(interfacenode1.ContextMenuStrip.Items[0], "Text")._default = "Search";
-                                        LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[0]);
+                                        LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text").en = "Search";
+                                        LanguageManager.GetLanguages(portNode.ContextMenuStrip.Items[0], "Text")._default = "Search";
+                                        LanguageManager.Refresh(portNode.ContextMenuStrip.Items[0]);
                                     }
                                 }
                                 else
                                 {
                                     // The Stop label is written to Text directly, without going
                                     // through LanguageManager as the Search label does.
-                                    interfacenode1.ContextMenuStrip.Items[0].Text = "Stop";
+                                    portNode.ContextMenuStrip.Items[0].Text = "Stop";
                                 }
                             };
                             // Menu positions are fixed: 0 Search, 1 Command Line.
-                            interfacenode1.ContextMenuStrip.Items.Add("Search");
-                            LanguageManager.Add(interfacenode1.ContextMenuStrip.Items[0], "Text", new LanguageManager.Languages()
+                            portNode.ContextMenuStrip.Items.Add("Search");
+                            LanguageManager.Add(portNode.ContextMenuStrip.Items[0], "Text", new LanguageManager.Languages()
                             {
                                 en = "Search",
                                 _default = "Search"
                             });
-                            LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[0]);
-                            interfacenode1.ContextMenuStrip.Items[0].Tag = interfacenode1;
-                            interfacenode1.ContextMenuStrip.Items[0].Image = imageList1.Images[0];
-                            interfacenode1.ContextMenuStrip.Items[0].Click += (s, ne) =>
+                            LanguageManager.Refresh(portNode.ContextMenuStrip.Items[0]);
+                            portNode.ContextMenuStrip.Items[0].Tag = portNode;
+                            portNode.ContextMenuStrip.Items[0].Image = imageList1.Images[0];
+                            portNode.ContextMenuStrip.Items[0].Click += (s, ne) =>
                             {
                                 eth_buttonsearch.PerformClick();
                             };
-                            interfacenode1.ContextMenuStrip.Items.Add("Command Line");
-                            LanguageManager.Add(interfacenode1.ContextMenuStrip.Items[1], "Text", new LanguageManager.Languages()
+                            portNode.ContextMenuStrip.Items.Add("Command Line");
+                            LanguageManager.Add(portNode.ContextMenuStrip.Items[1], "Text", new LanguageManager.Languages()
                             {
                                 en = "Command Line",
                                 _default = "Command Line"
                             });
-                            LanguageManager.Refresh(interfacenode1.ContextMenuStrip.Items[1]);
-                            interfacenode1.ContextMenuStrip.Items[1].Tag = interfacenode1;
-                            interfacenode1.ContextMenuStrip.Items[1].Click += (s, ne) =>
+                            LanguageManager.Refresh(portNode.ContextMenuStrip.Items[1]);
+                            portNode.ContextMenuStrip.Items[1].Tag = portNode;
+                            portNode.ContextMenuStrip.Items[1].Click += (s, ne) =>
                             {
                                 int count = 0;
                                 foreach (string name in Interface_Name_List)

@@ -48,7 +48,7 @@ namespace WelvaTro
             cButton OK_btn = new cButton() { Text = "OK", Width = 80, Height = 60};
             OK_btn.Click += (s, be) =>
             {
-                uint v = 0;
+                uint mask = 0;
                 // The entries are written to a copy, which replaces Settings only once all of them
                 // are read.
                 string[] values = (string[])Settings.Clone();
@@ -59,53 +59,53 @@ namespace WelvaTro
                 values[0] = Convert.ToUInt16(sAddress_txt.Text).ToString("X");
                 values[1] = Convert.ToUInt16(eAddress_txt.Text).ToString("X");
 
-                v = 0;
+                mask = 0;
                 // Walks from the last box to the first, shifting left each time, so bit i ends up
                 // matching box i. For example, only "Modbus RTU" checked gives 2, stored as "2".
                 for (int i = protocol_list.Count - 1; i >= 0; i--)
                 {
-                    v <<= 1;
+                    mask <<= 1;
                     if (protocol_list[i].Checked == true)
                     {
-                        v |= 0x01;
+                        mask |= 0x01;
                     }
                 }
-                values[2] = v.ToString("X");
+                values[2] = mask.ToString("X");
 
-                v = 0;
+                mask = 0;
                 // Bit 0 is 921600 and bit 13 is 1200. For example, 115200 (index 4) plus 9600
                 // (index 10) gives 0x410, stored as "410".
                 for (int i = baudrate_list.Count - 1; i >= 0; i--)
                 {
-                    v <<= 1;
+                    mask <<= 1;
                     if (baudrate_list[i].Checked == true)
                     {
-                        v |= 0x01;
+                        mask |= 0x01;
                     }
                 }
-                values[3] = v.ToString("X");
+                values[3] = mask.ToString("X");
 
-                v = 0;
+                mask = 0;
                 for (int i = parity_list.Count - 1; i >= 0; i--)
                 {
-                    v <<= 1;
+                    mask <<= 1;
                     if (parity_list[i].Checked == true)
                     {
-                        v |= 0x01;
+                        mask |= 0x01;
                     }
                 }
-                values[4] = v.ToString("X");
+                values[4] = mask.ToString("X");
 
-                v = 0;
+                mask = 0;
                 for (int i = checksum_list.Count - 1; i >= 0; i--)
                 {
-                    v <<= 1;
+                    mask <<= 1;
                     if (checksum_list[i].Checked == true)
                     {
-                        v |= 0x01;
+                        mask |= 0x01;
                     }
                 }
-                values[5] = v.ToString("X");
+                values[5] = mask.ToString("X");
 
                 // Empty or non-numeric timeout text throws here, before Settings is replaced.
                 values[6] = Convert.ToUInt32(Timeout_txt.Text).ToString("X");
@@ -212,7 +212,7 @@ namespace WelvaTro
 
             this.Shown += (sender, e) =>
             {
-                uint tmp;
+                uint mask;
                 this.Padding = new Padding(20);
                 this.AutoSize = true;
 
@@ -227,46 +227,46 @@ namespace WelvaTro
                 sAddress_txt.Text = Convert.ToUInt16(Settings[0], 16).ToString();
                 eAddress_txt.Text = Convert.ToUInt16(Settings[1], 16).ToString();
 
-                tmp = Convert.ToUInt32(Settings[2], 16);
+                mask = Convert.ToUInt32(Settings[2], 16);
                 // Bit 0 maps to the first box, mirroring the OK encoding. A clear bit leaves the
                 // box as it is, and bits beyond the list count are ignored.
                 foreach (cCheckBox ccb in protocol_list)
                 {
-                    if ((tmp & 0x01) != 0)
+                    if ((mask & 0x01) != 0)
                     {
                         ccb.Checked = true;
                     }
-                    tmp >>= 1;
+                    mask >>= 1;
                 }
 
-                tmp = Convert.ToUInt32(Settings[3], 16);
+                mask = Convert.ToUInt32(Settings[3], 16);
                 foreach (cCheckBox ccb in baudrate_list)
                 {
-                    if ((tmp & 0x01) != 0)
+                    if ((mask & 0x01) != 0)
                     {
                         ccb.Checked = true;
                     }
-                    tmp >>= 1;
+                    mask >>= 1;
                 }
 
-                tmp = Convert.ToUInt32(Settings[4], 16);
+                mask = Convert.ToUInt32(Settings[4], 16);
                 foreach (cCheckBox ccb in parity_list)
                 {
-                    if ((tmp & 0x01) != 0)
+                    if ((mask & 0x01) != 0)
                     {
                         ccb.Checked = true;
                     }
-                    tmp >>= 1;
+                    mask >>= 1;
                 }
 
-                tmp = Convert.ToUInt32(Settings[5], 16);
+                mask = Convert.ToUInt32(Settings[5], 16);
                 foreach (cCheckBox ccb in checksum_list)
                 {
-                    if ((tmp & 0x01) != 0)
+                    if ((mask & 0x01) != 0)
                     {
                         ccb.Checked = true;
                     }
-                    tmp >>= 1;
+                    mask >>= 1;
                 }
 
                 Timeout_txt.Text = Convert.ToUInt32(Settings[6], 16).ToString();
