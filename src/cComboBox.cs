@@ -238,7 +238,6 @@ namespace WelvaTro
             float _min;
             float _range_max;
             float _range_min;
-            float _tmp;
             if (DataFormat == "Engineering")
             {
                 _range_max = SItem.Engineering.Max;
@@ -251,8 +250,7 @@ namespace WelvaTro
                 // bits, e.g. 65535 becomes -1 and 40000 becomes -25536.
                 if (_in_data > _range_max)
                 {
-                    _tmp = _in_data;
-                    _in_data = (short)(int)_tmp;
+                    _in_data = (short)(int)_in_data;
                 }
 
                 // Linear map from raw range to physical range, e.g. raw 0..10000 onto 0..10 turns
@@ -269,8 +267,7 @@ namespace WelvaTro
 
                 if (_in_data > _range_max)
                 {
-                    _tmp = _in_data;
-                    _in_data = (short)(int)_tmp;
+                    _in_data = (short)(int)_in_data;
                 }
 
                 _out_data = _min + (_max - _min) * (_in_data - _range_min) / (_range_max - _range_min);
@@ -285,8 +282,7 @@ namespace WelvaTro
 
                 if (_in_data > _range_max)
                 {
-                    _tmp = _in_data;
-                    _in_data = (short)(int)_tmp;
+                    _in_data = (short)(int)_in_data;
                 }
 
                 _out_data = _min + (_max - _min) * (_in_data - _range_min) / (_range_max - _range_min);
@@ -301,8 +297,7 @@ namespace WelvaTro
 
                 if (_in_data > _range_max)
                 {
-                    _tmp = _in_data;
-                    _in_data = (short)(int)_tmp;
+                    _in_data = (short)(int)_in_data;
                 }
 
                 _out_data = _min + (_max - _min) * (_in_data - _range_min) / (_range_max - _range_min);

@@ -100,15 +100,15 @@ namespace WelvaTro
                     {
                         // Reflection lets any child type with a public ToolTipText property supply
                         // a hint, with no shared base class needed.
-                        var p = c.GetType().GetProperty("ToolTipText");
-                        if (p != null)
+                        var property = c.GetType().GetProperty("ToolTipText");
+                        if (property != null)
                         {
-                            var v = p.GetValue(c, null).ToString();
-                            if (!string.IsNullOrEmpty(v))
+                            var tooltipText = property.GetValue(c, null).ToString();
+                            if (!string.IsNullOrEmpty(tooltipText))
                             {
                                 if (!this._tooltip_showing)
                                 {
-                                    this._tooltip.Show(v, this, e.X, e.Y);
+                                    this._tooltip.Show(tooltipText, this, e.X, e.Y);
                                     this._tooltip_showing = true;
                                 }
                                 // Return while over a child with text, so the hint stays where it
