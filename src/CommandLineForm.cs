@@ -577,15 +577,15 @@ namespace WelvaTro
 					Apply_btn.Click += (sc,ec) =>
 					{
 						JSON_Interpreter.Command.ValidationResult _return	= new JSON_Interpreter.Command.ValidationResult();
-						string ptotocol_type = "";
+						string protocol_type = "";
 
 						if( Commands_lv.SelectedItems.Count <= 0 ) return;
 
 
 						// The protocol comes from rProtocol_cmb, so a module must be loaded and a
 						// protocol selected before Apply is used.
-						ptotocol_type               = ((cComboBoxItem)rProtocol_cmb.SelectedItem).Text;
-                        if (!Protocol_cmb.Items.Cast<cComboBoxItem>().Any(item => item.Text.Equals(ptotocol_type)))
+						protocol_type               = ((cComboBoxItem)rProtocol_cmb.SelectedItem).Text;
+                        if (!Protocol_cmb.Items.Cast<cComboBoxItem>().Any(item => item.Text.Equals(protocol_type)))
                         {
                             MessageForm.Write(LanguageManager.DefaultMessages["_Not_Support_"].GetString(),
                                 new Point(this.ParentForm.Location.X, this.ParentForm.Location.Y + this.ParentForm.Height));
@@ -594,7 +594,7 @@ namespace WelvaTro
                         {
                             // BuildCommand and CheckResponse take "DCON" where the list shows "ASC
                             // Code"; the Modbus names pass through unchanged.
-                            if (ptotocol_type == "ASC Code") ptotocol_type = "DCON";
+                            if (protocol_type == "ASC Code") protocol_type = "DCON";
                             if (TabText.Contains("COM"))
                             {
                                 // The Tag type decides the branch: a DCON entry is sent as ASC
@@ -607,7 +607,7 @@ namespace WelvaTro
                                 {
                                     // Overwrites whatever the user had typed; the request below is
                                     // built from this text.
-                                    Command_txt.Text         = _json.Info.Command.BuildCommand(ptotocol_type, dcmd.Name, _paras);
+                                    Command_txt.Text         = _json.Info.Command.BuildCommand(protocol_type, dcmd.Name, _paras);
                                     // Assigning SelectedIndex before the request string is built
                                     // runs the protocol handler when the index changes, which
                                     // resets the end character to CR and turns CRC off. The flags
@@ -651,7 +651,7 @@ namespace WelvaTro
                                                     // definition. When the check passes, the response
                                                     // template label and the parameter, range and value
                                                     // table are rebuilt from the result.
-                                                    _return = _json.Info.Command.CheckResponse(ptotocol_type, dcmd.Name, str.Split(':')[1].Replace("`", " "));
+                                                    _return = _json.Info.Command.CheckResponse(protocol_type, dcmd.Name, str.Split(':')[1].Replace("`", " "));
                                                     if (_return.IsValid)
                                                     {
                                                         if (ResTemplate_lab.InvokeRequired)
@@ -794,7 +794,7 @@ namespace WelvaTro
                                     var mcmd = cmd as JSON_Interpreter.Modbus;
                                     if ( mcmd != null)
                                     {
-                                        Command_txt.Text         = _json.Info.Command.BuildCommand(ptotocol_type, mcmd.Name, _paras);
+                                        Command_txt.Text         = _json.Info.Command.BuildCommand(protocol_type, mcmd.Name, _paras);
                                         // As in the ASC Code branch, this runs the protocol
                                         // handler when the index changes, forcing end character
                                         // None and CRC on before the request is built. If Modbus
@@ -834,7 +834,7 @@ namespace WelvaTro
                                                     {
                                                         Rec = str.Split(':')[1].Replace("`", " ");
 
-                                                        _return = _json.Info.Command.CheckResponse(ptotocol_type, mcmd.Name, str.Split(':')[1].Replace("`", " "));
+                                                        _return = _json.Info.Command.CheckResponse(protocol_type, mcmd.Name, str.Split(':')[1].Replace("`", " "));
                                                         if (_return.IsValid)
                                                         {
                                                             if (ResTemplate_lab.InvokeRequired)
@@ -1158,12 +1158,12 @@ namespace WelvaTro
 					Apply_btn.Click += (sc,ec) =>
 					{
 						JSON_Interpreter.Command.ValidationResult _return	= new JSON_Interpreter.Command.ValidationResult();
-						string ptotocol_type = "";
+						string protocol_type = "";
 
 						if( Commands_lv.SelectedItems.Count <= 0 ) return;
 
-                        ptotocol_type               = ((cComboBoxItem)rProtocol_cmb.SelectedItem).Text;
-                        if (!Protocol_cmb.Items.Cast<cComboBoxItem>().Any(item => item.Text.Equals(ptotocol_type)))
+                        protocol_type               = ((cComboBoxItem)rProtocol_cmb.SelectedItem).Text;
+                        if (!Protocol_cmb.Items.Cast<cComboBoxItem>().Any(item => item.Text.Equals(protocol_type)))
                         {
                             MessageForm.Write(LanguageManager.DefaultMessages["_Not_Support_"].GetString(),
                                 new Point(this.ParentForm.Location.X, this.ParentForm.Location.Y + this.ParentForm.Height));
@@ -1177,7 +1177,7 @@ namespace WelvaTro
                                 var mcmd = cmd as JSON_Interpreter.Modbus;
                                 if (mcmd != null)
                                 {
-                                    Command_txt.Text        = _json.Info.Command.BuildCommand(ptotocol_type, mcmd.Name, _paras);
+                                    Command_txt.Text        = _json.Info.Command.BuildCommand(protocol_type, mcmd.Name, _paras);
                                     // This branch attaches no SelectedIndexChanged handler, so
                                     // this assignment changes no other setting.
                                     Protocol_cmb.SelectedIndex = 0;
@@ -1212,7 +1212,7 @@ namespace WelvaTro
 
                                                     // Same validation and table rebuild as the serial
                                                     // Apply path.
-                                                    _return = _json.Info.Command.CheckResponse(ptotocol_type, mcmd.Name, str.Split(':')[1].Replace("`", " "));
+                                                    _return = _json.Info.Command.CheckResponse(protocol_type, mcmd.Name, str.Split(':')[1].Replace("`", " "));
                                                     if (_return.IsValid)
                                                     {
                                                         if (ResTemplate_lab.InvokeRequired)

@@ -120,10 +120,10 @@ namespace WelvaTro
                 // count as duplicates only when all five texts match exactly. The first occurrence
                 // is kept, in insertion order.
                 Strs_ex = Strs_ex.Distinct().ToList();
-                string output2 = JsonConvert.SerializeObject(Strs_ex, Formatting.Indented);
+                string notRepeatStringsJson = JsonConvert.SerializeObject(Strs_ex, Formatting.Indented);
                 // The temp folder must already exist under the current directory, or WriteAllText
                 // throws.
-                File.WriteAllText(@".//temp//_notrepeatstrings.json", output2);
+                File.WriteAllText(@".//temp//_notrepeatstrings.json", notRepeatStringsJson);
 
                 var strings_ex = "";
                 foreach (var item in Strs_ex)
@@ -148,8 +148,8 @@ namespace WelvaTro
 
                 // This file keeps duplicates and the key, val and length fields that the
                 // deduplicated files drop.
-                string output1 = JsonConvert.SerializeObject(Strs, Formatting.Indented);
-                File.WriteAllText(@".//temp//_allstrings.json", output1);
+                string allStringsJson = JsonConvert.SerializeObject(Strs, Formatting.Indented);
+                File.WriteAllText(@".//temp//_allstrings.json", allStringsJson);
 
                 List<Check_String> error_Strs = Strs.Where(str =>
                 {

@@ -153,7 +153,7 @@ namespace WelvaTro
             this.Directory_lv.SelectedIndexChanged += new System.EventHandler((object ls, EventArgs le) =>
             {
                 // Rows are numbered from 0 in file order.
-                int lCNT = 0;
+                int rowNumber = 0;
                 string buf = "";
                 if (Directory_lv.SelectedItems.Count == 0)
                 {
@@ -192,14 +192,14 @@ namespace WelvaTro
                         }
                         // Each "::"-separated field becomes one sub-item after the NO column, in
                         // the order Timestamp, Part, Level, Content.
-                        string[] data2 = data.Split(new string[] { "::" }, StringSplitOptions.None);
+                        string[] fields = data.Split(new string[] { "::" }, StringSplitOptions.None);
                         var lvi = new ListViewItem
                         {
-                            Text = lCNT++.ToString()
+                            Text = rowNumber++.ToString()
                         };
-                        foreach (var dat in data2)
+                        foreach (var field in fields)
                         {
-                            lvi.SubItems.Add(dat);
+                            lvi.SubItems.Add(field);
                         }
                         Content_lv.Items.Add(lvi);
                     }
@@ -287,7 +287,7 @@ namespace WelvaTro
                 {
                     Anchor = ((AnchorStyles)((AnchorStyles.Left))),
                     Appearance = System.Windows.Forms.Appearance.Normal,
-                    Checked = ((Diary_Create_Behavior & 0x01) > 0)? true : false,
+                    Checked = ((Diary_Create_Behavior & 0x01) > 0),
                     Text = LanguageManager.Translate("By Message Counts", "English:en"),
                     CheckedText = LanguageManager.Translate("By Message Counts", "English:en"),
                     UncheckedText = LanguageManager.Translate("By Message Counts", "English:en"),
@@ -318,7 +318,7 @@ namespace WelvaTro
                 {
                     Anchor = ((AnchorStyles)((AnchorStyles.Left))),
                     Appearance = System.Windows.Forms.Appearance.Normal,
-                    Checked = ((Diary_Create_Behavior & 0x02) > 0) ? true : false,
+                    Checked = ((Diary_Create_Behavior & 0x02) > 0),
                     Text = LanguageManager.Translate("By Diary Size", "English:en"),
                     CheckedText = LanguageManager.Translate("By Diary Size", "English:en"),
                     UncheckedText = LanguageManager.Translate("By Diary Size", "English:en"),
@@ -347,7 +347,7 @@ namespace WelvaTro
                 {
                     Anchor = ((AnchorStyles)((AnchorStyles.Left))),
                     Appearance = System.Windows.Forms.Appearance.Normal,
-                    Checked = ((Diary_Create_Behavior & 0x04) > 0) ? true : false,
+                    Checked = ((Diary_Create_Behavior & 0x04) > 0),
                     Text = LanguageManager.Translate("By Recording Time", "English:en"),
                     CheckedText = LanguageManager.Translate("By Recording Time", "English:en"),
                     UncheckedText = LanguageManager.Translate("By Recording Time", "English:en"),
@@ -388,7 +388,7 @@ namespace WelvaTro
                 {
                     Anchor = ((AnchorStyles)((AnchorStyles.Left))),
                     Appearance = System.Windows.Forms.Appearance.Normal,
-                    Checked = ((Diary_Delete_Behavior & 0x01) > 0) ? true : false,
+                    Checked = ((Diary_Delete_Behavior & 0x01) > 0),
                     Text = LanguageManager.Translate("By File Limit", "English:en"),
                     CheckedText = LanguageManager.Translate("By File Limit", "English:en"),
                     UncheckedText = LanguageManager.Translate("By File Limit", "English:en"),
@@ -466,7 +466,7 @@ namespace WelvaTro
             Diary_tm.Tick += new System.EventHandler((object ts, EventArgs te) =>
             {
                 bool NotContain = false;
-                int lCNT = 0;
+                int rowNumber = 0;
                 if (Directory.Exists(".\\Diary"))
                 {
                     // Only *.txt files in the folder are listed.
@@ -494,7 +494,7 @@ namespace WelvaTro
                         FileInfo file = new FileInfo(path);
                         var lvi = new ListViewItem
                         {
-                            Text = lCNT++.ToString()
+                            Text = rowNumber++.ToString()
                         };
                         lvi.SubItems.Add(file.Name);
                         lvi.SubItems.Add(file.LastWriteTime.ToString());
@@ -536,7 +536,7 @@ namespace WelvaTro
                     }
                 }
                 // Appended rows go on from the rows already shown.
-                lCNT = Content_lv.Items.Count;
+                rowNumber = Content_lv.Items.Count;
                 if (SelectedDiary == null)
                 {
                     return;
@@ -581,12 +581,12 @@ namespace WelvaTro
                         {
                             continue;
                         }
-                        string[] data2 = data.Split(new string[] { "::" }, StringSplitOptions.None);
+                        string[] fields = data.Split(new string[] { "::" }, StringSplitOptions.None);
                         ListViewItem lvi = new ListViewItem();
-                        lvi.Text = lCNT++.ToString();
-                        foreach (string dat in data2)
+                        lvi.Text = rowNumber++.ToString();
+                        foreach (string field in fields)
                         {
-                            lvi.SubItems.Add(dat);
+                            lvi.SubItems.Add(field);
                         }
                         // A row is added only if no existing row matches it in every column,
                         // including the NO column.
@@ -628,7 +628,7 @@ namespace WelvaTro
             });
             this.Shown += new System.EventHandler((object fs, EventArgs fe) =>
             {
-                int lCNT = 0;
+                int rowNumber = 0;
                 //訊息紀錄
                 if (Directory.Exists(".\\Diary"))
                 {
@@ -638,7 +638,7 @@ namespace WelvaTro
                         FileInfo file = new FileInfo(path);
                         var lvi = new ListViewItem
                         {
-                            Text = lCNT++.ToString()
+                            Text = rowNumber++.ToString()
                         };
                         lvi.SubItems.Add(file.Name);
                         lvi.SubItems.Add(file.LastWriteTime.ToString());
@@ -753,7 +753,7 @@ namespace WelvaTro
                             if ((resp[0] == '!'))
                             {
                                 string[] respdata = resp.Split(new char[] { ',' });
-                                Instance.Diary_Enable = (respdata[1] == "1") ? true : false;
+                                Instance.Diary_Enable = (respdata[1] == "1");
                                 Instance.Diary_Create_Behavior = Convert.ToUInt32(respdata[2], 16);
                                 Instance.Diary_Delete_Behavior = Convert.ToUInt32(respdata[3], 16);
                                 Instance.MAX_Message_Count_Per_File = UInt32.Parse(respdata[4]);
@@ -772,7 +772,7 @@ namespace WelvaTro
                         if ((resp[0] == '!'))
                         {
                             string[] respdata = resp.Split(new char[] { ',' });
-                            Instance.Diary_Enable = (respdata[1] == "1") ? true : false;
+                            Instance.Diary_Enable = (respdata[1] == "1");
                             Instance.Diary_Create_Behavior = Convert.ToUInt32(respdata[2], 16);
                             Instance.Diary_Delete_Behavior = Convert.ToUInt32(respdata[3], 16);
                             Instance.MAX_Message_Count_Per_File = UInt32.Parse(respdata[4]);

@@ -378,16 +378,16 @@ namespace WelvaTro
             {
                 // The item text is the language identifier passed back to SetLanguage. It must not
                 // be registered for translation.
-                var tsmitmp = new ToolStripMenuItem()
+                var languageItem = new ToolStripMenuItem()
                 {
                     Text = i
                 };
-                tsmitmp.Click += (s, e) =>
+                languageItem.Click += (s, e) =>
                 {
                     LanguageManager.SetLanguage((s as ToolStripMenuItem).Text);
                     LanguageManager.Refresh();
                 };
-                Language_tsmi.DropDownItems.Add(tsmitmp);
+                Language_tsmi.DropDownItems.Add(languageItem);
             }
             MainDockPanel.Dock = DockStyle.Fill;
             // The theme is assigned before any content is opened below, because the docking
@@ -701,8 +701,8 @@ namespace WelvaTro
             }
             // Sorting by name keeps the hash independent of file enumeration order. For example,
             // "A:1.0;B:2.1" hashes the same whichever file is found first.
-            var tmp = entries.OrderBy(f => f.Name).ToList();
-            var combined = string.Join(";", tmp.Select(f => $"{f.Name}:{f.Version}").ToArray());
+            var sorted = entries.OrderBy(f => f.Name).ToList();
+            var combined = string.Join(";", sorted.Select(f => $"{f.Name}:{f.Version}").ToArray());
             using (var sha = SHA256.Create())
             {
                 var bytes = System.Text.Encoding.UTF8.GetBytes(combined);
