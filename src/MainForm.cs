@@ -29,10 +29,11 @@ namespace WelvaTro
         /// <summary>The page controls hidden for a drag, shown again when it ends.</summary>
         private List<Control> ResizeHidden = new List<Control>();
 
+        private const int WM_NCLBUTTONDOWN = 161;
+        private const int HTCAPTION = 2;
+
         protected override void WndProc(ref Message m)
         {
-            const int WM_NCLBUTTONDOWN = 161;
-            const int HTCAPTION = 2;
             const int HTLEFT = 10;
             const int HTRIGHT = 11;
             const int HTTOP = 12;
@@ -77,10 +78,9 @@ namespace WelvaTro
             if (e.Button == MouseButtons.Left)
             {
                 ReleaseCapture();
-                // 0xA1 is WM_NCLBUTTONDOWN and 0x2 is HTCAPTION, so the system drags the window as
-                // if its title bar were pressed. Capture has to be released first, or the panel
-                // keeps the mouse and the move loop never starts.
-                SendMessage(this.Handle, 0xA1, 0x2, 0);
+                // The system drags the window as if its title bar were pressed. Capture has to be
+                // released first, or the panel keeps the mouse and the move loop never starts.
+                SendMessage(this.Handle, WM_NCLBUTTONDOWN, HTCAPTION, 0);
             }
         }
         private void Panel2_MouseDown(object sender, MouseEventArgs e)
@@ -88,7 +88,7 @@ namespace WelvaTro
             if (e.Button == MouseButtons.Left)
             {
                 ReleaseCapture();
-                SendMessage(this.Handle, 0xA1, 0x2, 0);
+                SendMessage(this.Handle, WM_NCLBUTTONDOWN, HTCAPTION, 0);
             }
         }
         
