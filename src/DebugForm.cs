@@ -294,7 +294,7 @@ namespace WelvaTro
         public static void WriteLine(bool value) { Write(value.ToString() + "\r\n"); }
         public static void WriteLine() { Write("\r\n"); }
         public static void WriteLine(object value) { Write(value.ToString() + "\r\n"); }
-        public static void WriteLine(string format, object arg0) { Write(string.Format(format, arg0) + "\r\n"); ; }
+        public static void WriteLine(string format, object arg0) { Write(string.Format(format, arg0) + "\r\n"); }
         public static void WriteLine(string format, object arg0, object arg1) { Write(string.Format(format, arg0, arg1) + "\r\n"); }
         public static void WriteLine(string format, object arg0, object arg1, object arg2) { Write(string.Format(format, arg0, arg1, arg2) + "\r\n"); }
 
@@ -331,7 +331,7 @@ namespace WelvaTro
         public static void WriteLineTime(bool value) { WriteTime(value.ToString() + "\r\n"); }
         public static void WriteLineTime() { WriteTime("\r\n"); }
         public static void WriteLineTime(object value) { WriteTime(value.ToString() + "\r\n"); }
-        public static void WriteLineTime(string format, object arg0) { WriteTime(string.Format(format, arg0) + "\r\n"); ; }
+        public static void WriteLineTime(string format, object arg0) { WriteTime(string.Format(format, arg0) + "\r\n"); }
         public static void WriteLineTime(string format, object arg0, object arg1) { WriteTime(string.Format(format, arg0, arg1) + "\r\n"); }
         public static void WriteLineTime(string format, object arg0, object arg1, object arg2) { WriteTime(string.Format(format, arg0, arg1, arg2) + "\r\n"); }
     }
