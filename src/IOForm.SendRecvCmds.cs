@@ -17,7 +17,7 @@ namespace WelvaTro
         /// </summary>
         public void SendRecvCmds(List<JSON_Interpreter.CMDs> CMDs, Control CTR)
         {
-            var bPopFromCtrl = false;
+            var bValidCommand = false;
             // inputpara is shared by every command in the list. A value set for an earlier command
             // stays present for later commands unless it is overwritten.
             var inputpara = new Dictionary<string, string>();
@@ -293,7 +293,7 @@ namespace WelvaTro
                         // the version check therefore counts as valid even when the interface is
                         // neither COM nor Ethernet, or the subnet check fails, and "No Valid
                         // Commands" is then not logged.
-                        bPopFromCtrl = true;
+                        bValidCommand = true;
                         var nPriority = Module_json.Info.Command.GetPriority(cConfig["Protocol"].ToString(), cmdname);
                         var IsValidRes = Module_json.Info.Command.IsValidResponse(cConfig["Protocol"].ToString(), cmdname);
                         // The interface is matched by substring, and COM is tested first.
@@ -364,7 +364,7 @@ namespace WelvaTro
                 // given a colour and nothing is logged.
                 if (cmd == CMDs.Last() )
                 {
-                    if (bPopFromCtrl == false)
+                    if (bValidCommand == false)
                     {
                         if (painttimer != null)
                         {
@@ -387,7 +387,7 @@ namespace WelvaTro
         /// </summary>
         public void UDPSearch(List<JSON_Interpreter.CMDs> CMDs, Control CTR)
         {
-            var bPopFromCtrl = false;
+            var bValidCommand = false;
             var inputpara = new Dictionary<string, string>();
             cResponsePaintTimer painttimer = null;
             if (CTR != null)
@@ -606,7 +606,7 @@ namespace WelvaTro
                     var vers = Module_json.Info.Command.GetSupportVersion("UDPSearch", cmdname);
                     if (UInt32.Parse(cConfig["Version"].ToString()) >= vers)
                     {
-                        bPopFromCtrl = true;
+                        bValidCommand = true;
                         var nPriority = Module_json.Info.Command.GetPriority("UDPSearch", cmdname);
                         // On any other interface nothing is sent, coloured or logged. The command
                         // still counts as valid.
@@ -638,7 +638,7 @@ namespace WelvaTro
                 }
                 if (cmd == CMDs.Last())
                 {
-                    if (bPopFromCtrl == false)
+                    if (bValidCommand == false)
                     {
                         if (painttimer != null)
                         {
