@@ -24,20 +24,20 @@ namespace WelvaTro
             // This splits the reply on single spaces into /Ret, /Msg and /Rec tokens, so no token
             // value may contain a space. After that it colours the indicator, applies each output
             // binding, shows the configured messages and writes one detail-log line.
-            string[] displays = _response.Split(' ');
+            string[] tokens = _response.Split(' ');
             // The empty default means that a reply without a /Ret token counts as not OK. "Command
             // failed" messages then fire and "Command success" messages do not.
             string ret = "";
             string responsemsg = "";
             string recv = "";
-            foreach (string display in displays)
+            foreach (string token in tokens)
             {
                 // Contains, not StartsWith, is used, so a token holding "/Ret:" anywhere inside it
                 // is taken as the return code. The three tags are tested in this order, and each
                 // token is classified at most once.
-                if(display.Contains("/Ret:"))
+                if(token.Contains("/Ret:"))
                 {
-                    ret = display.Split(':')[1];
+                    ret = token.Split(':')[1];
                     // Any result other than exactly "OK" turns the indicator red. This includes a
                     // lower-case "ok" or an empty value after the colon.
                     if (ret != "OK")
@@ -51,24 +51,24 @@ namespace WelvaTro
                     }
                     continue;
                 }
-                else if(display.Contains("/Msg:"))
+                else if(token.Contains("/Msg:"))
                 {
                     // This may be overwritten by the command description from a later /Rec token.
                     // Whichever of the two comes last in the reply is what reaches the detail log.
-                    responsemsg = display.Split(':')[1];
+                    responsemsg = token.Split(':')[1];
                     DebugForm.WriteLineTime(responsemsg);
                     continue;
                 }
-                else if(display.Contains("/Rec:"))
+                else if(token.Contains("/Rec:"))
                 {
                     // Backticks in the Rec payload stand in for spaces, because the reply was
                     // split on spaces. For example "/Rec:00`1F" gives "00 1F". Split(':')[1] keeps
                     // only the text between the first and second colon, so anything after a second
                     // colon is dropped.
-                    recv = display.Split(':')[1].Replace('`',' ');
+                    recv = token.Split(':')[1].Replace('`',' ');
                     // The protocol name is read from the settings on every call, so changing
                     // "Protocol" in cConfig changes how later replies are checked.
-                    JSON_Interpreter.Command.ValidationResult _return = Module_json.Info.Command.CheckResponse(cConfig["Protocol"].ToString(), cmdname, display.Split(':')[1].Replace('`',' '));
+                    JSON_Interpreter.Command.ValidationResult _return = Module_json.Info.Command.CheckResponse(cConfig["Protocol"].ToString(), cmdname, token.Split(':')[1].Replace('`',' '));
                     responsemsg = Module_json.Info.Command.GetDescription(cConfig["Protocol"].ToString(), cmdname);
                     if (_return.IsValid)
                     {
@@ -954,7 +954,7 @@ namespace WelvaTro
                         {
                             painttimer.Color = Color.Red;
                         }
-                        DebugForm.WriteLineTime("Invalid response format: " + display.Split(':')[1]);
+                        DebugForm.WriteLineTime("Invalid response format: " + token.Split(':')[1]);
                     }
                 }
             }
