@@ -23,19 +23,19 @@ namespace WelvaTro
             // The reply is a space-separated list of tokens such as "/Ret:...", "/Msg:..." and
             // "/Rec:...". Tokens are handled in order, and each value is the text between the
             // first and second colon, so a value containing a space or a colon is cut short there.
-            string[] resp = _response.Split(' ');
+            string[] tokens = _response.Split(' ');
             string Res = "";
             string Msg = "";
             string cmdres = "";
 
-            foreach (string str in resp)
+            foreach (string token in tokens)
             {
-                if (str.Contains("/Ret:"))
+                if (token.Contains("/Ret:"))
                 {
                     // Res keeps the last status written. A later /Ret: token can replace the
                     // "ERROR" set by an invalid /Rec: token, and the reverse also holds, so token
                     // order decides which message conditions fire below.
-                    Res = str.Split(':')[1];
+                    Res = token.Split(':')[1];
                     if (Res != "OK")
                     {
                         // A failed /Ret: sets the status to Red. Nothing later in this method
@@ -45,16 +45,16 @@ namespace WelvaTro
                         { painttimer.Color = Color.Red; }
                     }
                 }
-                else if (str.Contains("/Msg:"))
+                else if (token.Contains("/Msg:"))
                 {
-                    Msg = str.Split(':')[1];
+                    Msg = token.Split(':')[1];
                     DebugForm.WriteLineTime(Msg);
                 }
-                else if (str.Contains("/Rec:"))
+                else if (token.Contains("/Rec:"))
                 {
-                    cmdres = str.Split(':')[1];
+                    cmdres = token.Split(':')[1];
                     // The /Rec: payload is checked against the "UDPSearch" definition of cmdname.
-                    _return = Module_json.Info.Command.CheckResponse("UDPSearch", cmdname, str.Split(':')[1]);
+                    _return = Module_json.Info.Command.CheckResponse("UDPSearch", cmdname, token.Split(':')[1]);
                     // Msg is replaced by the command description, so after a /Rec: token the
                     // logged message is the description, not any earlier /Msg: text.
                     Msg = Module_json.Info.Command.GetDescription("UDPSearch", cmdname);
@@ -694,7 +694,7 @@ namespace WelvaTro
                         Res = "ERROR";
                         if (painttimer != null)
                         { painttimer.Color = Color.Red; }
-                        DebugForm.WriteLineTime("Invalid response format: " + str.Split(':')[1]);
+                        DebugForm.WriteLineTime("Invalid response format: " + token.Split(':')[1]);
                     }
                 }
             }
