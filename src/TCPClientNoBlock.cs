@@ -131,12 +131,12 @@ namespace WelvaTro
                     if (byteCount > 0)
                     {
                         // データを取得できたとき
-                        string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                        var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                        string chunk = Encoding.UTF8.GetString(data, 0, byteCount);
+                        var lines = System.Text.RegularExpressions.Regex.Split(chunk, @"(?<=\r)");
 
-                        foreach (var i in lines)
+                        foreach (var line in lines)
                         {
-                            recvmsg += i;
+                            recvmsg += line;
                             if (recvmsg.Contains("\r"))
                             {
                                 recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
@@ -273,12 +273,12 @@ namespace WelvaTro
                         if (byteCount > 0)
                         {
                             // データを取得できたとき
-                            string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                            var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                            string chunk = Encoding.UTF8.GetString(data, 0, byteCount);
+                            var lines = System.Text.RegularExpressions.Regex.Split(chunk, @"(?<=\r)");
 
-                            foreach (var i in lines)
+                            foreach (var line in lines)
                             {
-                                recvmsg += i;
+                                recvmsg += line;
                                 if (recvmsg.Contains("\r"))
                                 {
                                     recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
@@ -640,17 +640,17 @@ namespace WelvaTro
                                     if (byteCount > 0)
                                     {
                                         // データを取得できたとき
-                                        string builder = Encoding.UTF8.GetString(data, 0, byteCount);
+                                        string chunk = Encoding.UTF8.GetString(data, 0, byteCount);
                                         // recvmsg lives across loop passes, so a line cut between two
                                         // reads is joined on the next read. The lookbehind split keeps
                                         // each "\r" at the end of its piece, e.g. "A\rB\r" gives
                                         // "A\r", "B\r", "". Only pieces ending in "\r" complete a
                                         // line.
-                                        var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                                        var lines = System.Text.RegularExpressions.Regex.Split(chunk, @"(?<=\r)");
 
-                                        foreach (var i in lines)
+                                        foreach (var line in lines)
                                         {
-                                            recvmsg += i;
+                                            recvmsg += line;
                                             if (recvmsg.Contains("\r"))
                                             {
                                                 recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
@@ -771,12 +771,12 @@ namespace WelvaTro
                                 if (byteCount > 0)
                                 {
                                     // データを取得できたとき
-                                    string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                                    var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                                    string chunk = Encoding.UTF8.GetString(data, 0, byteCount);
+                                    var lines = System.Text.RegularExpressions.Regex.Split(chunk, @"(?<=\r)");
 
-                                    foreach (var i in lines)
+                                    foreach (var line in lines)
                                     {
-                                        recvmsg += i;
+                                        recvmsg += line;
                                         if (recvmsg.Contains("\r"))
                                         {
                                             recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
@@ -878,12 +878,12 @@ namespace WelvaTro
                                     if (byteCount > 0)
                                     {
                                         // データを取得できたとき
-                                        string builder = Encoding.UTF8.GetString(data, 0, byteCount);
-                                        var lines = System.Text.RegularExpressions.Regex.Split(builder, @"(?<=\r)");
+                                        string chunk = Encoding.UTF8.GetString(data, 0, byteCount);
+                                        var lines = System.Text.RegularExpressions.Regex.Split(chunk, @"(?<=\r)");
 
-                                        foreach (var i in lines)
+                                        foreach (var line in lines)
                                         {
-                                            recvmsg += i;
+                                            recvmsg += line;
                                             if (recvmsg.Contains("\r"))
                                             {
                                                 recvmsg = recvmsg.Replace("\r", "").Replace("\n", "");
